@@ -1,0 +1,276 @@
+using HalconDotNet;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using static NormeDor.Chip.NewImgItem;
+
+namespace NormeDor.Chip
+{
+    public class TxtItem
+    {
+        public string Data;
+        public string bigIndex;
+        public string Path; // txt 路径
+
+        public TxtItem(string data, string index, string path)
+        {
+            Data = data;
+            bigIndex = index;
+            Path = path;
+        }
+    }
+
+    public class NewImgItem : IDisposable
+    {
+        /// <summary>
+        /// 第一个IN 时间
+        /// </summary>
+        public string first_in_time;
+        /// <summary>
+        /// 料号: second of tagA receive
+        /// </summary>
+        public string title;
+        /// <summary>
+        /// lot: reel number. tagA receive from "True"
+        /// </summary>
+        public int index;
+        /// <summary>
+        /// light type enum size
+        /// </summary>
+        public int light_type;
+        /// <summary>
+        /// 路径如果是csv,不需要读取大图，只需要把转换后的数据返回。
+        /// </summary>
+        public string csv_path;
+        public string shm_name;
+        public UInt32 shm_length;
+        public string is_rotate;
+        public int width;
+        public int height;
+
+        public bool read_done; // 本张图片读取完成.
+
+        // TCP receive
+        public int port = 0;
+        public HImage img
+        {
+            get;
+            set;
+        }
+    public byte[] receive_data = null;
+
+        /// <summary>
+        /// 实际赋值的长度
+        /// </summary>
+        public int receive_length = 0;
+
+        public int rec_index = 0;
+
+        public NewImgItem()
+        {
+
+            first_in_time = "";
+            title = "";
+            index = 0;
+            light_type = 0; // default, use the gloabal now.
+            csv_path = "";
+            shm_name = "";
+            shm_length = 0;
+            width = 0;
+            height = 0;
+            is_rotate = "";
+            read_done = false;
+            port = 0;
+            img = null;
+            receive_data = null;
+            receive_length = 0;
+            rec_index = 0;
+        }
+
+        /// <summary>
+        /// Disposes the HImage once and clears it, so a second Dispose call does nothing; the byte
+        /// buffer is only dropped for the garbage collector.
+        /// </summary>
+        public void Dispose()
+        {
+            if (img!=null)
+            {
+                img.Dispose();
+                img = null;
+            }
+            receive_data = null;
+        }
+
+        /// <summary>
+        /// 新：下行直接读取
+        /// </summary>
+        public HImage ReadHImage()
+        {
+            HImage cur_img = null;
+
+            try
+            {
+                // Only names longer than five characters parse: the text after the fifth character
+                // must be a whole integer, else the catch logs it and null is returned.
+                int read_size = shm_name.Length; // 大图
+                string platform_str = this.shm_name.Substring(5, shm_name.Length - 5);
+                int img_index = int.Parse(platform_str);
+                // When the index is not in BaseSvr.ShareList, cur_img stays null and the caller
+                // gets null, though read_done is still set.
+                if (BaseSvr.ShareList.ContainsKey(img_index))
+                {
+                    cur_img = new HImage();
+                    string imageName = $"#|0|{title}|{index}|{shm_name}|-1000|None|0";
+                }
+
+            }
+            catch (Exception ex)
+            {
+                AppLog.Error("Read ShareMemory Error,shm_name:" + shm_name + "," + ex.ToString());
+            }
+            finally
+            {
+                // Runs on success and on failure alike, so waiters on read_done never hang on a
+                // bad name; they must check the returned image for null.
+                read_done = true; // 判断读取完成.
+            }
+
+            return cur_img;
+        }
+
+        public class SharedTool : IDisposable
+        {
+            [DllImport("advapi32.dll", SetLastError = true)]
+            private static extern bool LogonUser(
+                  string pszUsername,
+                  string pszDomain,
+                  string pszPassword,
+                  int dwLogonType,
+                  int dwLogonProvider,
+                  ref IntPtr phToken);
+
+            [DllImport("kernel32.dll", CharSet = CharSet.Auto)]
+            private static extern bool CloseHandle(IntPtr handle);
+
+            [DllImport("Advapi32.DLL")]
+            private static extern bool ImpersonateLoggedOnUser(IntPtr hToken);
+
+            [DllImport("Advapi32.DLL")]
+            private static extern bool RevertToSelf();
+
+            private const int LOGON32_PROVIDER_DEFAULT = 0;
+
+            private const int LOGON32_LOGON_NEWCREDENTIALS = 9;
+
+            private bool disposed = false;
+
+            /// <summary>
+            /// RevertToSelf runs at most once per instance, guarded by the disposed flag.
+            /// </summary>
+            protected virtual void Dispose(bool disposing)
+            {
+                if (!disposed)
+                {
+                    RevertToSelf();
+
+                    disposed = true;
+                }
+            }
+
+            public void Dispose()
+            {
+                Dispose(true);
+            }
+        }
+
+        public class PingYinHelper
+        {
+            /// <summary>
+            /// GetEncoding("GB2312") needs the code pages encoding provider registered on .NET 6,
+            /// otherwise this static initializer throws on first use of the class.
+            /// </summary>
+            private static System.Text.Encoding gb2312 = System.Text.Encoding.GetEncoding("GB2312");
+            /// <summary>
+            /// 获取汉字拼音（全拼）
+            /// </summary>
+            /// <param name="strChinese"></param>
+            /// <returns></returns>
+            public static string ConvertToAllSpell(string strChinese)
+            {
+                try
+                {
+                    // A null input throws inside the try and is caught, so null and empty input
+                    // both return an empty string.
+                    if (strChinese.Length != 0)
+                    {
+                        System.Text.StringBuilder sb = new System.Text.StringBuilder();
+                        for (int i = 0; i < strChinese.Length; i++)
+                        {
+                            var chr = strChinese[i];
+                            sb.Append(GetSpell(chr));
+                        }
+                        return sb.ToString().ToUpper();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine("全拼转化出错！" + ex.Message);
+                }
+                return string.Empty;
+            }/// <summary>
+             /// 获取汉字拼音(首字母)
+             /// </summary>
+             /// <param name="strChinese"></param>
+             /// <returns></returns>
+            public static string GetFirstSpell(string strChinese)
+            {
+                try
+                {
+                    if (strChinese.Length != 0)
+                    {
+                        System.Text.StringBuilder sb = new System.Text.StringBuilder();
+                        for (int i = 0; i < strChinese.Length; i++)
+                        {
+                            var chr = strChinese[i];
+                            // Each character adds exactly one letter, so the result has the same
+                            // length as the input.
+                            sb.Append(GetSpell(chr)[0]);
+                        }
+                        return sb.ToString().ToUpper();
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine("首字母转化出错！" + ex.Message);
+                }
+                return string.Empty;
+            }
+
+            private static string GetSpell(char chr)
+            {
+                string pinYin = NPinyin.Pinyin.GetPinyin(chr);
+                //PinyinHelper 转换多音字会有错误！
+                bool isChineseChar = Microsoft.International.Converters.PinYinConverter.ChineseChar.IsValidChar(pinYin[0]);
+                if (isChineseChar)
+                {
+                    Microsoft.International.Converters.PinYinConverter.ChineseChar cc = new Microsoft.International.Converters.PinYinConverter.ChineseChar(pinYin[0]);
+
+                    foreach (string py in cc.Pinyins)
+                    {
+                        if (!string.IsNullOrEmpty(py))
+                        {
+                            // Takes the first non-empty reading and strips its last character, the
+                            // tone digit; "ZHONG1" gives "ZHONG".
+                            return py.Remove(py.Length - 1, 1);
+                        }
+                    }
+                }
+                return pinYin;
+            }
+        }
+    }
+}
