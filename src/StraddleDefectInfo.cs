@@ -1,0 +1,70 @@
+using System.ComponentModel;
+namespace NormeDor.Chip
+{
+
+    /// <summary>
+    /// Settings of the membrane-across-groove check (隔膜跨槽): in each groove part, a blob darker or
+    /// lighter than the groove's mean by threshold, of at least area pixels, that spans at least
+    /// spanPercent of the groove width is a defect.
+    /// </summary>
+    [TypeConverter(typeof(ExpandableObjectConverter))]
+    public class StraddleDefectInfo
+    {
+        [Category("参数信息")]
+        [Description("是否启用，")]
+        [DisplayName("启用")]
+        [Browsable(true)]
+        public bool enabled { get; set; }
+        [Category("1基本信息")]
+        [Description("代表按此算法检出时的缺陷类型")]
+        [DisplayName("缺陷类型ID")]
+        [ReadOnly(false)]
+        [Browsable(true)]
+        public int defectID { get; set; }
+        /// <summary>
+        /// 1-based index of the capture: 1 is the first photo the camera takes.
+        /// </summary>
+        [Category("参数信息")]
+        [Description("检测通道1~3,指相机第n次拍到的照片")]
+        [DisplayName("检测通道")]
+        public int imgchannel { get; set; } = 1;
+        [Category("1基本信息")]
+        [Description("如果是彩色图片，则区分颜色空间")]
+        [DisplayName("图片空间")]
+        public ImageSpace imgSpace { get; set; } = ImageSpace.原始;
+        /// <summary>
+        /// Selects which channel's match places the region when the position uses one model per
+        /// channel; otherwise the first channel's match is used.
+        /// </summary>
+        [Category("参数信息")]
+        [Description("定位通道1~3,指相机第n次拍到的照片")]
+        [DisplayName("定位通道")]
+        public int modelChannel { get; set; } = 1;
+        [Category("参数信息")]
+        [Description("暗瑕疵:比参考灰度暗的部分为缺陷,亮瑕疵:比参考灰度亮的部分为缺陷")]
+        [DisplayName("缺陷对比")]
+        [Browsable(true)]
+        public DefectContrast contrast { get; set; } = DefectContrast.亮瑕疵;
+        [Category("参数信息")]
+        [Description("与槽平均灰度的差大于等于此值")]
+        [DisplayName("灰度差")]
+        [Browsable(true)]
+        public double threshold { get; set; } = 30;
+        [Category("参数信息")]
+        [Description("缺陷面积大于等于此值")]
+        [DisplayName("面积下限")]
+        [Browsable(true)]
+        public double area { get; set; } = 20;
+        [Category("参数信息")]
+        [Description("缺陷横跨槽宽的百分比大于等于此值为跨槽")]
+        [DisplayName("跨槽百分比")]
+        [Browsable(true)]
+        public double spanPercent { get; set; } = 80;
+
+        public StraddleDefectInfo()
+        {
+
+        }
+
+    }
+}
