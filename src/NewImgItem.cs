@@ -168,6 +168,18 @@ namespace NormeDor.Chip
 
             private bool disposed = false;
 
+            private IntPtr token = IntPtr.Zero;
+
+            /// <summary>
+            /// Logs on to the share at address with the account's network credentials and acts as
+            /// that user until Dispose.
+            /// </summary>
+            public SharedTool(string account, string password, string address)
+            {
+                if (LogonUser(account, address, password, LOGON32_LOGON_NEWCREDENTIALS, LOGON32_PROVIDER_DEFAULT, ref token))
+                    ImpersonateLoggedOnUser(token);
+            }
+
             /// <summary>
             /// RevertToSelf runs at most once per instance, guarded by the disposed flag.
             /// </summary>
@@ -176,6 +188,7 @@ namespace NormeDor.Chip
                 if (!disposed)
                 {
                     RevertToSelf();
+                    if (token != IntPtr.Zero) CloseHandle(token);
 
                     disposed = true;
                 }
