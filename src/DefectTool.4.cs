@@ -1,6 +1,4 @@
 using HalconDotNet;
-using Sense.Client.SDK.Apis;
-using Sense.Client.SDK.Models;
 using System;
 
 namespace NormeDor.Chip
@@ -9,7 +7,7 @@ namespace NormeDor.Chip
     /// Measurement checks on aligned inspection regions. Each result is converted from pixels to
     /// real units and compared with its tolerance band.
     /// </summary>
-    public class DefectTool
+    public partial class DefectTool
     {
 
         #region 测量缺陷
@@ -812,18 +810,18 @@ namespace NormeDor.Chip
                             xld1.GenContourPolygonXld(x, x2);
                             if (AppCfg.Cfg.showTest)
                             {
-                                HRegion region2 = new HRegion();
-                                region2.GenEmptyRegion();
-                                region2.GenRegionPolygon(x, x2);
-                                defectData.meaData.Row = region2.Row - 20;
-                                defectData.meaData.Col = region2.Column - 20;
-                                defectData.meaData.hObjects.Add((HObject)region2.Clone());
+                                HRegion region1b = new HRegion();
+                                region1b.GenEmptyRegion();
+                                region1b.GenRegionPolygon(x, x2);
+                                defectData.meaData.Row = region1b.Row - 20;
+                                defectData.meaData.Col = region1b.Column - 20;
+                                defectData.meaData.hObjects.Add((HObject)region1b.Clone());
                                 PreFlawInfo flaw = new PreFlawInfo();
                                 flaw.desc = "静态";
-                                flaw.CalFeatures(region2);
+                                flaw.CalFeatures(region1b);
                                 flaw.imgChannel = defect.imgchannel;
                                 defectData.preFlawInfos.Add(flaw);
-                                region2.Dispose();
+                                region1b.Dispose();
                             }
                         }
                         else

@@ -23,7 +23,7 @@ namespace NormeDor.Chip
             {
                 #region 获取边缘工艺字符串
                 string delpolarity = defect.edgePolarity == EdgePolarity.黑到白 ? "positive" : "negative";
-                string selectType = defect.selectType == EdgeSelectType.第一个 ? "first" : "last";
+                string selectType = defect.selectType == SelectType.第一个 ? "first" : "last";
                 #endregion
 
                 regionTrans.SmallestRectangle1(out int regRow1, out int regCol1, out int regRow2, out int regCol2);

@@ -1,8 +1,5 @@
 using System.Collections.Concurrent;
-using System.Text.Json.Nodes;
-using GeneralAlgorithmLib.DataStruct;
 using HalconDotNet;
-using Sense.TypeConverters;
 
 namespace NormeDor.Chip;
 

@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using ImageSpace = NormeDor.Chip.Common.ImageSpace;
 
 namespace NormeDor.Chip;
 

@@ -83,10 +83,10 @@ public enum InspectType {
 }
 
 /// <summary>
-/// 不启用 is first, so a default value leaves the logic check disabled.
+/// 无条件 is first, so a default value leaves the logic check disabled.
 /// </summary>
 public enum LogicType {
-    不启用,
+    无条件,
     暗,
     亮,
     相等

@@ -20,12 +20,12 @@ namespace NormeDor.Chip
         static void CopyDirectory(DirectoryInfo OldDirectory, DirectoryInfo NewDirectory)
         {
             //在目标目录下创建和源目录相同的文件夹
-            string PathOfNewDirectory = NewDirectory.FullName + @"\" + OldDirectory.Name;
+            string PathOfNewDirectory = Path.Combine(NewDirectory.FullName, OldDirectory.Name);
             if (!Directory.Exists(PathOfNewDirectory)) Directory.CreateDirectory(PathOfNewDirectory);
             //拷贝文件
             FileInfo[] files = OldDirectory.GetFiles();
             // Existing files at the target are overwritten.
-            foreach (FileInfo file in files) File.Copy(file.FullName, PathOfNewDirectory + @"\" + file.Name, true);
+            foreach (FileInfo file in files) File.Copy(file.FullName, Path.Combine(PathOfNewDirectory, file.Name), true);
             //拷贝子目录
             DirectoryInfo[] directorys = OldDirectory.GetDirectories();
             foreach (DirectoryInfo directoryInfo in directorys)
@@ -76,16 +76,10 @@ namespace NormeDor.Chip
         {
             try
             {
-                //判断文件+文件夹是否为0，为0则直接删除，为1则递归删除
+                //先删除文件，再递归删除子文件夹，最后删除本文件夹
                 DirectoryInfo _path = new DirectoryInfo(path);
                 DirectoryInfo[] _childdir = _path.GetDirectories();
                 FileInfo[] _childfile = _path.GetFiles();
-                // Only an empty folder is removed itself; a folder that had content is emptied but
-                // left in place.
-                if (((_childdir.Length) + (_childfile.Length)) == 0)
-                {
-                    Directory.Delete(path, true);
-                }
                 if (_childfile.Length != 0)
                 {
                     for (int i = 0; i < _childfile.Length; i++)
@@ -104,6 +98,7 @@ namespace NormeDor.Chip
                         DeleteDirRecu(_filePath);
                     }
                 }
+                Directory.Delete(path, true);
             }
             catch (Exception ex)
             {

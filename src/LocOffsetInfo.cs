@@ -1,4 +1,3 @@
-using Sense.Basic;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

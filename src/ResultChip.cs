@@ -1,6 +1,5 @@
 using HalconDotNet;
 using NormeDor;
-using Sense.Socket.AOIClient;
 using System.Collections.Generic;
 
 namespace NormeDor.Chip
@@ -16,7 +15,7 @@ namespace NormeDor.Chip
         /// </summary>
         public List<SmallResult> SmallLst { get; set; } = new List<SmallResult>();
         public List<SmallResult> MarkLst { get; set; } = new List<SmallResult>();
-        public List<AIDetectInfo> AIDetectInfos { get; set; } = new List<AIDetectInfo>();
+        public List<AiDetectInfo> AIDetectInfos { get; set; } = new List<AiDetectInfo>();
     }
 
     /// <summary>

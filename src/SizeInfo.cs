@@ -1,4 +1,3 @@
-using Sense.Basic;
 using System.ComponentModel;
 namespace NormeDor.Chip
 {

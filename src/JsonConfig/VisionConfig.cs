@@ -119,11 +119,7 @@ namespace NormeDor.Chip.JsonConfig
     /// </summary>
     public class VisionConfig
     {
-        /// <summary>
-        /// This is the System.Text.Json attribute while the values are Newtonsoft JTokens, so it
-        /// only captures the types when the matching serializer is used.
-        /// </summary>
-        [System.Text.Json.Serialization.JsonExtensionData]
+        [Newtonsoft.Json.JsonExtensionData]
         public Dictionary<string, JToken> TypeConfigs { get; set; }
 
         /// <summary>

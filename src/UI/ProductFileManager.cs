@@ -1,12 +1,9 @@
 using HalconDotNet;
-using OGLib.Model;
-using NormeDor.Chip.PanelUI;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using static NormeDor.Chip.UI.PanelModelSetDisplay;
 
 namespace NormeDor.Chip.UI
 {

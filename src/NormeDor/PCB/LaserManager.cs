@@ -1,7 +1,6 @@
 using HalconDotNet;
 using Newtonsoft.Json;
 using NormeDor.Chip;
-using Sense.Client.SDK;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,0 +1,68 @@
+using System;
+using System.IO;
+using HalconDotNet;
+using NormeDor.Chip;
+using SixLabors.ImageSharp;
+using SixLabors.ImageSharp.PixelFormats;
+using Xunit;
+
+namespace NormeDor.Chip.Tests
+{
+    public class HalconImageLoaderTests : IDisposable
+    {
+        private readonly string dir = Directory.CreateTempSubdirectory("loader").FullName;
+
+        public void Dispose()
+        {
+            Directory.Delete(dir, true);
+        }
+
+        [Theory]
+        [InlineData("a.bmp")]
+        [InlineData("a.png")]
+        [InlineData("a.tif")]
+        public void ReadsARealImageFile(string name)
+        {
+            string path = Path.Combine(dir, name);
+            using (var img = new Image<Rgb24>(5, 4))
+            {
+                img[2, 1] = new Rgb24(200, 10, 30);
+                img.Save(path);
+            }
+
+            HImage h = HalconImageLoader.LoadFromFile(path, 0, 0, 1);
+
+            h.GetImageSize(out int w, out int hgt);
+            Assert.Equal((5, 4), (w, hgt));
+            Assert.Equal(3, h.Planes.Length);
+            Assert.Equal(200, h.Planes[0][1 * 5 + 2]);
+            Assert.Equal(30, h.Planes[2][1 * 5 + 2]);
+        }
+
+        [Fact]
+        public void RawBytesUnderAMismatchedExtensionAreReadAsPixels()
+        {
+            string grey = Path.Combine(dir, "raw.bmp");
+            File.WriteAllBytes(grey, new byte[] { 1, 2, 3, 4, 5, 6 });
+            HImage g = HalconImageLoader.LoadFromFile(grey, 3, 2, 1);
+            Assert.Single(g.Planes);
+            Assert.Equal(6, g.Planes[0][5]);
+
+            string color = Path.Combine(dir, "raw.tif");
+            File.WriteAllBytes(color, new byte[] { 10, 20, 30, 11, 21, 31 });
+            HImage c = HalconImageLoader.LoadFromFile(color, 2, 1, 3);
+            Assert.Equal(new byte[] { 30, 31 }, c.Planes[0]);
+            Assert.Equal(new byte[] { 20, 21 }, c.Planes[1]);
+            Assert.Equal(new byte[] { 10, 11 }, c.Planes[2]);
+        }
+
+        [Fact]
+        public void RejectsAWrongByteCountAndAnEmptyPath()
+        {
+            string path = Path.Combine(dir, "raw.jpg");
+            File.WriteAllBytes(path, new byte[] { 1, 2, 3, 4, 5 });
+            Assert.Throws<InvalidOperationException>(() => HalconImageLoader.LoadFromFile(path, 3, 2, 1));
+            Assert.Throws<ArgumentException>(() => HalconImageLoader.LoadFromFile("", 3, 2, 1));
+        }
+    }
+}
