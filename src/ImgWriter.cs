@@ -30,13 +30,13 @@ namespace NormeDor.Chip
         }
 
         /// <summary>
-        /// Queues a copy of image to be written as dir + fileName in format ("jpg", "bmp", …);
-        /// the caller keeps its image. Ignored when the writer is not running.
+        /// Queues a copy of image (its domain, cropped) to be written as dir + fileName in format
+        /// ("jpg", "bmp", …); the caller keeps its image. Ignored when the writer is not running.
         /// </summary>
         public void AddFile(string dir, string fileName, HImage image, string format)
         {
             if (!IsRunning) return;
-            queue.Add(Tuple.Create(Path.Combine(dir, fileName), image.CopyImage(), format));
+            queue.Add(Tuple.Create(Path.Combine(dir, fileName), image.CropDomain(), format));
         }
 
         /// <summary>
