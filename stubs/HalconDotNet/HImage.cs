@@ -1,6 +1,8 @@
 // Stand-in for HALCON's HImage (HALCON can't be had here): an image is its byte pixel planes (1 or 3),
 // decoded and encoded through SixLabors.ImageSharp.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.PixelFormats;
@@ -11,6 +13,9 @@ namespace HalconDotNet
     {
         internal int Width, Height;
         internal byte[][] Planes = new byte[0][];
+        /// <summary>The domain as run triples (row, colBegin, colEnd), colEnd inclusive, normalized as in
+        /// HRegion.Objs and inside the image rectangle; null means the full image.</summary>
+        internal int[] Domain;
 
         public HImage()
         {
@@ -82,11 +87,68 @@ namespace HalconDotNet
             Width = width;
             Height = height;
             Planes = planes;
+            Domain = null;
+        }
+
+        /// <summary>The full image rectangle as normalized runs.</summary>
+        internal int[] FullDomain()
+        {
+            var d = new int[Width > 0 ? Height * 3 : 0];
+            for (int y = 0; Width > 0 && y < Height; y++) { d[3 * y] = y; d[3 * y + 1] = 0; d[3 * y + 2] = Width - 1; }
+            return d;
+        }
+
+        /// <summary>The domain as a region with one object.</summary>
+        public HRegion GetDomain() => HRegion.FromObjs(new[] { Domain ?? FullDomain() });
+
+        /// <summary>
+        /// A new HImage sharing this image's Planes arrays (SetGrayval on it writes through to this image) whose
+        /// Domain is the union of the region's objects clipped to the image rectangle (the old domain is replaced).
+        /// </summary>
+        public HImage ReduceDomain(HRegion region)
+        {
+            var runs = new List<(int r, int c1, int c2)>();
+            foreach (var o in region.Objs)
+                foreach (var (r, c1, c2) in HRegion.Runs(o))
+                    if (r >= 0 && r < Height && c2 >= 0 && c1 < Width)
+                        runs.Add((r, Math.Max(c1, 0), Math.Min(c2, Width - 1)));
+            var img = new HImage();
+            img.Set(Width, Height, Planes);
+            img.Domain = HRegion.Normalize(runs);
+            return img;
         }
 
         public override void Dispose()
         {
             Set(0, 0, new byte[0][]);
         }
+
+        // ---- to be filled ----
+
+        /// <summary>("jpg", 0, path): fill is the gray value outside the domain.</summary>
+        public void WriteImage(string format, int fillColor, string fileName) => throw new NotImplementedException();
+        public HImage CropDomain() => throw new NotImplementedException();
+        public HImage CropRectangle1(int row1, int column1, int row2, int column2) => throw new NotImplementedException();
+        /// <summary>Pixels of the domain with min &lt;= gray &lt;= max (first plane).</summary>
+        public HRegion Threshold(HTuple minGray, HTuple maxGray) => throw new NotImplementedException();
+        public HRegion BinaryThreshold(string method, string lightDark, out HTuple usedThreshold) => throw new NotImplementedException();
+        /// <summary>The receiver is the smoothed reference; keeps pixels of image darker ("dark") or lighter ("light") than it by offset.</summary>
+        public HRegion DynThreshold(HImage image, double offset, string lightDark) => throw new NotImplementedException();
+        public HRegion VarThreshold(int maskWidth, int maskHeight, double stdDevScale, double absThreshold, string lightDark) => throw new NotImplementedException();
+        public HImage MeanImage(int maskWidth, int maskHeight) => throw new NotImplementedException();
+        public HImage MedianRect(int maskWidth, int maskHeight) => throw new NotImplementedException();
+        public HImage GrayDilationRect(int maskWidth, int maskHeight) => throw new NotImplementedException();
+        public HImage GrayErosionRect(int maskWidth, int maskHeight) => throw new NotImplementedException();
+        public HImage PaintRegion(HRegion region, double grayval, string type) => throw new NotImplementedException();
+        public HTuple GetGrayval(HTuple rows, HTuple columns) => throw new NotImplementedException();
+        public void SetGrayval(HTuple rows, HTuple columns, HTuple grayval) => throw new NotImplementedException();
+        public double Intensity(HRegion regions, out double deviation) => throw new NotImplementedException();
+        public HImage AffineTransImage(HHomMat2D homMat2D, string interpolation, string adaptImageSize) => throw new NotImplementedException();
+        /// <summary>Angles in radians; angleExtent is an extent; minScore 0..1.</summary>
+        public void FindShapeModel(HShapeModel modelID, HTuple angleStart, HTuple angleExtent, double minScore, int numMatches,
+            double maxOverlap, string subPixel, int numLevels, double greediness,
+            out HTuple row, out HTuple column, out HTuple angle, out HTuple score) => throw new NotImplementedException();
+        /// <summary>One region per class of the classifier; rejectionThreshold 0..1.</summary>
+        public HRegion ClassifyImageClassMlp(HClassMlp MLPHandle, double rejectionThreshold) => throw new NotImplementedException();
     }
 }

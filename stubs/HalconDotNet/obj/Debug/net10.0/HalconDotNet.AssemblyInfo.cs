@@ -13,7 +13,7 @@ using System.Reflection;
 [assembly: System.Reflection.AssemblyCompanyAttribute("HalconDotNet")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("1.0.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+fcaa901c2e2c8195e3f965437b12ae04170aa52f")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+20356357ef6a2f580c516937790681d8a312fc10")]
 [assembly: System.Reflection.AssemblyProductAttribute("HalconDotNet")]
 [assembly: System.Reflection.AssemblyTitleAttribute("HalconDotNet")]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]
