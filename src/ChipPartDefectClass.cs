@@ -42,52 +42,52 @@ namespace NormeDor.Chip
         //仅当显示平均灰度时才显示的属性
         public void SetAvgShow(bool bShow)
         {
-            // Changing the private "browsable" field of the attribute instance alters what the
+            // Changing the attribute's private field (<Browsable>k__BackingField) alters what the
             // grid shows, so the grid has to refresh its properties before the change becomes
             // visible.
             PropertyDescriptorCollection attributes = TypeDescriptor.GetProperties(this);
             // The string must match a property name exactly; an unknown name makes the indexer
             // return null and the next lines throw.
             Attribute attr = attributes["ThreDown"].Attributes[typeof(BrowsableAttribute)];
-            FieldInfo img = typeof(BrowsableAttribute).GetField("browsable", BindingFlags.NonPublic | BindingFlags.Instance);
+            FieldInfo img = typeof(BrowsableAttribute).GetField("<Browsable>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
             // The gray-limit rows follow bShow, while the parallel-edge rows set below take the
             // opposite value, so only one group is shown at a time.
             img.SetValue(attr, bShow);
 
             attributes = TypeDescriptor.GetProperties(this);
             attr = attributes["ThreUp"].Attributes[typeof(BrowsableAttribute)];
-            img = typeof(BrowsableAttribute).GetField("browsable", BindingFlags.NonPublic | BindingFlags.Instance);
+            img = typeof(BrowsableAttribute).GetField("<Browsable>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
             img.SetValue(attr, bShow);
 
             //取反
             attributes = TypeDescriptor.GetProperties(this);
             attr = attributes["EdgeDir"].Attributes[typeof(BrowsableAttribute)];
-            img = typeof(BrowsableAttribute).GetField("browsable", BindingFlags.NonPublic | BindingFlags.Instance);
+            img = typeof(BrowsableAttribute).GetField("<Browsable>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
             img.SetValue(attr, !bShow);
 
             attributes = TypeDescriptor.GetProperties(this);
             attr = attributes["EdgePola1"].Attributes[typeof(BrowsableAttribute)];
-            img = typeof(BrowsableAttribute).GetField("browsable", BindingFlags.NonPublic | BindingFlags.Instance);
+            img = typeof(BrowsableAttribute).GetField("<Browsable>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
             img.SetValue(attr, !bShow);
 
             attributes = TypeDescriptor.GetProperties(this);
             attr = attributes["SeleType1"].Attributes[typeof(BrowsableAttribute)];
-            img = typeof(BrowsableAttribute).GetField("browsable", BindingFlags.NonPublic | BindingFlags.Instance);
+            img = typeof(BrowsableAttribute).GetField("<Browsable>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
             img.SetValue(attr, !bShow);
 
             attributes = TypeDescriptor.GetProperties(this);
             attr = attributes["EdgePola2"].Attributes[typeof(BrowsableAttribute)];
-            img = typeof(BrowsableAttribute).GetField("browsable", BindingFlags.NonPublic | BindingFlags.Instance);
+            img = typeof(BrowsableAttribute).GetField("<Browsable>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
             img.SetValue(attr, !bShow);
 
             attributes = TypeDescriptor.GetProperties(this);
             attr = attributes["SeleType2"].Attributes[typeof(BrowsableAttribute)];
-            img = typeof(BrowsableAttribute).GetField("browsable", BindingFlags.NonPublic | BindingFlags.Instance);
+            img = typeof(BrowsableAttribute).GetField("<Browsable>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
             img.SetValue(attr, !bShow);
 
             attributes = TypeDescriptor.GetProperties(this);
             attr = attributes["EdgeThre"].Attributes[typeof(BrowsableAttribute)];
-            img = typeof(BrowsableAttribute).GetField("browsable", BindingFlags.NonPublic | BindingFlags.Instance);
+            img = typeof(BrowsableAttribute).GetField("<Browsable>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
             img.SetValue(attr, !bShow);
         }
 
@@ -264,7 +264,7 @@ namespace NormeDor.Chip
         public ImageSpace ImageSpace1 { get; set; } = ImageSpace.原始;
 
         [Category("3平行边")]
-        [Description("3平行边:要查找的边界方向"),
+        [Description("3平行边:要查找的边界图片空间"),
         DisplayName("平行边空间2")]
         [Browsable(true)]
         public ImageSpace ImageSpace2 { get; set; } = ImageSpace.原始;
@@ -321,7 +321,7 @@ namespace NormeDor.Chip
         public double EdgeThre { get; set; } = 30;
 
         [Category("3平行边")]
-        [Description("3平行边:查找边界最小边缘幅度"),
+        [Description("3平行边:查找边界的测量框半宽"),
         DisplayName("ROI宽度")]
         [Browsable(true)]
         public double RoiWidth { get; set; } = 10;
@@ -447,16 +447,12 @@ namespace NormeDor.Chip
                     poss = str.IndexOf(',', poss + 1);
                     string SizeBValue= str.Substring(pos + 1, poss - pos - 1);
                     pos = str.IndexOf(':', poss + 1);
-                    // The last field has no trailing comma, so for a summary made by ConvertTo,
-                    // poss here becomes -1 and the Substring length below goes negative and
-                    // throws.
-                    poss = str.IndexOf(',', poss + 1);
-                    string RealSizeDown= str.Substring(pos + 1, poss - pos - 1);
+                    // The last field has no trailing comma: it runs to the end of the text.
+                    string RealSizeDown= str.Substring(pos + 1);
 
 
-                    // The parsed strings are never assigned, so a new object with default values
-                    // is returned.
-                    MeasureInfo infoObj = new MeasureInfo();
+                    MeasureInfo infoObj = new MeasureInfo { MeaPosition = MeaPosition, Enabled = bool.Parse(Enabled), MeaType = (MeaShapeType)Enum.Parse(typeof(MeaShapeType), MeaType),
+                        SizeKValue = double.Parse(SizeKValue), SizeBValue = double.Parse(SizeBValue), RealSizeDown = double.Parse(RealSizeDown) };
                     return infoObj;
 
                 }

@@ -37,12 +37,12 @@ namespace NormeDor.Chip
         public double min_width { get; set; } = 10.0;
 
         [Category("1基本信息")]
-        [Description("AI筛选最小宽度"),
+        [Description("AI筛选最小高度"),
         DisplayName("最小高度"), Browsable(true)]
         public double min_height { get; set; } = 20.0;
 
         [Category("1基本信息")]
-        [Description("AI筛选最小宽度"),
+        [Description("AI筛选最小面积"),
         DisplayName("最小面积"), Browsable(true)]
         public double min_area { get; set; } = 300.0;
 

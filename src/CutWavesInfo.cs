@@ -94,7 +94,7 @@ namespace NormeDor.Chip
         /// 5 that is nine levels: 10, 15, up to 50.
         /// </summary>
         [Category("基本信息")]
-        [Description("迭代查找边界时灰度最小值"),
+        [Description("迭代查找边界时灰度最大值"),
          DisplayName("边缘幅度最大值")]
         [Browsable(true)]
         public double edgeThreUp { get; set; } = 50;

@@ -1078,7 +1078,7 @@ namespace NormeDor.Chip
 
                                         // The shifted regions that pass are collected so they can
                                         // be shown instead of the blobs when ShowNeiber is on.
-                                        var alltemp = allll.ConcatObj(rNeiber);
+                                        var alltemp = rrc1.TupleLength() == 1 ? rNeiber.Clone() : allll.ConcatObj(rNeiber);
                                         allll.Dispose();
                                         allll = alltemp;
                                     }
@@ -1086,6 +1086,9 @@ namespace NormeDor.Chip
                                     rone2.Dispose();
                                 }
                                 regionNum = rrc1.TupleLength();
+                                var rtemp2 = rfResult.SelectObj(rrc1);
+                                rfResult.Dispose();
+                                rfResult = rtemp2;
                             }
                         }
 
@@ -2011,6 +2014,7 @@ namespace NormeDor.Chip
 
                             rione.Dispose();
                             rione = null;
+                            defectData.ProcTime = tc1.GetTime();
                             defectData.Found = true;
                             defectData.funtype = "动态个数";
                             image_reduce.Dispose();
@@ -2254,6 +2258,7 @@ namespace NormeDor.Chip
                                 }
 
                                 defectData.DefectCount = num;
+                                defectData.ProcTime = tc1.GetTime();
                                 defectData.Found = true;
                                 defectData.funtype = "动态面积";
                                 image_reduce.Dispose();
@@ -2320,6 +2325,7 @@ namespace NormeDor.Chip
 
 
                             defectData.DefectCount = num;
+                            defectData.ProcTime = tc1.GetTime();
                             defectData.Found = true;
                             defectData.funtype = "动态面积比例";
                             image_reduce.Dispose();
@@ -2386,6 +2392,7 @@ namespace NormeDor.Chip
 
 
                             defectData.DefectCount = num;
+                            defectData.ProcTime = tc1.GetTime();
                             defectData.Found = true;
                             defectData.funtype = "动态面积累加";
                             image_reduce.Dispose();
@@ -2423,7 +2430,7 @@ namespace NormeDor.Chip
                 }
 
                 // ProcTime is set here only for calls that found nothing. Detection exits set it
-                // earlier, or not at all in some dynamic exits.
+                // earlier.
                 defectData.ProcTime = tc1.GetTime();
             }
             catch (Exception ex)

@@ -366,7 +366,7 @@ namespace NormeDor.Chip
                                     HRegion hRegion001 = hRegion01.Union2(hRegion02);
 
                                     FlawInfo flawInfo = new FlawInfo();
-                                    flawInfo.desc = $"平行边距离,R:{defectData.RealValue}";
+                                    flawInfo.desc = $"平行边距离,R:{Math.Round(Math.Round((PixMin + PixMax) / 2, 2) * defect.SizeKValue + defect.SizeBValue, 2)}";
                                     flawInfo.CalFeatures(hRegion001);
                                     flawInfo.imgChannel = defect.imgchannel;
                                     defectData.flawInfos.Add(flawInfo);
@@ -386,11 +386,11 @@ namespace NormeDor.Chip
                             defectData.RealValue = Math.Round(defectData.PixelValue * defect.SizeKValue + defect.SizeBValue, 2);
                             defectData.MaxRealValue = Math.Round(PixMax * defect.SizeKValue + defect.SizeBValue, 2);
                             defectData.MinRealValue = Math.Round(PixMin * defect.SizeKValue + defect.SizeBValue, 2);
-                            // Three bands must all hold: the mean, the maximum and the minimum
-                            // distance. A value equal to a limit passes.
+                            // The mean band must hold, and the maximum and minimum bands too when
+                            // enabled. A value equal to a limit passes.
                             if (defectData.RealValue < defect.RealSizeDown || defectData.RealValue > defect.RealSizeUp
-                                || defectData.MaxRealValue < defect.RealSizeDownMax || defectData.MaxRealValue > defect.RealSizeUpMax
-                                || defectData.MinRealValue < defect.RealSizeDownMin || defectData.MinRealValue > defect.RealSizeUpMin)
+                                || (defect.EnableMaxCheck && (defectData.MaxRealValue < defect.RealSizeDownMax || defectData.MaxRealValue > defect.RealSizeUpMax))
+                                || (defect.EnableMinCheck && (defectData.MinRealValue < defect.RealSizeDownMin || defectData.MinRealValue > defect.RealSizeUpMin)))
                             {
                                 defectData.Found = true;
                             }
@@ -601,8 +601,8 @@ namespace NormeDor.Chip
                             defectData.MaxRealValue = Math.Round(PixMax * defect.SizeKValue + defect.SizeBValue, 2);
                             defectData.MinRealValue = Math.Round(PixMin * defect.SizeKValue + defect.SizeBValue, 2);
                             if (defectData.RealValue < defect.RealSizeDown || defectData.RealValue > defect.RealSizeUp
-                                || defectData.MaxRealValue < defect.RealSizeDownMax || defectData.MaxRealValue > defect.RealSizeUpMax
-                                || defectData.MinRealValue < defect.RealSizeDownMin || defectData.MinRealValue > defect.RealSizeUpMin)
+                                || (defect.EnableMaxCheck && (defectData.MaxRealValue < defect.RealSizeDownMax || defectData.MaxRealValue > defect.RealSizeUpMax))
+                                || (defect.EnableMinCheck && (defectData.MinRealValue < defect.RealSizeDownMin || defectData.MinRealValue > defect.RealSizeUpMin)))
                             {
                                 defectData.Found = true;
                             }
@@ -848,11 +848,11 @@ namespace NormeDor.Chip
                         region2.GetRegionPoints(out HTuple points3, out HTuple points4);
 
                         double angle2 = 0;
-                        if (defect.EdgeDir1 == EdgeDir.水平)
+                        if (defect.EdgeDir2 == EdgeDir.水平)
                         {
                             angle2 = phi2 - Math.PI / 2;
                         }
-                        else if (defect.EdgeDir1 == EdgeDir.垂直)
+                        else if (defect.EdgeDir2 == EdgeDir.垂直)
                         {
                             if (phi2 > 0)
                             {
@@ -988,7 +988,7 @@ namespace NormeDor.Chip
             {
                 // Any HALCON or runtime error ends up here. result stays false, and Found keeps
                 // whatever value it had.
-                AppLog.Error("FindGrayDefect Error:" + ex.ToString());
+                AppLog.Error("FindMeasureDefect Error:" + ex.ToString());
             }
             // Processing time is stored on every path that reaches the end, including after an
             // exception.

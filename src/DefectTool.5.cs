@@ -224,7 +224,7 @@ namespace NormeDor.Chip
             }
             catch (Exception ex)
             {
-                AppLog.Error("FindGrayDefect Error:" + ex.ToString());
+                AppLog.Error("FindCutWavesDefect Error:" + ex.ToString());
             }
 
             defectData.ProcTime = timeCount.GetTime();
@@ -342,7 +342,7 @@ namespace NormeDor.Chip
             }
             catch (Exception ex)
             {
-                AppLog.Error("FindGrayDefect Error:" + ex.ToString());
+                AppLog.Error("FindFFTDefect Error:" + ex.ToString());
             }
 
             defectData.ProcTime = timeCount.GetTime();
@@ -632,8 +632,8 @@ namespace NormeDor.Chip
                     var colOffReal = Math.Round(colOff * defect.keyValue + defect.bValue, 2);
                     defectData.locationResult.RowOffReal = rowOffReal;
                     defectData.locationResult.ColumnOffReal = colOffReal;
-                    defectData.locationResult.LengthReal = Math.Round((length1 * defect.keyValue + defect.bValue) * 2, 2);
-                    defectData.locationResult.WidthReal = Math.Round((length2 * defect.keyValue + defect.bValue) * 2, 2);
+                    defectData.locationResult.LengthReal = Math.Round(2 * length1 * defect.keyValue + defect.bValue, 2);
+                    defectData.locationResult.WidthReal = Math.Round(2 * length2 * defect.keyValue + defect.bValue, 2);
                     // Any one axis beyond its limit flags the chip. The angle limit is in degrees.
                     if (rowOffReal > defect.rowOffset || colOffReal > defect.colOffset || diffAngleNew > defect.angleOffset)
                     {
@@ -697,7 +697,7 @@ namespace NormeDor.Chip
             }
             catch (Exception ex)
             {
-                AppLog.Error("FindGrayDefect Error:" + ex.ToString());
+                AppLog.Error("FindExtractDefect Error:" + ex.ToString());
             }
 
             defectData.ProcTime = timeCount.GetTime();

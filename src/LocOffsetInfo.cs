@@ -225,9 +225,9 @@ namespace NormeDor.Chip
 
                 string data = ((string)value);
                 #region 字符解析
-                // Each value is read as the text between a colon and the next comma, searching
-                // forward from the previous comma. Input with no colon or no comma skips parsing
-                // and goes to the base converter.
+                // Each value is read as the text between a colon and the next comma (the last one
+                // to the end), searching forward from the previous comma. Input with no colon or
+                // no comma skips parsing and goes to the base converter.
                 int indexmaohao = data.IndexOf(':');
                 int indexdouhao = data.IndexOf(",");
                 if (indexmaohao != -1 && indexdouhao != -1)
@@ -247,14 +247,13 @@ namespace NormeDor.Chip
                     string itnum4 = data.Substring(indexmaohao + 1, indexdouhao - indexmaohao - 1);
 
                     indexmaohao = data.IndexOf(':', indexdouhao + 1);
-                    indexdouhao = data.IndexOf(',', indexdouhao + 1);
-                    string itnum5 = data.Substring(indexmaohao + 1, indexdouhao - indexmaohao - 1);
-                    SizeInfo sizeInfo = new SizeInfo();
+                    string itnum5 = data.Substring(indexmaohao + 1);
+                    LocOffsetInfo sizeInfo = new LocOffsetInfo();
                     sizeInfo.enabled = bool.Parse(itnum1);
                     sizeInfo.imgchannel = int.Parse(itnum2);
-                    sizeInfo.sizeMin = double.Parse(itnum3);
-                    sizeInfo.sizeMax = double.Parse(itnum4);
-                    sizeInfo.sizeDiff = double.Parse(itnum5);
+                    sizeInfo.rowOffMin = double.Parse(itnum3);
+                    sizeInfo.colOffMin = double.Parse(itnum4);
+                    sizeInfo.angleOffMin = double.Parse(itnum5);
                     return sizeInfo;
                 }
                 #endregion

@@ -1729,7 +1729,7 @@ namespace NormeDor.Chip
                                         }
                                         if (flawInfos.Found)
                                         {
-                                            flawInfos.defectID = 7;
+                                            flawInfos.defectID = 8;
                                             flawInfos.regionID = regionIndex + 1;
                                             flawInfos.imgchannel = defectInfo6.imgchannel;
                                             smallInfo.defectID = defectInfo6.defectID;
@@ -2464,7 +2464,6 @@ namespace NormeDor.Chip
                                     {
                                         if (AppCfg.Cfg.showTest)
                                         {
-                                            hPreFlawInfos.AddRange(flawInfos.preFlawInfos);
                                             smallInfo.RegionResult[channelID][regionIndex].Add(true);
                                         }
                                     }
@@ -2516,7 +2515,7 @@ namespace NormeDor.Chip
                                         {
                                             flawInfos.defectID = 16;
                                             flawInfos.regionID = regionIndex + 1;
-                                            flawInfos.imgchannel = defectInfo14.imgchannel - 1;
+                                            flawInfos.imgchannel = defectInfo14.imgchannel;
                                             smallInfo.defectID = defectInfo14.defectID;
                                             smallInfo.defectData = flawInfos;
                                             smallInfo.ProcTime = tcOne.GetTime();
@@ -2550,6 +2549,7 @@ namespace NormeDor.Chip
                                                         {
                                                             one.regionID = regionIndex + 1;
                                                             one.defectID = defectInfo14.defectID;
+                                                            one.imgChannel = channelID + 1;
                                                             one.defectIndex = flawInfos.defectID;
                                                         }
                                                     }
@@ -2585,16 +2585,16 @@ namespace NormeDor.Chip
                                         HRegion hR = hRegionCurT[pm];
 
                                         #region 原图/空间转换过的图
-                                        if (Imgs[defectInfo4.imgchannel - 1] != null)
+                                        if (Imgs[defectInfo15.imgchannel - 1] != null)
                                         {
                                             HImage curImg = null;
-                                            if (defectInfo14.imgSpace == ImageSpace.原始)
+                                            if (defectInfo15.imgSpace == ImageSpace.原始)
                                             {
-                                                curImg = Imgs[defectInfo14.imgchannel - 1];
+                                                curImg = Imgs[defectInfo15.imgchannel - 1];
                                             }
                                             else
                                             {
-                                                curImg = SpaceImgs[defectInfo14.imgchannel - 1][(int)defectInfo14.imgSpace - 1];
+                                                curImg = SpaceImgs[defectInfo15.imgchannel - 1][(int)defectInfo15.imgSpace - 1];
                                             }
                                             // This check only records the region's gray value on
                                             // the die. It never marks a defect or changes
@@ -3041,7 +3041,7 @@ namespace NormeDor.Chip
                                         }
                                         if (flawInfos.Found)
                                         {
-                                            flawInfos.defectID = 20;
+                                            flawInfos.defectID = 22;
                                             flawInfos.regionID = regionIndex + 1;
                                             flawInfos.imgchannel = defectInfo19.imgchannel;
                                             smallInfo.defectID = defectInfo19.defectID;
@@ -3101,7 +3101,7 @@ namespace NormeDor.Chip
                                         int pm = 0;
                                         if (CurrProduct.GetPos((int)Pos).mul_model_channel)
                                         {
-                                            pm = defectInfo13.modelChannel - 1;
+                                            pm = defectInfo20.modelChannel - 1;
                                         }
 
                                         HRegion hR = hRegionCurT[pm];
