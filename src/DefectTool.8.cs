@@ -346,7 +346,7 @@ namespace NormeDor.Chip
                         for (int i = 1; i <= charsSorted.CountObj(); i++)
                         {
                             HRegion ch = charsSorted.SelectObj(i);
-                            string c = ocrMlp.DoOcrMultiClassMlp(ch, imageUp, out double confidence);
+                            string c = ocrMlp.DoOcrMultiClassMlp(ch, imageUp, out HTuple confidence).S;
                             text.Append(c);
                             ch.Dispose();
                         }
