@@ -507,6 +507,7 @@ namespace HalconDotNet
                 if (l2 > l1) { (l1, l2) = (l2, l1); dirR = vr; dirC = vc; }
                 double phi = NormPhi(Math.Atan2(-dirR, dirC));
                 if (Math.Abs(phi - Math.PI / 2) < 1e-12) phi = Math.PI / 2;
+                if (Math.Abs(phi) < 1e-12) phi = 0;
                 bool better = area < bestA - 1e-9 * Math.Max(1, bestA) || (area <= bestA + 1e-9 * Math.Max(1, bestA) && Math.Abs(phi) < Math.Abs(bestPhi) - 1e-12);
                 if (better)
                 {
@@ -517,10 +518,17 @@ namespace HalconDotNet
             return best;
         }
 
-        /// <summary>Run endpoints (pixel centres) of a region: enough for hulls and extreme distances.</summary>
+        /// <summary>The leftmost and rightmost pixel centre of each row: enough for hulls and extreme distances.</summary>
         private static IEnumerable<(double r, double c)> EndPoints(int[] o)
         {
-            for (int i = 0; i < o.Length; i += 3) { yield return (o[i], o[i + 1]); if (o[i + 2] != o[i + 1]) yield return (o[i], o[i + 2]); }
+            for (int i = 0; i < o.Length;)
+            {
+                int r = o[i], c1 = o[i + 1], j = i;
+                while (j + 3 < o.Length && o[j + 3] == r) j += 3;
+                yield return (r, c1);
+                if (o[j + 2] != c1) yield return (r, o[j + 2]);
+                i = j + 3;
+            }
         }
 
         /// <summary>Pixels of a convex polygon, boundary included.</summary>
@@ -1055,7 +1063,7 @@ namespace HalconDotNet
             var inList = new bool[B.Length];
             var cand = new List<int>();
             for (int i = 0; i < B.Length; i++)
-                if (B[i] != 0 && nb.Any(d => B[i + d] == 0)) { cand.Add(i); inList[i] = true; }
+                if (B[i] != 0 && (B[i - W] == 0 || B[i + W] == 0 || B[i - 1] == 0 || B[i + 1] == 0)) { cand.Add(i); inList[i] = true; }
             var del = new List<int>();
             int idle = 0;
             for (int sub = 0; idle < 2 && cand.Count > 0; sub ^= 1)

@@ -343,7 +343,7 @@ namespace HalconDotNet
                     for (int k = 1; k < 4; k++) if (Math.Abs(e[k]) < Math.Abs(e[best])) best = k;
                     side[i] = best; res[i] = e[best];
                 }
-                if (it > 0 && !Reweight(algorithm, res, clippingFactor, w)) { if (it > 1) break; }
+                if (it > 0 && !Reweight(algorithm, res, clippingFactor, w)) break;
                 // common orientation: pool the centred scatter of the long sides and of the short sides turned by -90 degrees
                 var sw = new double[4]; var mr = new double[4]; var mc = new double[4];
                 for (int i = 0; i < n; i++) { sw[side[i]] += w[i]; mr[side[i]] += w[i] * r[i]; mc[side[i]] += w[i] * c[i]; }
@@ -367,6 +367,7 @@ namespace HalconDotNet
             }
             if (l2 > l1) { (l1, l2) = (l2, l1); ph += Math.PI / 2; }
             row = r0; column = c0; phi = HRegion.NormPhi(ph); length1 = l1; length2 = l2;
+            if (Math.Abs(phi) < 1e-12) phi = 0;
             double sweep = 0;
             for (int i = 1; i < n; i++)
             {
