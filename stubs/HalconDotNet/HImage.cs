@@ -275,19 +275,21 @@ namespace HalconDotNet
             {
                 r1 = Math.Max(r1 - hh, 0); c1 = Math.Max(c1 - hw, 0);
                 r2 = Math.Min(r2 + hh, Height - 1); c2 = Math.Min(c2 + hw, Width - 1);
-                int bh = r2 - r1 + 1, bw = c2 - c1 + 1;
+                int bw = c2 - c1 + 1;
                 long n = (2L * hw + 1) * (2L * hh + 1);
                 for (int k = 0; k < Planes.Length; k++)
-                {
-                    if (op == 4) { Median(Planes[k], Width, Height, r1, c1, bh, bw, hw, hh, planes[k]); continue; }
-                    var v = Window(Planes[k], Width, Height, r1, c1, bh, bw, hw, hh, op);
-                    for (int y = 0; y < bh; y++)
-                        for (int x = 0; x < bw; x++)
-                        {
-                            long s = v[y * bw + x];
-                            planes[k][(r1 + y) * Width + c1 + x] = (byte)(op == 0 ? (s + n / 2) / n : s);
-                        }
-                }
+                    for (int s0 = r1; s0 <= r2; s0 += Strip)
+                    {
+                        int sh = Math.Min(Strip, r2 - s0 + 1);
+                        if (op == 4) { Median(Planes[k], Width, Height, s0, c1, sh, bw, hw, hh, planes[k]); continue; }
+                        var v = Window(Planes[k], Width, Height, s0, c1, sh, bw, hw, hh, op);
+                        for (int y = 0; y < sh; y++)
+                            for (int x = 0; x < bw; x++)
+                            {
+                                long s = v[y * bw + x];
+                                planes[k][(s0 + y) * Width + c1 + x] = (byte)(op == 0 ? (s + n / 2) / n : s);
+                            }
+                    }
             }
             return With(planes);
         }
@@ -325,6 +327,9 @@ namespace HalconDotNet
                 }
             }
         }
+
+        /// <summary>Rows per band of the window filters, to bound their memory.</summary>
+        private const int Strip = 256;
 
         private static byte ToByte(double v) => (byte)Math.Max(0, Math.Min(255, Math.Round(v)));
 
@@ -505,24 +510,34 @@ namespace HalconDotNet
             var dom = Dom;
             BBox(dom, out int r1, out int c1, out int r2, out int c2);
             if (r1 > r2) return Pick(dom, (r, c) => false);
-            int hw = Math.Max(maskWidth, 1) / 2, hh = Math.Max(maskHeight, 1) / 2, bw = c2 - c1 + 1, bh = r2 - r1 + 1, w = Width;
+            int hw = Math.Max(maskWidth, 1) / 2, hh = Math.Max(maskHeight, 1) / 2, bw = c2 - c1 + 1, w = Width;
             double n = (2.0 * hw + 1) * (2.0 * hh + 1);
-            var s1 = Window(g, Width, Height, r1, c1, bh, bw, hw, hh, 0);
-            var s2 = Window(g, Width, Height, r1, c1, bh, bw, hw, hh, 1);
-            return Pick(dom, (r, c) =>
+            var res = new List<int>();
+            for (int s0 = r1, i0 = 0; s0 <= r2; s0 += Strip)
             {
-                int i = (r - r1) * bw + c - c1;
-                double m = s1[i] / n, d = Math.Sqrt(Math.Max(0, s2[i] / n - m * m));
-                double v = stdDevScale >= 0 ? Math.Max(stdDevScale * d, absThreshold) : Math.Min(-stdDevScale * d, absThreshold);
-                double x = g[r * w + c] - m;
-                switch (lightDark)
+                int sh = Math.Min(Strip, r2 - s0 + 1), i1 = i0;
+                while (i1 < dom.Length && dom[i1] < s0 + sh) i1 += 3;
+                var s1 = Window(g, Width, Height, s0, c1, sh, bw, hw, hh, 0);
+                var s2 = Window(g, Width, Height, s0, c1, sh, bw, hw, hh, 1);
+                var part = new int[i1 - i0];
+                Array.Copy(dom, i0, part, 0, part.Length);
+                i0 = i1;
+                res.AddRange(Pick(part, (r, c) =>
                 {
-                    case "dark": return x <= -v;
-                    case "light": return x >= v;
-                    case "equal": return Math.Abs(x) <= v;
-                    default: return Math.Abs(x) > v;
-                }
-            });
+                    int i = (r - s0) * bw + c - c1;
+                    double m = s1[i] / n, d = Math.Sqrt(Math.Max(0, s2[i] / n - m * m));
+                    double v = stdDevScale >= 0 ? Math.Max(stdDevScale * d, absThreshold) : Math.Min(-stdDevScale * d, absThreshold);
+                    double x = g[r * w + c] - m;
+                    switch (lightDark)
+                    {
+                        case "dark": return x <= -v;
+                        case "light": return x >= v;
+                        case "equal": return Math.Abs(x) <= v;
+                        default: return Math.Abs(x) > v;
+                    }
+                }).Objs[0]);
+            }
+            return HRegion.FromObjs(new[] { res.ToArray() });
         }
 
         /// <summary>Box mean (rounded) on every plane; see Filter for the mask and border.</summary>

@@ -187,6 +187,27 @@ namespace HalconDotNet
             if (T == null) throw new InvalidOperationException("The HShapeModel holds no model");
             if (img.Planes.Length == 0 || TW > img.Width || TH > img.Height) return res;
             if (angleExtent < 0) { angleStart += angleExtent; angleExtent = -angleExtent; }
+            if (img.Domain != null)
+            {
+                // work on the window around the domain only: its bounding box grown by the turned template's reach
+                HImage.BBox(img.Domain, out int r1, out int c1, out int r2, out int c2);
+                if (r1 > r2) return res;
+                int m = (int)Math.Ceiling(Math.Sqrt(TW * TW + TH * TH) / 2) + 2;
+                r1 = Math.Max(0, r1 - m); c1 = Math.Max(0, c1 - m); r2 = Math.Min(img.Height - 1, r2 + m); c2 = Math.Min(img.Width - 1, c2 + m);
+                if (r2 - r1 + 1 < img.Height || c2 - c1 + 1 < img.Width)
+                {
+                    int w = c2 - c1 + 1, h = r2 - r1 + 1;
+                    var p = new byte[w * h];
+                    for (int y = 0; y < h; y++) Array.Copy(img.Planes[0], (r1 + y) * img.Width + c1, p, y * w, w);
+                    var win = new HImage();
+                    win.Set(w, h, new[] { p });
+                    win.Domain = (int[])img.Domain.Clone();
+                    for (int i = 0; i + 2 < win.Domain.Length; i += 3) { win.Domain[i] -= r1; win.Domain[i + 1] -= c1; win.Domain[i + 2] -= c1; }
+                    var found = Find(win, angleStart, angleExtent, minScore, numLevels, subPixel);
+                    foreach (var f in found) { f[0] += r1; f[1] += c1; }
+                    return found;
+                }
+            }
             double aLo = angleStart, aHi = angleStart + angleExtent;
             int auto = 0;
             while (auto < 6 && Math.Min(TW, TH) >> (auto + 1) >= 8) auto++;
