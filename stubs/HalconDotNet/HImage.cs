@@ -699,5 +699,69 @@ namespace HalconDotNet
                 }
             return HRegion.FromObjs(runs.Select(l => HRegion.Normalize(l)));
         }
+
+        public int CountChannels() => Planes.Length;
+
+        /// <summary>A three-channel image of this image's first plane and those of the two arguments.</summary>
+        public HImage Compose3(HImage image2, HImage image3) => With(new[] { Gray, image2.Gray, image3.Gray });
+
+        /// <summary>The three planes as one-channel images; the first is returned.</summary>
+        public HImage Decompose3(out HImage image2, out HImage image3)
+        {
+            image2 = With(new[] { Planes[1] });
+            image3 = With(new[] { Planes[2] });
+            return With(new[] { Planes[0] });
+        }
+
+        /// <summary>Gray of an RGB image, (299 R + 587 G + 114 B) / 1000; a one-channel image is copied.</summary>
+        public HImage Rgb1ToGray()
+        {
+            if (Planes.Length < 3) return With(new[] { (byte[])Gray.Clone() });
+            var g = new byte[Width * Height];
+            for (int i = 0; i < g.Length; i++)
+                g[i] = (byte)((299 * Planes[0][i] + 587 * Planes[1][i] + 114 * Planes[2][i] + 500) / 1000);
+            return With(new[] { g });
+        }
+
+        /// <summary>
+        /// Called on the red image with green and blue: "hsv" gives hue, saturation and value, each scaled to 0..255
+        /// (hue: the colour circle's angle, 0 for red; saturation 0 for gray; value the largest of R, G, B).
+        /// </summary>
+        public HImage TransFromRgb(HImage imageGreen, HImage imageBlue, out HImage imageResult2, out HImage imageResult3, string colorSpace)
+        {
+            if (colorSpace != "hsv") throw new ArgumentException("TransFromRgb: only \"hsv\" is supported");
+            int n = Width * Height;
+            byte[] h = new byte[n], s = new byte[n], v = new byte[n], r = Gray, g = imageGreen.Gray, b = imageBlue.Gray;
+            for (int i = 0; i < n; i++)
+            {
+                int max = Math.Max(r[i], Math.Max(g[i], b[i])), min = Math.Min(r[i], Math.Min(g[i], b[i])), d = max - min;
+                v[i] = (byte)max;
+                s[i] = (byte)(max == 0 ? 0 : (255 * d + max / 2) / max);
+                double hue = d == 0 ? 0 : max == r[i] ? (g[i] - b[i]) / (double)d : max == g[i] ? 2 + (b[i] - r[i]) / (double)d : 4 + (r[i] - g[i]) / (double)d;
+                h[i] = (byte)((int)Math.Round((hue < 0 ? hue + 6 : hue) * 255 / 6) % 256);
+            }
+            imageResult2 = With(new[] { s });
+            imageResult3 = With(new[] { v });
+            return With(new[] { h });
+        }
+
+        /// <summary>
+        /// Edge amplitude of the first plane with the 3 x 3 Sobel masks: "sum_abs" gives (|gx| + |gy|) / 4, clipped to 255;
+        /// borders are mirrored. Only size 3 is supported.
+        /// </summary>
+        public HImage SobelAmp(string filterType, HTuple size)
+        {
+            if (filterType != "sum_abs" || (int)size != 3) throw new ArgumentException("SobelAmp: only \"sum_abs\" with size 3 is supported");
+            byte[] src = Gray, dst = new byte[Width * Height];
+            Func<int, int, int> at = (y, x) => src[Math.Abs(y >= Height ? 2 * Height - 2 - y : y) * Width + Math.Abs(x >= Width ? 2 * Width - 2 - x : x)];
+            for (int y = 0; y < Height; y++)
+                for (int x = 0; x < Width; x++)
+                {
+                    int gx = at(y - 1, x + 1) + 2 * at(y, x + 1) + at(y + 1, x + 1) - at(y - 1, x - 1) - 2 * at(y, x - 1) - at(y + 1, x - 1);
+                    int gy = at(y + 1, x - 1) + 2 * at(y + 1, x) + at(y + 1, x + 1) - at(y - 1, x - 1) - 2 * at(y - 1, x) - at(y - 1, x + 1);
+                    dst[y * Width + x] = (byte)Math.Min(255, (Math.Abs(gx) + Math.Abs(gy)) / 4);
+                }
+            return With(new[] { dst });
+        }
     }
 }
