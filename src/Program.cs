@@ -1,0 +1,169 @@
+using HalconDotNet;
+using Newtonsoft.Json.Linq;
+using NormeDor.Chip.JsonConfig;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace NormeDor.Chip
+{
+    /// <summary>
+    /// The start: `NormeDor.Chip productId image...`, run in a recipe folder (config.json,
+    /// products.json and a folder per product, README). The images are one per light channel, in
+    /// channel order. Every position of the product inspects the dies its model finds in the
+    /// first image; one line is printed per die. Errors print and give a non-zero exit code.
+    /// </summary>
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            try
+            {
+                if (args.Length < 2)
+                    throw new ArgumentException("用法: NormeDor.Chip <产品ID> <图像>...");
+                JObject cfg = JObject.Parse(File.ReadAllText("config.json"));
+                AppCfg.Cfg = cfg.ToObject<AppCfg>();
+                JToken share = cfg["CreateWaferPie"];
+                CreateWaferPie.AccountName = (string)share?["AccountName"] ?? "";
+                CreateWaferPie.PassWord = (string)share?["PassWord"] ?? "";
+                CreateWaferPie.Address = (string)share?["Address"] ?? "";
+                AppCfg.Cfg.Products = new ConfigManager<ProductInfo>("products.json").GetAllConfigurations().Values.ToList();
+                ProductInfo product = AppCfg.Cfg.GetProduct(int.Parse(args[0]));
+                if (product == null)
+                    throw new ArgumentException("产品不存在: " + args[0]);
+                AppCfg.Cfg.CurrProduct = product;
+
+                ICmd cmd = new ICmd(new ResultInfo { ImgFiles = args.Skip(1).ToList() }) { NewProduct = product, CmdIndex = "1" };
+                cmd.ReadImgs();
+                int missing = cmd.result.Imgs.IndexOf(null);
+                if (missing >= 0)
+                    throw new FileNotFoundException("图像不存在: " + cmd.result.ImgFiles[missing]);
+
+                AppCfg.ImgWriter.Start();
+                foreach (PositionInfo pos in product.Positions)
+                {
+                    ParamFile paramFile = LoadParamFile(product, pos);
+                    SmallInfoMap map = new SmallInfoMap(cmd.CmdIndex, Path.GetFileNameWithoutExtension(cmd.result.ImgFiles[0]), product,
+                        new List<List<DeformInfo>>(), paramFile, (InspectPos)pos.id);
+                    map.BigIndex = 1;
+                    map.Imgs = cmd.result.Imgs;
+                    foreach (HImage img in map.Imgs)
+                    {
+                        map.SpaceImgs.Add(SpaceImages(img));
+                        map.SobelImgs.Add(img.SobelAmp("sum_abs", 3));
+                    }
+                    FindDies(map, pos, paramFile.Models[pos.id][0]);
+                    cmd.result.SmallsByRow[pos.id] = map;
+                    map.ProcSmall();
+                    foreach (SmallInfo die in map.SmallInfos)
+                    {
+                        Console.WriteLine(DieLine(product, pos, die));
+                    }
+                }
+                AppCfg.ImgWriter.Stop();
+                cmd.ProcDone = true;
+                cmd.Dispose();
+                return 0;
+            }
+            catch (Exception ex)
+            {
+                AppCfg.ImgWriter.Stop();
+                Console.Error.WriteLine("错误: " + ex.Message);
+                return 1;
+            }
+        }
+
+        /// <summary>
+        /// Reads the position's folder `id/Pos<n>/`: model_<channel>.shm, the die model of each
+        /// channel (channels from 0), and region_<channel>_<regionId>.tif, each region in model
+        /// coordinates (null where a file is missing). The contours and chip.shm are read by
+        /// SmallInfoMap itself.
+        /// </summary>
+        public static ParamFile LoadParamFile(ProductInfo product, PositionInfo pos)
+        {
+            ParamFile paramFile = new ParamFile();
+            string dir = product.id + "/Pos" + pos.id + "/";
+            List<HShapeModel> models = new List<HShapeModel>();
+            List<HTuple> modelTuples = new List<HTuple>();
+            List<List<HRegion>> regions = new List<List<HRegion>>();
+            for (int ch = 0; ch < pos.ChannelCount; ch++)
+            {
+                HShapeModel model = null;
+                if (File.Exists(dir + "model_" + ch + ".shm"))
+                {
+                    model = new HShapeModel();
+                    model.ReadShapeModel(dir + "model_" + ch + ".shm");
+                }
+                models.Add(model);
+                modelTuples.Add(model == null ? new HTuple() : new HTuple(model));
+                List<HRegion> channelRegions = new List<HRegion>();
+                foreach (RegionInfo region in pos.MulRegions[ch])
+                {
+                    HRegion one = null;
+                    if (File.Exists(dir + "region_" + ch + "_" + region.id + ".tif"))
+                    {
+                        one = new HRegion();
+                        one.ReadRegion(dir + "region_" + ch + "_" + region.id + ".tif");
+                    }
+                    channelRegions.Add(one);
+                }
+                regions.Add(channelRegions);
+            }
+            paramFile.Models[pos.id] = models;
+            paramFile.ShapeModelTuple[pos.id] = modelTuples;
+            paramFile.Regions[pos.id] = regions;
+            return paramFile;
+        }
+
+        /// <summary>
+        /// The image spaces in ImageSpace order from 灰度 to 明度V: gray, R, G, B, H, S, V. A
+        /// one-channel image serves as R, G and B.
+        /// </summary>
+        public static List<HImage> SpaceImages(HImage img)
+        {
+            HImage rgb = img.CountChannels() == 3 ? img : img.Compose3(img, img);
+            HImage r = rgb.Decompose3(out HImage g, out HImage b);
+            HImage h = r.TransFromRgb(g, b, out HImage s, out HImage v, "hsv");
+            return new List<HImage> { rgb.Rgb1ToGray(), r, g, b, h, s, v };
+        }
+
+        /// <summary>
+        /// One die per match of the first channel's model in the whole first image, with the first
+        /// fine-match settings; the die position is the match less the RectOff offsets, and the
+        /// dies are ordered by row, then column.
+        /// </summary>
+        public static void FindDies(SmallInfoMap map, PositionInfo pos, HShapeModel model)
+        {
+            MatchInfo match = pos.FineMatchs[0];
+            map.Imgs[0].FindShapeModel(model, new HTuple(match.angleStart).TupleRad(), new HTuple(match.angleEnd).TupleRad(), match.minScore / 100, 0,
+                match.overLap, "least_squares", match.numLevels, match.greediness, out HTuple rows, out HTuple cols, out HTuple angles, out HTuple scores);
+            for (int i = 0; i < rows.TupleLength(); i++)
+            {
+                map.SmallInfos.Add(new SmallInfo { Row = rows[i].D - pos.RectOffRow, Column = cols[i].D - pos.RectOffCol, Angle = angles[i].D });
+            }
+            map.SmallInfos = map.SmallInfos.OrderBy(d => Math.Round(d.Row / pos.WaferHeight)).ThenBy(d => d.Column).ToList();
+        }
+
+        /// <summary>
+        /// Position, row, column, the grading defect (ID and class, or OK), its channel and the
+        /// flaws found.
+        /// </summary>
+        public static string DieLine(ProductInfo product, PositionInfo pos, SmallInfo die)
+        {
+            string line = "Pos" + pos.id + " row " + die.Row.ToString("0.0") + " col " + die.Column.ToString("0.0");
+            if (die.IsRepeat)
+                return line + " 未匹配";
+            if (die.DLInfo == null || die.DLInfo.DefectID == product.OKClassID())
+                return line + " OK";
+            line += " NG " + die.DLInfo.DefectID + " " + product.GetNGClassName(die.DLInfo.DefectID) + " 通道 " + die.DLInfo.ChannelID;
+            if (die.defectData != null)
+                line += " " + die.defectData.funtype;
+            foreach (FlawInfo flaw in die.Flaws)
+            {
+                line += " [" + flaw.desc + " 面积 " + flaw.area + "]";
+            }
+            return line;
+        }
+    }
+}
