@@ -6,7 +6,6 @@ namespace NormeDor.Chip
     /// Settings of the mean-gray check (区域平均灰度缺失): the mean gray of each connected part of the
     /// region, or of each of its sectorCount angular sectors, must lie within [grayDown, grayUp].
     /// </summary>
-    [TypeConverter(typeof(ExpandableObjectConverter))]
     public class AnnualInfo
     {
         [Category("参数信息")]

@@ -7,7 +7,6 @@ namespace NormeDor.Chip
     /// its local mean (maskSize window) in both directions; a blob of at least area pixels that
     /// differs by threshold or more is a defect.
     /// </summary>
-    [TypeConverter(typeof(ExpandableObjectConverter))]
     public class CBHuanInfo
     {
         [Category("参数信息")]

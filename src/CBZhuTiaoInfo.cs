@@ -7,7 +7,6 @@ namespace NormeDor.Chip
     /// gray by threshold form stripes; a stripe of at least area pixels and length pixels is a defect.
     /// The reference is the mean gray of the base region when funtype is above 0, else of the region.
     /// </summary>
-    [TypeConverter(typeof(ExpandableObjectConverter))]
     public class CBZhuTiaoInfo
     {
         [Category("参数信息")]

@@ -7,7 +7,6 @@ namespace NormeDor.Chip
     /// with the expected outline, from chip.shm when it is loaded, else the placed region; a missing
     /// part of at least area pixels after an opening of openValue is a defect.
     /// </summary>
-    [TypeConverter(typeof(ExpandableObjectConverter))]
     public class ChipErrorInfo
     {
         [Category("参数信息")]

@@ -7,6 +7,7 @@ namespace NormeDor.Chip
     /// Editable settings for one measured region, shown in a property grid; the converter supplies
     /// the one-line summary of the collapsed row.
     /// </summary>
+    [Newtonsoft.Json.JsonObject]
     [TypeConverter(typeof(MeasureInfoConverter))]
     public class MeasureInfo
     {

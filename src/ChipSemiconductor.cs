@@ -50,6 +50,7 @@ namespace NormeDor.Chip
     /// <summary>
     /// One AI detection region: its model, light channels, mode and the defect list it checks.
     /// </summary>
+    [Newtonsoft.Json.JsonObject]
     [TypeConverter(typeof(AiDetectInfoConverter))]
     public class AiDetectInfo
     {

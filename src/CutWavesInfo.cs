@@ -6,6 +6,7 @@ namespace NormeDor.Chip
     /// Settings for wavy-edge detection: the edge is searched repeatedly across a gray-threshold
     /// range, and the height spread of the sampled points is judged.
     /// </summary>
+    [Newtonsoft.Json.JsonObject]
     [TypeConverter(typeof(CutWavesInfoConverter))]
     public class CutWavesInfo
     {

@@ -7,7 +7,6 @@ namespace NormeDor.Chip
     /// mean gray by threshold are closed and split into blobs; a blob at least length pixels long
     /// and ratio times longer than wide is a crack.
     /// </summary>
-    [TypeConverter(typeof(ExpandableObjectConverter))]
     public class DarkSplitInfo
     {
         [Category("参数信息")]

@@ -6,7 +6,6 @@ namespace NormeDor.Chip
     /// Settings of the double-D check: the region must hold exactly two parts on the contrast side of
     /// threshold, each of at least area pixels, whose areas differ by no more than areaDiff percent.
     /// </summary>
-    [TypeConverter(typeof(ExpandableObjectConverter))]
     public class DoubleDDefectInfo
     {
         [Category("参数信息")]

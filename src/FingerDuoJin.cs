@@ -7,7 +7,6 @@ namespace NormeDor.Chip
     /// whose gray lies in [grayDown, grayUp] are opened and split into blobs, and a blob of at least
     /// area pixels is a defect.
     /// </summary>
-    [TypeConverter(typeof(ExpandableObjectConverter))]
     public class FingerDuoJin
     {
         [Category("参数信息")]

@@ -9,6 +9,7 @@ namespace NormeDor.Chip
     /// The panel shows this object as one summary line built by LocOffsetInfoConverter.ConvertTo,
     /// and it can be expanded to edit each field.
     /// </summary>
+    [Newtonsoft.Json.JsonObject]
     [TypeConverter(typeof(LocOffsetInfoConverter))]
     public class LocOffsetInfo
     {

@@ -7,7 +7,6 @@ namespace NormeDor.Chip
     /// the band, closed and filled; it must cover at least percent of the region. With funtype above 0
     /// the band is grayDown..grayUp added to the base region's mean gray.
     /// </summary>
-    [TypeConverter(typeof(ExpandableObjectConverter))]
     public class MesaLostInfo
     {
         [Category("参数信息")]

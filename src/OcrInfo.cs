@@ -7,6 +7,7 @@ namespace NormeDor.Chip
     /// <summary>
     /// OcrInfo uses OcrInfoConverter, so the panel shows a summary line that can be expanded.
     /// </summary>
+    [Newtonsoft.Json.JsonObject]
     [TypeConverter(typeof(OcrInfoConverter))]
     public class OcrInfo
     {

@@ -6,7 +6,6 @@ namespace NormeDor.Chip
     /// Settings of the PV residue check (pv残留): pixels darker or lighter than the region's mean gray
     /// by threshold are opened and split into blobs; a blob of at least area pixels is a defect.
     /// </summary>
-    [TypeConverter(typeof(ExpandableObjectConverter))]
     public class PVCanLiuInfo
     {
         [Category("参数信息")]

@@ -7,7 +7,6 @@ namespace NormeDor.Chip
     /// threshold are closed and split into blobs; a blob whose skeleton is at least length pixels
     /// long and whose mean width is at most widthMax is a scratch.
     /// </summary>
-    [TypeConverter(typeof(ExpandableObjectConverter))]
     public class ScratchesInfo
     {
         [Category("参数信息")]

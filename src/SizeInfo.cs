@@ -6,6 +6,7 @@ namespace NormeDor.Chip
     /// SizeInfo is edited through SizeInfoConverter, which sets how it expands in the property
     /// panel and what text it shows.
     /// </summary>
+    [Newtonsoft.Json.JsonObject]
     [TypeConverter(typeof(SizeInfoConverter))]
     public class SizeInfo
     {

@@ -3522,7 +3522,7 @@ namespace NormeDor.Chip
                                         }
                                         if (AppCfg.ImgWriter.IsRunning)
                                         {
-                                            AppCfg.ImgWriter.AddFile(fileDir, fileName, dImg, "jpg");
+                                            AppCfg.ImgWriter.AddFile(dirPath + dir, fileName, dImg, "jpg");
                                         }
                                         else
                                         {

@@ -7,7 +7,6 @@ namespace NormeDor.Chip
     /// lighter than the groove's mean by threshold, of at least area pixels, that spans at least
     /// spanPercent of the groove width is a defect.
     /// </summary>
-    [TypeConverter(typeof(ExpandableObjectConverter))]
     public class StraddleDefectInfo
     {
         [Category("参数信息")]
