@@ -24,6 +24,10 @@ namespace NormeDor.Chip
         [DisplayName("检测通道")]
         [Browsable(true)]
         public int imgchannel { get; set; } = 1;
+        [Category("参数信息")]
+        [Description("定位通道1~3,指相机第n次拍到的照片")]
+        [DisplayName("定位通道")]
+        public int modelChannel { get; set; } = 1;
         [Category("1基本信息")]
         [Description("固焊项目检测数值输出类别")]
         [DisplayName("检测数值输出类别")]

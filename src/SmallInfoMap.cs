@@ -3317,7 +3317,7 @@ namespace NormeDor.Chip
                                         int pm = 0;
                                         if (CurrProduct.GetPos((int)Pos).mul_model_channel)
                                         {
-                                            pm = defectInfo21.modelChannel - 1;
+                                            pm = defectInfo22.modelChannel - 1;
                                         }
                                         HRegion hR = hRegionCurT[pm];
                                         TransInfo transInfo = new TransInfo();

@@ -293,6 +293,17 @@ namespace NormeDor.Chip.Tests
             Assert.Equal(23, die.defectData?.defectID);
         }
 
+        [Fact]
+        public void ProcSmall_SideSizeUsesItsOwnModelChannel()
+        {
+            // Extract is off and names a channel the position lacks; SideSize's pose comes from its own.
+            SmallInfo die = ProcSmall(true, new byte[] { 128, 128 }, new[] { None, None },
+                r => { r.SideSizeDefect.enabled = true; r.ExtractDefect.modelChannel = 5; },
+                before: m => m.SpaceImgs = new List<List<HImage>> { new List<HImage>(), new List<HImage>() });
+
+            Assert.NotNull(die.DLInfo);
+        }
+
         [Theory]
         [InlineData(ImageSpace.原始, 200)]
         [InlineData(ImageSpace.灰度, 150)]
