@@ -1836,11 +1836,11 @@ namespace NormeDor.Chip
                             region1 = m_DirImage.DynThreshold(image_reduce, defect.threfun, contrast);
                             break;
                         case FunType.Gray:
-                            // For a dark contrast, an opening (erosion then dilation) removes dark
-                            // spots smaller than the window, so the reference is the background
-                            // and dark flaws stand out. For a light contrast, a closing does the
-                            // same for bright spots.
-                            if (contrast == "dark")
+                            // For a light contrast, an opening (erosion then dilation) removes
+                            // bright spots smaller than the window, so the reference is the
+                            // background and light flaws stand out. For a dark contrast, a closing
+                            // does the same for dark spots.
+                            if (contrast == "light")
                             {
                                 tempMoinErosion = image_reduce.GrayErosionRect(defect.matrixwidth, defect.matrixheight);
                                 m_DirImage = tempMoinErosion.GrayDilationRect(defect.matrixwidth, defect.matrixheight);

@@ -121,7 +121,7 @@ namespace NormeDor.Chip.Tests
         [InlineData(FunType.Mean, false)]
         [InlineData(FunType.Median, true)]
         [InlineData(FunType.Median, false)]
-        [InlineData(FunType.Gray, true, Skip = "src: FunType.Gray takes an opening as the reference for dark (a closing for light), which never lies on the defect's side of the image, so it finds nothing")]
+        [InlineData(FunType.Gray, true)]
         [InlineData(FunType.Gray, false)]
         [InlineData(FunType.Standard, true)]
         [InlineData(FunType.Standard, false)]
