@@ -22,7 +22,7 @@ namespace NormeDor.Chip
         /// </summary>
         public int area_rate;
         /// <summary>
-        /// 候选区域, the union of the region given to CalFeatures
+        /// 区域, the union of the region given to CalFeatures
         /// </summary>
         public HRegion region;
         /// <summary>
