@@ -71,13 +71,19 @@ namespace NormeDor.Chip
             image.GetImageSize(out int width, out int height);
             double intensity = roi.Intensity(image, out double _);
             HRegion roi2 = roi.DilationCircle(Math.Max(10.0, maskSize / 2 + 1.5));
-            HRegion ring = roi2.Difference(roi);
+            // The ring is cut to the image, so a ROI near the image border is flattened too (the
+            // filter mirrors the image there) instead of seeing the border's contrast.
+            HRegion imageRect = new HRegion();
+            imageRect.GenRectangle1(0, 0, height - 1, width - 1);
+            HRegion ringAll = roi2.Difference(roi);
+            HRegion ring = ringAll.Intersection(imageRect);
+            ringAll.Dispose();
+            imageRect.Dispose();
             HImage ho_ReducedImage = image.ReduceDomain(roi2);
             ring.GetRegionPoints(out HTuple rows, out HTuple columns);
             HTuple hTuple = new HTuple();
             bool flag = false;
-            if (rows.TupleLength() > 0 && rows.TupleMax()[0].I < height && columns.TupleMax()[0].I < width
-                && rows.TupleMin()[0].I >= 0 && columns.TupleMin()[0].I >= 0)
+            if (rows.TupleLength() > 0)
             {
                 flag = true;
                 hTuple = image.GetGrayval(rows, columns);
@@ -799,10 +805,11 @@ namespace NormeDor.Chip
                 for (int j = 1; j <= regionConn.CountObj(); j++)
                 {
                     HRegion blob = regionConn.SelectObj(j);
-                    // The skeleton's pixel count is the scratch length, which also follows curved
-                    // scratches; area over length is its mean width.
+                    // The skeleton's contour runs along both sides of it, so half its length is
+                    // the scratch length (a diagonal step counts sqrt(2), not 1 as a pixel count
+                    // would); it also follows curved scratches. Area over length is the mean width.
                     HRegion skeleton = blob.Skeleton();
-                    double length = (double)skeleton.Area;
+                    double length = (double)skeleton.Area > 0 ? skeleton.RegionFeatures("contlength").D / 2 : 0;
                     double width = length > 0 ? (double)blob.Area / length : 0;
                     if (length >= defect.length && length > 0 && width <= defect.widthMax)
                     {

@@ -25,10 +25,13 @@ namespace NormeDor.Chip
                 if (chipModel != null)
                 {
                     // The die model is searched a little beyond the placed region, so a die that
-                    // sits a few pixels off is still found.
+                    // sits a few pixels off is still found, and within angleRange of the die's
+                    // turn since teaching (chip.shm is taught with the die as in the model).
                     HRegion searchRegion = regionPlaced.DilationCircle(5.5);
                     HImage searchImage = image.ReduceDomain(searchRegion);
-                    searchImage.FindShapeModel(chipModel, new HTuple(-defect.angleRange).TupleRad(), new HTuple(defect.angleRange * 2).TupleRad(),
+                    double turn = transData.MatchAngle - transData.ModelAngle;
+                    double range = defect.angleRange * Math.PI / 180;
+                    searchImage.FindShapeModel(chipModel, new HTuple(turn - range), new HTuple(range * 2),
                         defect.minScore / 100, 1, 0.5, "least_squares", 0, 0.9, out HTuple row, out HTuple column, out HTuple angle, out HTuple score);
                     if (row.TupleLength() > 0)
                     {
