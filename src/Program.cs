@@ -76,9 +76,11 @@ namespace NormeDor.Chip
 
         /// <summary>
         /// Reads the position's folder `id/Pos<n>/`: model_<channel>.shm, the die model of each
-        /// channel (channels from 0), and region_<channel>_<regionId>.tif, each region in model
-        /// coordinates (null where a file is missing). The contours and chip.shm are read by
-        /// SmallInfoMap itself.
+        /// channel (channels from 0); per region, in model coordinates, region_<channel>_<regionId>.tif,
+        /// the offset check's small and big templates offset1_<channel>_<regionId>_<part>.shm and
+        /// offset2_…, and match segmentation's match_<channel>_<regionId>_<part>.shm (parts from 1);
+        /// classify.gmc, the colour classifier; and the product's ocr.omc. A missing file gives null
+        /// or no entry. The contours and chip.shm are read by SmallInfoMap itself.
         /// </summary>
         public static ParamFile LoadParamFile(ProductInfo product, PositionInfo pos)
         {
@@ -87,33 +89,74 @@ namespace NormeDor.Chip
             List<HShapeModel> models = new List<HShapeModel>();
             List<HTuple> modelTuples = new List<HTuple>();
             List<List<HRegion>> regions = new List<List<HRegion>>();
+            List<List<HShapeModel[][]>> offsetModels = new List<List<HShapeModel[][]>>();
+            List<List<List<HShapeModel>>> matchModels = new List<List<List<HShapeModel>>>();
             for (int ch = 0; ch < pos.ChannelCount; ch++)
             {
-                HShapeModel model = null;
-                if (File.Exists(dir + "model_" + ch + ".shm"))
-                {
-                    model = new HShapeModel();
-                    model.ReadShapeModel(dir + "model_" + ch + ".shm");
-                }
+                HShapeModel model = ReadModel(dir + "model_" + ch + ".shm");
                 models.Add(model);
                 modelTuples.Add(model == null ? new HTuple() : new HTuple(model));
                 List<HRegion> channelRegions = new List<HRegion>();
+                List<HShapeModel[][]> channelOffsets = new List<HShapeModel[][]>();
+                List<List<HShapeModel>> channelMatches = new List<List<HShapeModel>>();
                 foreach (RegionInfo region in pos.MulRegions[ch])
                 {
+                    string name = ch + "_" + region.id;
                     HRegion one = null;
-                    if (File.Exists(dir + "region_" + ch + "_" + region.id + ".tif"))
+                    if (File.Exists(dir + "region_" + name + ".tif"))
                     {
                         one = new HRegion();
-                        one.ReadRegion(dir + "region_" + ch + "_" + region.id + ".tif");
+                        one.ReadRegion(dir + "region_" + name + ".tif");
                     }
                     channelRegions.Add(one);
+                    channelOffsets.Add(new[] { ReadModels(dir + "offset1_" + name + "_"), ReadModels(dir + "offset2_" + name + "_") });
+                    channelMatches.Add(ReadModels(dir + "match_" + name + "_").ToList());
                 }
                 regions.Add(channelRegions);
+                offsetModels.Add(channelOffsets);
+                matchModels.Add(channelMatches);
             }
             paramFile.Models[pos.id] = models;
             paramFile.ShapeModelTuple[pos.id] = modelTuples;
             paramFile.Regions[pos.id] = regions;
+            paramFile.OffsetModels[pos.id] = offsetModels;
+            paramFile.MatchRegionModels[pos.id] = matchModels;
+            if (File.Exists(dir + "classify.gmc"))
+            {
+                paramFile.ClassifyMlps[pos.id] = new HClassMlp();
+                paramFile.ClassifyMlps[pos.id].ReadClassMlp(dir + "classify.gmc");
+            }
+            if (File.Exists(product.id + "/ocr.omc"))
+            {
+                paramFile.OcrMlp = new HOCRMlp();
+                paramFile.OcrMlp.ReadOcrClassMlp(product.id + "/ocr.omc");
+            }
             return paramFile;
+        }
+
+        /// <summary>
+        /// The shape model in file, or null when there is none.
+        /// </summary>
+        private static HShapeModel ReadModel(string file)
+        {
+            if (!File.Exists(file))
+                return null;
+            HShapeModel model = new HShapeModel();
+            model.ReadShapeModel(file);
+            return model;
+        }
+
+        /// <summary>
+        /// The shape models prefix1.shm, prefix2.shm, … up to the first missing one.
+        /// </summary>
+        private static HShapeModel[] ReadModels(string prefix)
+        {
+            List<HShapeModel> list = new List<HShapeModel>();
+            for (int i = 1; File.Exists(prefix + i + ".shm"); i++)
+            {
+                list.Add(ReadModel(prefix + i + ".shm"));
+            }
+            return list.ToArray();
         }
 
         /// <summary>

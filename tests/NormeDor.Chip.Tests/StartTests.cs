@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using HalconDotNet;
 using Newtonsoft.Json;
@@ -104,6 +105,27 @@ namespace NormeDor.Chip.Tests
 
             Assert.NotEqual(0, Program.Main(new[] { "7", "die.png" }));
             Assert.Contains("产品不存在: 7", output.ToString());
+        }
+
+        [Fact]
+        public void StartReadsEachModelAndClassifierOfThePositionFolder()
+        {
+            WriteRecipe(false);
+            foreach (string name in new[] { "offset1_0_1_1", "offset2_0_1_1", "match_0_1_1", "match_0_1_2" })
+                File.Copy("1/Pos1/model_0.shm", "1/Pos1/" + name + ".shm");
+            File.WriteAllText("1/Pos1/classify.gmc", "1 1 2  1 0  1 0  -1 0");
+            File.WriteAllText("1/ocr.omc", "L " + string.Join(" ", new string[80].Select(_ => "0.5")));
+            var product = JsonConvert.DeserializeObject<Dictionary<string, ProductInfo>>(File.ReadAllText("products.json"))["1"];
+
+            ParamFile paramFile = Program.LoadParamFile(product, product.Positions[0]);
+
+            Assert.NotNull(paramFile.Models[1][0]);
+            Assert.Single(paramFile.Regions[1][0]);
+            HShapeModel[][] offsets = paramFile.OffsetModels[1][0][0];
+            Assert.Equal(new[] { 1, 1 }, offsets.Select(set => set.Length));
+            Assert.Equal(2, paramFile.MatchRegionModels[1][0][0].Count);
+            Assert.True(paramFile.ClassifyMlps.ContainsKey(1));
+            Assert.NotNull(paramFile.OcrMlp);
         }
 
         [Fact]
