@@ -62,6 +62,37 @@ namespace NormeDor.Chip
         }
 
         /// <summary>
+        /// One FlawInfo for the whole of region, with area_rate 100: the region itself is the flaw.
+        /// </summary>
+        private void AddWholeFlawInfo(DefectData defectData, HRegion region, string desc, int imgchannel)
+        {
+            FlawInfo flawInfo = new FlawInfo();
+            flawInfo.desc = desc;
+            flawInfo.CalFeatures(region);
+            flawInfo.imgChannel = imgchannel;
+            flawInfo.area_rate = 100;
+            defectData.flawInfos.Add(flawInfo);
+        }
+
+        /// <summary>
+        /// Reports the blobs a check kept (at least one) as a defect of type desc: their count and,
+        /// under showTest, regionTrans, their union and one FlawInfo each. The caller sets area,
+        /// whose meaning differs between the checks.
+        /// </summary>
+        private void ReportKept(DefectData defectData, HRegion kept, HRegion regionTrans, string desc, int imgchannel)
+        {
+            defectData.funtype = desc;
+            defectData.DefectCount = kept.CountObj();
+            if (AppCfg.Cfg.showTest)
+            {
+                defectData.TransRegion = regionTrans.Clone();
+                defectData.DefectRegion = kept.Union1();
+                AddFlawInfos(defectData, kept, regionTrans, desc, imgchannel);
+            }
+            defectData.Found = true;
+        }
+
+        /// <summary>
         /// VarThreshold on roi with the ring around it (the ROI dilated by at least half the mask)
         /// painted with the ROI mean first, as FindSplitDefect does, so the local mean at the ROI
         /// border does not see the surroundings. The ring is written back afterwards.
@@ -125,16 +156,8 @@ namespace NormeDor.Chip
                 int count = regionSel.CountObj();
                 if (count > 0)
                 {
-                    defectData.funtype = "多金";
-                    defectData.DefectCount = count;
                     defectData.area = (double)regionSel.Area.TupleMax();
-                    if (AppCfg.Cfg.showTest)
-                    {
-                        defectData.TransRegion = regionTrans.Clone();
-                        defectData.DefectRegion = regionSel.Union1();
-                        AddFlawInfos(defectData, regionSel, regionTrans, "多金", defect.imgchannel);
-                    }
-                    defectData.Found = true;
+                    ReportKept(defectData, regionSel, regionTrans, "多金", defect.imgchannel);
                 }
                 regionSel.Dispose();
                 regionConn.Dispose();
@@ -164,8 +187,7 @@ namespace NormeDor.Chip
                 HRegion parts = regionTrans.Connection();
                 int n = parts.CountObj();
                 int count = 0;
-                HRegion totalRegion = new HRegion();
-                totalRegion.GenEmptyRegion();
+                HRegion kept = new HRegion();
                 for (int i = 1; i <= n; i++)
                 {
                     HRegion roi = parts.SelectObj(i);
@@ -187,15 +209,10 @@ namespace NormeDor.Chip
                     int m = regionSel.CountObj();
                     if (m > 0)
                     {
+                        HRegion concat = count == 0 ? regionSel.Clone() : kept.ConcatObj(regionSel);
+                        kept.Dispose();
+                        kept = concat;
                         count += m;
-                        HRegion union = totalRegion.Union2(regionSel.Union1());
-                        totalRegion.Dispose();
-                        totalRegion = union;
-                        defectData.area = Math.Max(defectData.area, (double)regionSel.Area.TupleMax());
-                        if (AppCfg.Cfg.showTest)
-                        {
-                            AddFlawInfos(defectData, regionSel, regionTrans, "凸起", defect.imgchannel);
-                        }
                     }
                     roi.Dispose();
                     regionVar.Dispose();
@@ -204,17 +221,11 @@ namespace NormeDor.Chip
                 }
                 if (count > 0)
                 {
-                    defectData.funtype = "凸起";
-                    defectData.DefectCount = count;
-                    if (AppCfg.Cfg.showTest)
-                    {
-                        defectData.TransRegion = regionTrans.Clone();
-                        defectData.DefectRegion = totalRegion.Clone();
-                    }
-                    defectData.Found = true;
+                    defectData.area = (double)kept.Area.TupleMax();
+                    ReportKept(defectData, kept, regionTrans, "凸起", defect.imgchannel);
                 }
                 parts.Dispose();
-                totalRegion.Dispose();
+                kept.Dispose();
                 result = true;
             }
             catch (System.Exception ex)
@@ -263,16 +274,8 @@ namespace NormeDor.Chip
                 int count = regionSel.CountObj();
                 if (count > 0)
                 {
-                    defectData.funtype = "竖条";
-                    defectData.DefectCount = count;
                     defectData.area = (double)regionSel.Area.TupleMax();
-                    if (AppCfg.Cfg.showTest)
-                    {
-                        defectData.TransRegion = regionTrans.Clone();
-                        defectData.DefectRegion = regionSel.Union1();
-                        AddFlawInfos(defectData, regionSel, regionTrans, "竖条", defect.imgchannel);
-                    }
-                    defectData.Found = true;
+                    ReportKept(defectData, regionSel, regionTrans, "竖条", defect.imgchannel);
                 }
                 regionSel.Dispose();
                 regionArea.Dispose();
@@ -501,16 +504,8 @@ namespace NormeDor.Chip
                 int count = regionSel.CountObj();
                 if (count > 0)
                 {
-                    defectData.funtype = "PV残留";
-                    defectData.DefectCount = count;
                     defectData.area = (double)regionSel.Area.TupleMax();
-                    if (AppCfg.Cfg.showTest)
-                    {
-                        defectData.TransRegion = regionTrans.Clone();
-                        defectData.DefectRegion = regionSel.Union1();
-                        AddFlawInfos(defectData, regionSel, regionTrans, "PV残留", defect.imgchannel);
-                    }
-                    defectData.Found = true;
+                    ReportKept(defectData, regionSel, regionTrans, "PV残留", defect.imgchannel);
                 }
                 regionSel.Dispose();
                 regionConn.Dispose();
@@ -538,8 +533,7 @@ namespace NormeDor.Chip
                 HRegion parts = regionTrans.Connection();
                 int n = parts.CountObj();
                 int count = 0;
-                HRegion totalRegion = new HRegion();
-                totalRegion.GenEmptyRegion();
+                HRegion kept = new HRegion();
                 for (int i = 1; i <= n; i++)
                 {
                     HRegion groove = parts.SelectObj(i);
@@ -566,20 +560,11 @@ namespace NormeDor.Chip
                         // side does not.
                         if (span >= defect.spanPercent)
                         {
+                            HRegion concat = count == 0 ? blob.Clone() : kept.ConcatObj(blob);
+                            kept.Dispose();
+                            kept = concat;
                             count++;
-                            HRegion union = totalRegion.Union2(blob);
-                            totalRegion.Dispose();
-                            totalRegion = union;
                             defectData.area = Math.Max(defectData.area, Math.Round(span, 2));
-                            if (AppCfg.Cfg.showTest)
-                            {
-                                FlawInfo flawInfo = new FlawInfo();
-                                flawInfo.desc = "跨槽";
-                                flawInfo.CalFeatures(blob);
-                                flawInfo.imgChannel = defect.imgchannel;
-                                flawInfo.area_rate = AreaRate(blob, regionTrans);
-                                defectData.flawInfos.Add(flawInfo);
-                            }
                         }
                         blobTurned.Dispose();
                         blob.Dispose();
@@ -592,17 +577,10 @@ namespace NormeDor.Chip
                 }
                 if (count > 0)
                 {
-                    defectData.funtype = "跨槽";
-                    defectData.DefectCount = count;
-                    if (AppCfg.Cfg.showTest)
-                    {
-                        defectData.TransRegion = regionTrans.Clone();
-                        defectData.DefectRegion = totalRegion.Clone();
-                    }
-                    defectData.Found = true;
+                    ReportKept(defectData, kept, regionTrans, "跨槽", defect.imgchannel);
                 }
                 parts.Dispose();
-                totalRegion.Dispose();
+                kept.Dispose();
                 result = true;
             }
             catch (System.Exception ex)
@@ -669,12 +647,7 @@ namespace NormeDor.Chip
                         }
                         else
                         {
-                            FlawInfo flawInfo = new FlawInfo();
-                            flawInfo.desc = fault;
-                            flawInfo.CalFeatures(regionTrans);
-                            flawInfo.imgChannel = defect.imgchannel;
-                            flawInfo.area_rate = 100;
-                            defectData.flawInfos.Add(flawInfo);
+                            AddWholeFlawInfo(defectData, regionTrans, fault, defect.imgchannel);
                         }
                     }
                     defectData.Found = true;
@@ -725,8 +698,7 @@ namespace NormeDor.Chip
                 HRegion regionConn = regionThre.Connection();
                 HRegion regionLong = regionConn.SelectShape("rect2_len1", "and", defect.length / 2.0, 9999999.0);
                 int count = 0;
-                HRegion totalRegion = new HRegion();
-                totalRegion.GenEmptyRegion();
+                HRegion kept = new HRegion();
                 for (int j = 1; j <= regionLong.CountObj(); j++)
                 {
                     HRegion blob = regionLong.SelectObj(j);
@@ -735,35 +707,19 @@ namespace NormeDor.Chip
                     double ratio = length1 / Math.Max(0.5, length2);
                     if (ratio >= defect.ratio)
                     {
+                        HRegion concat = count == 0 ? blob.Clone() : kept.ConcatObj(blob);
+                        kept.Dispose();
+                        kept = concat;
                         count++;
-                        HRegion union = totalRegion.Union2(blob);
-                        totalRegion.Dispose();
-                        totalRegion = union;
                         defectData.area = Math.Max(defectData.area, Math.Round(length1 * 2, 2));
-                        if (AppCfg.Cfg.showTest)
-                        {
-                            FlawInfo flawInfo = new FlawInfo();
-                            flawInfo.desc = "暗裂";
-                            flawInfo.CalFeatures(blob);
-                            flawInfo.imgChannel = defect.imgchannel;
-                            flawInfo.area_rate = AreaRate(blob, regionTrans);
-                            defectData.flawInfos.Add(flawInfo);
-                        }
                     }
                     blob.Dispose();
                 }
                 if (count > 0)
                 {
-                    defectData.funtype = "暗裂";
-                    defectData.DefectCount = count;
-                    if (AppCfg.Cfg.showTest)
-                    {
-                        defectData.TransRegion = regionTrans.Clone();
-                        defectData.DefectRegion = totalRegion.Clone();
-                    }
-                    defectData.Found = true;
+                    ReportKept(defectData, kept, regionTrans, "暗裂", defect.imgchannel);
                 }
-                totalRegion.Dispose();
+                kept.Dispose();
                 regionLong.Dispose();
                 regionConn.Dispose();
                 regionThre.Dispose();
@@ -800,8 +756,7 @@ namespace NormeDor.Chip
                 }
                 HRegion regionConn = regionThre.Connection();
                 int count = 0;
-                HRegion totalRegion = new HRegion();
-                totalRegion.GenEmptyRegion();
+                HRegion kept = new HRegion();
                 for (int j = 1; j <= regionConn.CountObj(); j++)
                 {
                     HRegion blob = regionConn.SelectObj(j);
@@ -813,36 +768,20 @@ namespace NormeDor.Chip
                     double width = length > 0 ? (double)blob.Area / length : 0;
                     if (length >= defect.length && length > 0 && width <= defect.widthMax)
                     {
+                        HRegion concat = count == 0 ? blob.Clone() : kept.ConcatObj(blob);
+                        kept.Dispose();
+                        kept = concat;
                         count++;
-                        HRegion union = totalRegion.Union2(blob);
-                        totalRegion.Dispose();
-                        totalRegion = union;
                         defectData.area = Math.Max(defectData.area, length);
-                        if (AppCfg.Cfg.showTest)
-                        {
-                            FlawInfo flawInfo = new FlawInfo();
-                            flawInfo.desc = "划痕";
-                            flawInfo.CalFeatures(blob);
-                            flawInfo.imgChannel = defect.imgchannel;
-                            flawInfo.area_rate = AreaRate(blob, regionTrans);
-                            defectData.flawInfos.Add(flawInfo);
-                        }
                     }
                     skeleton.Dispose();
                     blob.Dispose();
                 }
                 if (count > 0)
                 {
-                    defectData.funtype = "划痕";
-                    defectData.DefectCount = count;
-                    if (AppCfg.Cfg.showTest)
-                    {
-                        defectData.TransRegion = regionTrans.Clone();
-                        defectData.DefectRegion = totalRegion.Clone();
-                    }
-                    defectData.Found = true;
+                    ReportKept(defectData, kept, regionTrans, "划痕", defect.imgchannel);
                 }
-                totalRegion.Dispose();
+                kept.Dispose();
                 regionConn.Dispose();
                 regionThre.Dispose();
                 ho_ReducedImage.Dispose();

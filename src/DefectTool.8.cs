@@ -71,12 +71,7 @@ namespace NormeDor.Chip
                     if (AppCfg.Cfg.showTest)
                     {
                         defectData.TransRegion = regionPlaced.Clone();
-                        FlawInfo flawInfo = new FlawInfo();
-                        flawInfo.desc = "未匹配";
-                        flawInfo.CalFeatures(regionPlaced);
-                        flawInfo.imgChannel = defect.imgchannel;
-                        flawInfo.area_rate = 100;
-                        defectData.flawInfos.Add(flawInfo);
+                        AddWholeFlawInfo(defectData, regionPlaced, "未匹配", defect.imgchannel);
                     }
                     defectData.Found = true;
                 }
@@ -114,16 +109,8 @@ namespace NormeDor.Chip
                     int count = regionSel.CountObj();
                     if (count > 0)
                     {
-                        defectData.funtype = "缺损";
-                        defectData.DefectCount = count;
                         defectData.area = (double)regionSel.Area.TupleMax();
-                        if (AppCfg.Cfg.showTest)
-                        {
-                            defectData.TransRegion = outline.Clone();
-                            defectData.DefectRegion = regionSel.Union1();
-                            AddFlawInfos(defectData, regionSel, outline, "缺损", defect.imgchannel);
-                        }
-                        defectData.Found = true;
+                        ReportKept(defectData, regionSel, outline, "缺损", defect.imgchannel);
                     }
                     // The expected outline goes back to the caller for its removal area.
                     regionCir = outline;
@@ -211,12 +198,7 @@ namespace NormeDor.Chip
                         if (AppCfg.Cfg.showTest)
                         {
                             defectData.TransRegion = regionTrans.Clone();
-                            FlawInfo flawInfo = new FlawInfo();
-                            flawInfo.desc = defectData.funtype;
-                            flawInfo.CalFeatures(regionTrans);
-                            flawInfo.imgChannel = defect.imgchannel;
-                            flawInfo.area_rate = 100;
-                            defectData.flawInfos.Add(flawInfo);
+                            AddWholeFlawInfo(defectData, regionTrans, defectData.funtype, defect.imgchannel);
                         }
                         defectData.Found = true;
                         result = true;
@@ -257,12 +239,7 @@ namespace NormeDor.Chip
                                 HXLDCont xldAff = hXLDCont.AffineTransContourXld(hom);
                                 HRegion found = xldAff.GenRegionContourXld("filled");
                                 defectData.DefectRegion = found.Union1();
-                                FlawInfo flawInfo = new FlawInfo();
-                                flawInfo.desc = fault;
-                                flawInfo.CalFeatures(defectData.DefectRegion);
-                                flawInfo.imgChannel = defect.imgchannel;
-                                flawInfo.area_rate = AreaRate(defectData.DefectRegion, regionTrans);
-                                defectData.flawInfos.Add(flawInfo);
+                                AddFlawInfos(defectData, defectData.DefectRegion, regionTrans, fault, defect.imgchannel);
                                 hXLDCont.Dispose();
                                 xldAff.Dispose();
                                 found.Dispose();
