@@ -53,7 +53,7 @@ with open(os.path.join(here, "config.json"), "w") as f:
     json.dump({"showTest": True, "procAll": True, "saveReport": False,
                "CreateWaferPie": {"AccountName": "aoi", "PassWord": "", "Address": "127.0.0.1"}}, f, indent=2)
 pose = [19.5]
-product = {"id": 1, "materialID": "sample",
+product = {"id": 1,
            "DefectClasses": [{"id": 1, "name": "OK", "isOK": True},
                              {"id": 2, "name": "黑点", "NGLevel": 1}],
            "Positions": [{"id": 1, "ChannelCount": 1, "model_channel": 1, "WaferWidth": 24, "WaferHeight": 24,

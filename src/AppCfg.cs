@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using System.Collections.Generic;
 
 namespace NormeDor.Chip
 {
@@ -29,21 +28,7 @@ namespace NormeDor.Chip
         /// </summary>
         public bool saveReport { get; set; }
 
-        /// <summary>
-        /// The loaded products; they come from the products file, not from this one.
-        /// </summary>
-        [JsonIgnore]
-        public List<ProductInfo> Products { get; set; } = new List<ProductInfo>();
-
         [JsonIgnore]
         public ProductInfo CurrProduct { get; set; } = new ProductInfo();
-
-        /// <summary>
-        /// The loaded product with this id, or null.
-        /// </summary>
-        public ProductInfo GetProduct(int id)
-        {
-            return Products.Find(p => p.id == id);
-        }
     }
 }

@@ -12,11 +12,6 @@ namespace NormeDor.Chip
             Write("ERROR", msg);
         }
 
-        public static void Info(string msg)
-        {
-            Write("INFO", msg);
-        }
-
         private static void Write(string level, string msg)
         {
             Console.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " [" + level + "] " + msg);

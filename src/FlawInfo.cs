@@ -1,14 +1,12 @@
 namespace NormeDor.Chip
 {
     /// <summary>
-    /// 一个检出的缺陷: a candidate (PreFlawInfo: method, channel, share of the base region and the
-    /// features CalFeatures reads) that the check reports, with where it was found, its count and
-    /// gray value.
+    /// 定义一个检出的缺陷
     /// </summary>
     public class FlawInfo : PreFlawInfo
     {
         /// <summary>
-        /// 区域ID, 1-based
+        /// 区域ID(从1开始)
         /// </summary>
         public int regionID;
         /// <summary>
@@ -16,7 +14,7 @@ namespace NormeDor.Chip
         /// </summary>
         public int defectID;
         /// <summary>
-        /// 检测项编号 (the fixed code of the check)
+        /// 检测项编号
         /// </summary>
         public int defectIndex;
         /// <summary>

@@ -4,8 +4,7 @@ using HalconDotNet;
 namespace NormeDor.Chip
 {
     /// <summary>
-    /// 初检候选缺陷: a candidate a check saw before its limits were applied, kept for display with
-    /// the features CalFeatures reads from its region.
+    /// 定义一个初检候选缺陷
     /// </summary>
     public class PreFlawInfo : IDisposable
     {
@@ -14,7 +13,7 @@ namespace NormeDor.Chip
         /// </summary>
         public string desc = "";
         /// <summary>
-        /// 图像通道, 1-based
+        /// 图像通道(从1开始)
         /// </summary>
         public int imgChannel;
         /// <summary>
@@ -22,28 +21,17 @@ namespace NormeDor.Chip
         /// </summary>
         public int area_rate;
         /// <summary>
-        /// 区域, the union of the region given to CalFeatures
+        /// 区域
         /// </summary>
         public HRegion region;
         /// <summary>
-        /// 面积与中心
+        /// 面积
         /// </summary>
         public double area;
-        public double row;
-        public double column;
-        /// <summary>
-        /// 外接矩形; width and height are 0 for an empty region
-        /// </summary>
-        public int row1;
-        public int column1;
-        public int row2;
-        public int column2;
-        public int width;
-        public int height;
 
         /// <summary>
-        /// Reads area, centre and bounding box from the union of hRegion and keeps that union.
-        /// A null or empty region leaves the features at 0.
+        /// Reads the area of the union of hRegion and keeps that union. A null region leaves the
+        /// area at 0.
         /// </summary>
         public void CalFeatures(HRegion hRegion)
         {
@@ -51,12 +39,6 @@ namespace NormeDor.Chip
             region?.Dispose();
             region = hRegion.Union1();
             area = (double)region.Area;
-            if (area <= 0) return;
-            row = (double)region.Row;
-            column = (double)region.Column;
-            region.SmallestRectangle1(out row1, out column1, out row2, out column2);
-            width = column2 - column1 + 1;
-            height = row2 - row1 + 1;
         }
 
         public void Dispose()

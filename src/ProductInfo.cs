@@ -14,11 +14,6 @@ namespace NormeDor.Chip
         [DisplayName("产品ID")]
         [Browsable(true)]
         public int id { get; set; }
-        [Category("1基本信息")]
-        [Description("料号")]
-        [DisplayName("料号")]
-        [Browsable(true)]
-        public string materialID { get; set; } = "";
         [Category("定位信息")]
         [Description("切割波浪检测按通道分别定位")]
         [DisplayName("多通道定位")]

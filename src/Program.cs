@@ -9,7 +9,7 @@ using System.Linq;
 namespace NormeDor.Chip
 {
     /// <summary>
-    /// The start: `NormeDor.Chip productId image...`, run in a recipe folder (config.json,
+    /// The start: NormeDor.Chip productId image..., run in a recipe folder (config.json,
     /// products.json and a folder per product, README). The images are one per light channel, in
     /// channel order. Every position of the product inspects the dies its model finds in the
     /// first image; one line is printed per die. Errors print and give a non-zero exit code.
@@ -28,8 +28,7 @@ namespace NormeDor.Chip
                 CreateWaferPie.AccountName = (string)share?["AccountName"] ?? "";
                 CreateWaferPie.PassWord = (string)share?["PassWord"] ?? "";
                 CreateWaferPie.Address = (string)share?["Address"] ?? "";
-                AppCfg.Cfg.Products = new ConfigManager<ProductInfo>("products.json").GetAllConfigurations().Values.ToList();
-                ProductInfo product = AppCfg.Cfg.GetProduct(int.Parse(args[0]));
+                ProductInfo product = new ConfigManager<ProductInfo>("products.json").GetConfiguration(args[0]);
                 if (product == null)
                     throw new ArgumentException("产品不存在: " + args[0]);
                 AppCfg.Cfg.CurrProduct = product;
@@ -54,12 +53,12 @@ namespace NormeDor.Chip
                         map.SobelImgs.Add(img.SobelAmp("sum_abs", 3));
                     }
                     FindDies(map, pos, paramFile.Models[pos.id][0]);
-                    cmd.result.SmallsByRow[pos.id] = map;
                     map.ProcSmall();
                     foreach (SmallInfo die in map.SmallInfos)
                     {
                         Console.WriteLine(DieLine(product, pos, die));
                     }
+                    map.Dispose();
                 }
                 AppCfg.ImgWriter.Stop();
                 cmd.ProcDone = true;
@@ -75,7 +74,7 @@ namespace NormeDor.Chip
         }
 
         /// <summary>
-        /// Reads the position's folder `id/Pos<n>/`: model_<channel>.shm, the die model of each
+        /// Reads the position's folder id/Pos<n>/: model_<channel>.shm, the die model of each
         /// channel (channels from 0); per region, in model coordinates, region_<channel>_<regionId>.tif,
         /// the offset check's small and big templates offset1_<channel>_<regionId>_<part>.shm and
         /// offset2_…, and match segmentation's match_<channel>_<regionId>_<part>.shm (parts from 1);

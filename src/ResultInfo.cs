@@ -6,20 +6,15 @@ namespace NormeDor.Chip
 {
     /// <summary>
     /// The input and result of one inspection run: the image files, one per light channel in
-    /// channel order, the images ICmd.ReadImgs reads from them (null where a file is missing), and
-    /// the die maps of each image row.
+    /// channel order, and the images ICmd.ReadImgs reads from them (null where a file is missing).
     /// </summary>
     public class ResultInfo : IDisposable
     {
         public List<string> ImgFiles { get; set; } = new List<string>();
         public List<HImage> Imgs { get; set; } = new List<HImage>();
-        /// <summary>
-        /// The die map of each row, keyed by row index.
-        /// </summary>
-        public Dictionary<int, SmallInfoMap> SmallsByRow { get; set; } = new Dictionary<int, SmallInfoMap>();
 
         /// <summary>
-        /// Frees the images and the die maps; a second call finds nothing left.
+        /// Frees the images; a second call finds nothing left.
         /// </summary>
         public void Dispose()
         {
@@ -31,11 +26,6 @@ namespace NormeDor.Chip
                 }
                 Imgs.Clear();
             }
-            foreach (SmallInfoMap one in SmallsByRow.Values)
-            {
-                one?.Dispose();
-            }
-            SmallsByRow.Clear();
         }
     }
 }

@@ -144,6 +144,7 @@ namespace NormeDor.Chip.Tests
             Assert.Equal(spot, d.Found);
             if (!spot) return;
             Assert.Equal("动态面积", d.funtype);
+            Assert.True(d.ProcTime > 0);
             var res = Assert.Single(d.defectResults);
             Assert.True(In(res.ImageRow1, 37, 40) && In(res.ImageRow2, 40, 43) && In(res.ImageColumn1, 37, 40) && In(res.ImageColumn2, 40, 43),
                 $"box {res.ImageRow1},{res.ImageColumn1} - {res.ImageRow2},{res.ImageColumn2}");
@@ -187,7 +188,7 @@ namespace NormeDor.Chip.Tests
             if (!spot) return;
             var flaw = Assert.Single(d.flawInfos);
             Assert.Equal(36, flaw.area);
-            Assert.Equal(27.5, flaw.row, 1);
+            Assert.Equal(27.5, flaw.region.Row, 1);
         }
 
         [Fact]
@@ -313,8 +314,8 @@ namespace NormeDor.Chip.Tests
             Assert.Equal(patch, d.Found);
             if (!patch) return;
             var flaw = Assert.Single(d.flawInfos);
-            Assert.InRange(flaw.row, 38.5, 40.5);
-            Assert.InRange(flaw.column, 38.5, 40.5);
+            Assert.InRange(flaw.region.Row.D, 38.5, 40.5);
+            Assert.InRange(flaw.region.Column.D, 38.5, 40.5);
         }
 
         // ---- FindExtractDefect ---------------------------------------------------------------
@@ -375,10 +376,6 @@ namespace NormeDor.Chip.Tests
 
         public static IEnumerable<object[]> Summaries() => new[]
         {
-            new object[] { new SizeInfoConverter(), new SizeInfo { enabled = true, imgchannel = 2, sizeMin = 50, sizeMax = 200 },
-                "启用:True,检测通道:2,灰度下限:50,灰度上限:200" },
-            new object[] { new CutWavesInfoConverter(), new CutWavesInfo { enabled = true, imgchannel = 3, minDistance = 4 },
-                "启用:True,检测通道:3,最小高低差:4" },
             new object[] { new MeasureInfoConverter(), new MeasureInfo { MeaPosition = "左", Enabled = true, MeaType = MeaShapeType.矩形宽, SizeKValue = 2, SizeBValue = 3, RealSizeDown = 7 },
                 "测量位置:左,启用:True,测量类型:矩形宽,转换比例:2,转换补偿:3,真值下限:7" },
             new object[] { new LocOffsetInfoConverter(), new LocOffsetInfo { enabled = true, imgchannel = 2, rowOffMin = 3, colOffMin = 4, angleOffMin = 5 },

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using HalconDotNet;
 using NormeDor.Chip;
 using SixLabors.ImageSharp;
@@ -15,6 +16,15 @@ namespace NormeDor.Chip.Tests
         public void Dispose()
         {
             Directory.Delete(dir, true);
+        }
+
+        /// <summary>The gray values of each channel at (row, column).</summary>
+        private static int[] Pixel(HImage img, int row, int column)
+        {
+            if (img.CountChannels() == 1)
+                return new[] { img.GetGrayval(row, column).I };
+            HImage r = img.Decompose3(out HImage g, out HImage b);
+            return new[] { r, g, b }.Select(ch => ch.GetGrayval(row, column).I).ToArray();
         }
 
         [Theory]
@@ -34,9 +44,7 @@ namespace NormeDor.Chip.Tests
 
             h.GetImageSize(out int w, out int hgt);
             Assert.Equal((5, 4), (w, hgt));
-            Assert.Equal(3, h.Planes.Length);
-            Assert.Equal(200, h.Planes[0][1 * 5 + 2]);
-            Assert.Equal(30, h.Planes[2][1 * 5 + 2]);
+            Assert.Equal(new[] { 200, 10, 30 }, Pixel(h, 1, 2));
         }
 
         [Fact]
@@ -45,15 +53,13 @@ namespace NormeDor.Chip.Tests
             string grey = Path.Combine(dir, "raw.bmp");
             File.WriteAllBytes(grey, new byte[] { 1, 2, 3, 4, 5, 6 });
             HImage g = HalconImageLoader.LoadFromFile(grey, 3, 2, 1);
-            Assert.Single(g.Planes);
-            Assert.Equal(6, g.Planes[0][5]);
+            Assert.Equal(new[] { 6 }, Pixel(g, 1, 2));
 
             string color = Path.Combine(dir, "raw.tif");
             File.WriteAllBytes(color, new byte[] { 10, 20, 30, 11, 21, 31 });
             HImage c = HalconImageLoader.LoadFromFile(color, 2, 1, 3);
-            Assert.Equal(new byte[] { 30, 31 }, c.Planes[0]);
-            Assert.Equal(new byte[] { 20, 21 }, c.Planes[1]);
-            Assert.Equal(new byte[] { 10, 11 }, c.Planes[2]);
+            Assert.Equal(new[] { 30, 20, 10 }, Pixel(c, 0, 0));
+            Assert.Equal(new[] { 31, 21, 11 }, Pixel(c, 0, 1));
         }
 
         [Fact]

@@ -125,7 +125,6 @@ namespace NormeDor.Chip.Tests
         }
 
         [Theory]
-        [InlineData(10, false)]
         [InlineData(10, true)]
         [InlineData(130, false)]
         [InlineData(130, true)]

@@ -14,8 +14,13 @@ namespace NormeDor.Chip.Tests
     /// The plain slips of issue 6: each test runs the project's own code on a small scene built
     /// here and fails without its mend.
     /// </summary>
-    public class SlipTests
+    public class SlipTests : IDisposable
     {
+        // The converter tests set the culture; each test gives back the one it found.
+        private readonly CultureInfo culture = CultureInfo.CurrentCulture;
+
+        public void Dispose() => CultureInfo.CurrentCulture = culture;
+
         // ---- helpers -------------------------------------------------------------------------
 
         /// <summary>A one-channel byte image of background bg with boxes (r1, c1, r2, c2, gray), corners inclusive.</summary>
@@ -217,7 +222,6 @@ namespace NormeDor.Chip.Tests
 
         [Theory]
         [InlineData("动态个数")]
-        [InlineData("动态面积")]
         [InlineData("动态面积比例")]
         [InlineData("动态面积累加")]
         public void FindBlobDefect_DynamicHitsRecordTheirTime(string funtype)
@@ -228,7 +232,6 @@ namespace NormeDor.Chip.Tests
             switch (funtype)
             {
                 case "动态个数": defect.num2 = 1; break;
-                case "动态面积": defect.areafun = 10; break;
                 case "动态面积比例": defect.areafunScale = 1; break;
                 case "动态面积累加": defect.areafunAdd = 10; break;
             }
@@ -301,7 +304,8 @@ namespace NormeDor.Chip.Tests
                 r => { r.SideSizeDefect.enabled = true; r.ExtractDefect.modelChannel = 5; },
                 before: m => m.SpaceImgs = new List<List<HImage>> { new List<HImage>(), new List<HImage>() });
 
-            Assert.NotNull(die.DLInfo);
+            // The region is one part, not the four SideSize pairs, so SideSize reports the die.
+            Assert.Equal(25, die.defectData?.defectID);
         }
 
         [Theory]

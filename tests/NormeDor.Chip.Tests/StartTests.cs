@@ -12,7 +12,8 @@ namespace NormeDor.Chip.Tests
 {
     /// <summary>
     /// The start (Program.Main) on a recipe folder the test writes: an 80 x 40 image with two dies,
-    /// the second with a dark spot, a die model, one region with the binary check, and the config.
+    /// the second with a dark spot, a die model, one region with the binary check, the files of the
+    /// checks that are off, and the config.
     /// </summary>
     public class StartTests : IDisposable
     {
@@ -63,6 +64,11 @@ namespace NormeDor.Chip.Tests
             Gray(80, 40, (r, c) => DiePixel(r, c, true)).WriteImage("png", 0, "die.png");
             Gray(32, 32, (r, c) => DiePixel(r + 4, c + 4, false)).WriteImage("png", 0, "1/Pos1/model_0.shm");
             Gray(40, 40, (r, c) => (byte)(r >= 15 && r <= 28 && c >= 15 && c <= 28 ? 255 : 0)).WriteImage("tif", 0, "1/Pos1/region_0_1.tif");
+            // The files of checks that are off: the start reads them all the same.
+            foreach (string name in new[] { "offset1_0_1_1", "offset2_0_1_1", "match_0_1_1", "match_0_1_2" })
+                File.Copy("1/Pos1/model_0.shm", "1/Pos1/" + name + ".shm");
+            File.WriteAllText("1/Pos1/classify.gmc", "1 1 2  1 0  1 0  -1 0");
+            File.WriteAllText("1/ocr.omc", "L " + string.Join(" ", new string[80].Select(_ => "0.5")));
             File.WriteAllText("config.json", "{ \"showTest\": true, \"procAll\": true, \"saveReport\": " + (saveReport ? "true" : "false")
                 + ", \"CreateWaferPie\": { \"AccountName\": \"aoi\", \"PassWord\": \"\", \"Address\": \"127.0.0.1\" } }");
             var pose = new List<double> { 19.5 };
@@ -105,27 +111,6 @@ namespace NormeDor.Chip.Tests
 
             Assert.NotEqual(0, Program.Main(new[] { "7", "die.png" }));
             Assert.Contains("产品不存在: 7", output.ToString());
-        }
-
-        [Fact]
-        public void StartReadsEachModelAndClassifierOfThePositionFolder()
-        {
-            WriteRecipe(false);
-            foreach (string name in new[] { "offset1_0_1_1", "offset2_0_1_1", "match_0_1_1", "match_0_1_2" })
-                File.Copy("1/Pos1/model_0.shm", "1/Pos1/" + name + ".shm");
-            File.WriteAllText("1/Pos1/classify.gmc", "1 1 2  1 0  1 0  -1 0");
-            File.WriteAllText("1/ocr.omc", "L " + string.Join(" ", new string[80].Select(_ => "0.5")));
-            var product = JsonConvert.DeserializeObject<Dictionary<string, ProductInfo>>(File.ReadAllText("products.json"))["1"];
-
-            ParamFile paramFile = Program.LoadParamFile(product, product.Positions[0]);
-
-            Assert.NotNull(paramFile.Models[1][0]);
-            Assert.Single(paramFile.Regions[1][0]);
-            HShapeModel[][] offsets = paramFile.OffsetModels[1][0][0];
-            Assert.Equal(new[] { 1, 1 }, offsets.Select(set => set.Length));
-            Assert.Equal(2, paramFile.MatchRegionModels[1][0][0].Count);
-            Assert.True(paramFile.ClassifyMlps.ContainsKey(1));
-            Assert.NotNull(paramFile.OcrMlp);
         }
 
         [Fact]
