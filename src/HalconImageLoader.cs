@@ -78,7 +78,7 @@ namespace NormeDor.Chip
             }
         }
 
-        private static HImage FromRawPixelBuffer(byte[] data, int width, int height, int channels, string pathForMessage)
+        internal static HImage FromRawPixelBuffer(byte[] data, int width, int height, int channels, string pathForMessage)
         {
             if (width <= 0 || height <= 0)
                 throw new InvalidOperationException(

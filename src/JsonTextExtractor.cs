@@ -18,7 +18,7 @@ public class JsonTextExtractor
 
         try
         {
-            JObject jObject = JObject.Parse(jsonString);
+            JObject jObject = JsonConvert.DeserializeObject<JObject>(jsonString, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
 
             // 检查 key 是否存在
             if (jObject.TryGetValue(key, out var valueToken))

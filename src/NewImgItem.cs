@@ -3,6 +3,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.MemoryMappedFiles;
 using System.Linq;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
@@ -123,8 +124,12 @@ namespace NormeDor.Chip
                 // gets null, though read_done is still set.
                 if (BaseSvr.ShareList.ContainsKey(img_index))
                 {
-                    cur_img = new HImage();
                     string imageName = $"#|0|{title}|{index}|{shm_name}|-1000|None|0";
+                    // The block holds width x height pixels, one byte each or three interleaved (bgr).
+                    byte[] data = new byte[shm_length];
+                    using (var view = BaseSvr.ShareList[img_index].CreateViewStream(0, shm_length, MemoryMappedFileAccess.Read))
+                        view.ReadExactly(data);
+                    cur_img = HalconImageLoader.FromRawPixelBuffer(data, width, height, (int)(shm_length / (width * height)), shm_name);
                 }
 
             }

@@ -214,13 +214,22 @@ namespace NormeDor.Chip
                 int indexdouhao = data.IndexOf(",");
                 if (indexmaohao != -1 && indexdouhao != -1)
                 {
-
+                    // Each value runs from its colon to the next comma; 预设字符, the last, runs to
+                    // the end of the text, so it may hold commas and colons.
+                    string[] items = new string[6];
+                    for (int k = 0; k < 6; k++)
+                    {
+                        indexdouhao = k < 5 ? data.IndexOf(',', indexmaohao) : data.Length;
+                        items[k] = data.Substring(indexmaohao + 1, indexdouhao - indexmaohao - 1);
+                        indexmaohao = data.IndexOf(':', indexdouhao);
+                    }
+                    return new OcrInfo { enabled = bool.Parse(items[0]), imgchannel = int.Parse(items[1]), defectID = int.Parse(items[2]),
+                        threDown = double.Parse(items[3]), threUp = double.Parse(items[4]), strOCR = items[5] };
                 }
                 #endregion
 
             }
-            // Whatever the string contains, conversion always ends in the base converter. Its
-            // result is returned as it is.
+            // Text without both separators, or a non-string, goes to the base converter.
             return base.ConvertFrom(context, culture, value);
         }
     }

@@ -402,7 +402,7 @@ namespace NormeDor.Chip
                                 HRegion hRegionCloss = hRegionClos.ClosingCircle(3.5);
                                 HRegion hRegionCon = hRegionCloss.Connection();
                                 HRegion hRegionSS = hRegionCon.SelectShapeStd("max_area", 70);
-                                double area = hRegionSS.AreaCenter(out row, out column);
+                                HTuple area = hRegionSS.AreaCenter(out row, out column);
                                 angle = 0;
                                 modelID = 0;
                             }
@@ -524,10 +524,12 @@ namespace NormeDor.Chip
                         for (int channelID = 0; channelID < CurrProduct.GetPos((int)Pos).ChannelCount; channelID++)
                         {
                             HHomMat2D hHomMat2D = new HHomMat2D();
+                            // With mul_model_channel off, only channel 0 holds a pose.
+                            int mc = channelCount == 1 ? 0 : channelID;
                             // Rotates the channel image about the matched point by minus the match
                             // angle, which makes the die axis-aligned. It is used only for the
                             // images the FFT check reads.
-                            hHomMat2D.VectorAngleToRigid((double)smallInfo.MatchRows[channelID], (double)smallInfo.MatchColumns[channelID], (double)smallInfo.MatchAngle[channelID], (double)smallInfo.MatchRows[channelID], (double)smallInfo.MatchColumns[channelID], 0);
+                            hHomMat2D.VectorAngleToRigid((double)smallInfo.MatchRows[mc], (double)smallInfo.MatchColumns[mc], (double)smallInfo.MatchAngle[mc], (double)smallInfo.MatchRows[mc], (double)smallInfo.MatchColumns[mc], 0);
                             #region 图像变换
                             Dictionary<int, HImage> reflectImgs = new Dictionary<int, HImage>();
                             // Only image spaces used by an enabled FFT check in this channel are
@@ -736,7 +738,7 @@ namespace NormeDor.Chip
                                                     hom.VectorAngleToRigid(Deforms[channelID][regionIndex]
                                                     .Row, Deforms[channelID][regionIndex]
                                                     .Col, Deforms[channelID][regionIndex]
-                                                    .Angle, (double)hRows[channelID], (double)hColumns[channelID], (double)hAngle[channelID]);
+                                                    .Angle, (double)hRows[mc], (double)hColumns[mc], (double)hAngle[mc]);
                                                     HXLDCont xldCurAff = Deforms[channelID][regionIndex]
                                                         .deformedContour.AffineTransContourXld(hom);
                                                     hRegionCur.Dispose();

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.MemoryMappedFiles;
 using HalconDotNet;
 using NormeDor.Chip;
 using SixLabors.ImageSharp;
@@ -63,6 +64,22 @@ namespace NormeDor.Chip.Tests
             File.WriteAllBytes(path, new byte[] { 1, 2, 3, 4, 5 });
             Assert.Throws<InvalidOperationException>(() => HalconImageLoader.LoadFromFile(path, 3, 2, 1));
             Assert.Throws<ArgumentException>(() => HalconImageLoader.LoadFromFile("", 3, 2, 1));
+        }
+
+        [Fact]
+        public void ReadHImageReadsTheImageServersBlock()
+        {
+            // The image server maps a 3 x 2 grey image as block 7.
+            using var block = MemoryMappedFile.CreateNew(null, 6);
+            using (var view = block.CreateViewStream())
+                view.Write(new byte[] { 1, 2, 3, 4, 5, 6 });
+            BaseSvr.ShareList[7] = block;
+            var item = new NewImgItem { shm_name = "Image7", shm_length = 6, width = 3, height = 2 };
+
+            HImage img = item.ReadHImage();
+
+            BaseSvr.ShareList.Remove(7);
+            Assert.Equal(new[] { 1, 2, 3, 4, 5, 6 }, img.GetGrayval(new HTuple(new[] { 0, 0, 0, 1, 1, 1 }), new HTuple(new[] { 0, 1, 2, 0, 1, 2 })).IArr);
         }
     }
 }

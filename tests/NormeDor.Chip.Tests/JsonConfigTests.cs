@@ -55,5 +55,11 @@ namespace NormeDor.Chip.Tests
             Assert.Equal(new List<string> { "one", "two", "three" }, JsonTextExtractor.GetAllTextValues(json, "k"));
             Assert.Empty(JsonTextExtractor.GetAllTextValues("{ not json", "k"));
         }
+
+        [Fact]
+        public void JsonTextExtractorKeepsADateLikeString()
+        {
+            Assert.Equal(new List<string> { "2024-05-01T12:00:00" }, JsonTextExtractor.GetAllTextValues("{ \"k\": [ \"2024-05-01T12:00:00\" ] }", "k"));
+        }
     }
 }

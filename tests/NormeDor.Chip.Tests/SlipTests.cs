@@ -120,6 +120,18 @@ namespace NormeDor.Chip.Tests
         }
 
         [Fact]
+        public void OcrInfoConverter_ReadsBackTheSummaryItWrites()
+        {
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            var conv = new OcrInfoConverter();
+            var o = new OcrInfo { enabled = true, imgchannel = 2, defectID = 7, threDown = 10.5, threUp = 200, strOCR = "A,B:12" };
+            string s = (string)conv.ConvertTo(null, CultureInfo.CurrentCulture, o, typeof(string));
+            var back = Assert.IsType<OcrInfo>(conv.ConvertFrom(null, CultureInfo.CurrentCulture, s));
+            Assert.Equal((o.enabled, o.imgchannel, o.defectID, o.threDown, o.threUp, o.strOCR),
+                (back.enabled, back.imgchannel, back.defectID, back.threDown, back.threUp, back.strOCR));
+        }
+
+        [Fact]
         public void SetAvgShow_ShowsEitherTheGrayRowsOrTheEdgeRows()
         {
             var m = new MeasureInfo();
@@ -256,6 +268,23 @@ namespace NormeDor.Chip.Tests
                     r => r.CutWavesDefect.enabled = true);
 
             Assert.Equal(code, die.defectData.defectID);
+        }
+
+        [Fact]
+        public void ProcSmall_WithOneModelChannelInspectsEveryChannel()
+        {
+            SmallInfo die = ProcSmall(false, new byte[] { 128, 128 }, new[] { None, None }, r => { });
+
+            Assert.Equal(2, die.ChannelResult.Count);
+        }
+
+        [Fact]
+        public void ProcSmall_ThresholdMatchFindingNothingLeavesTheDieUnmatched()
+        {
+            // The whole image is 0, below the match band 1..255.
+            SmallInfo die = ProcSmall(false, new byte[] { 0 }, new[] { None }, r => { });
+
+            Assert.True(die.IsRepeat);
         }
 
         [Fact]
