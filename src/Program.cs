@@ -45,7 +45,7 @@ namespace NormeDor.Chip
                 {
                     ParamFile paramFile = LoadParamFile(product, pos);
                     SmallInfoMap map = new SmallInfoMap(cmd.CmdIndex, Path.GetFileNameWithoutExtension(cmd.result.ImgFiles[0]), product,
-                        new List<List<DeformInfo>>(), paramFile, (InspectPos)pos.id);
+                        LoadDeforms(product, pos), paramFile, (InspectPos)pos.id);
                     map.BigIndex = 1;
                     map.Imgs = cmd.result.Imgs;
                     foreach (HImage img in map.Imgs)
@@ -53,7 +53,7 @@ namespace NormeDor.Chip
                         map.SpaceImgs.Add(SpaceImages(img));
                         map.SobelImgs.Add(img.SobelAmp("sum_abs", 3));
                     }
-                    FindDies(map, pos, paramFile.Models[pos.id][0]);
+                    FindDies(map, pos, pos.MulShapeModel ? paramFile.ShapeModelTuple[pos.id][0] : new HTuple(paramFile.Models[pos.id][0]));
                     cmd.result.SmallsByRow[pos.id] = map;
                     map.ProcSmall();
                     foreach (SmallInfo die in map.SmallInfos)
@@ -76,7 +76,8 @@ namespace NormeDor.Chip
 
         /// <summary>
         /// Reads the position's folder `id/Pos<n>/`: model_<channel>.shm, the die model of each
-        /// channel (channels from 0); per region, in model coordinates, region_<channel>_<regionId>.tif,
+        /// channel (channels from 0), and with it model_<channel>_2.shm, _3, … in the channel's
+        /// tuple; per region, in model coordinates, region_<channel>_<regionId>.tif,
         /// the offset check's small and big templates offset1_<channel>_<regionId>_<part>.shm and
         /// offset2_…, and match segmentation's match_<channel>_<regionId>_<part>.shm (parts from 1);
         /// classify.gmc, the colour classifier; and the product's ocr.omc. A missing file gives null
@@ -95,7 +96,7 @@ namespace NormeDor.Chip
             {
                 HShapeModel model = ReadModel(dir + "model_" + ch + ".shm");
                 models.Add(model);
-                modelTuples.Add(model == null ? new HTuple() : new HTuple(model));
+                modelTuples.Add(model == null ? new HTuple() : new HTuple(new[] { model }.Concat(ReadModels(dir + "model_" + ch + "_", 2)).ToArray()));
                 List<HRegion> channelRegions = new List<HRegion>();
                 List<HShapeModel[][]> channelOffsets = new List<HShapeModel[][]>();
                 List<List<HShapeModel>> channelMatches = new List<List<HShapeModel>>();
@@ -147,16 +148,38 @@ namespace NormeDor.Chip
         }
 
         /// <summary>
-        /// The shape models prefix1.shm, prefix2.shm, … up to the first missing one.
+        /// The shape models prefix<first>.shm, prefix<first + 1>.shm, … up to the first missing one.
         /// </summary>
-        private static HShapeModel[] ReadModels(string prefix)
+        private static HShapeModel[] ReadModels(string prefix, int first = 1)
         {
             List<HShapeModel> list = new List<HShapeModel>();
-            for (int i = 1; File.Exists(prefix + i + ".shm"); i++)
+            for (int i = first; File.Exists(prefix + i + ".shm"); i++)
             {
                 list.Add(ReadModel(prefix + i + ".shm"));
             }
             return list.ToArray();
+        }
+
+        /// <summary>
+        /// Per channel and region, the outline deform_<channel>_<regionId>.hobj of the position's
+        /// folder at the channel's region model pose, for deform segmentation; null without the file.
+        /// </summary>
+        private static List<List<DeformInfo>> LoadDeforms(ProductInfo product, PositionInfo pos)
+        {
+            List<List<DeformInfo>> deforms = new List<List<DeformInfo>>();
+            for (int ch = 0; ch < pos.ChannelCount; ch++)
+            {
+                deforms.Add(pos.MulRegions[ch].Select(region =>
+                {
+                    string file = product.id + "/Pos" + pos.id + "/deform_" + ch + "_" + region.id + ".hobj";
+                    if (!File.Exists(file))
+                        return null;
+                    HXLDCont contour = new HXLDCont();
+                    contour.ReadObject(file);
+                    return new DeformInfo { Row = pos.RegionModelRows[ch], Col = pos.RegionModelCols[ch], Angle = pos.RegionModelAngles[ch], deformedContour = contour };
+                }).ToList());
+            }
+            return deforms;
         }
 
         /// <summary>
@@ -172,15 +195,15 @@ namespace NormeDor.Chip
         }
 
         /// <summary>
-        /// One die per match of the first channel's model in the whole first image, with the first
-        /// fine-match settings; the die position is the match less the RectOff offsets, and the
-        /// dies are ordered by row, then column.
+        /// One die per match of the first channel's models (the first one, or with MulShapeModel all
+        /// of them) in the whole first image, with the first fine-match settings; the die position
+        /// is the match less the RectOff offsets, and the dies are ordered by row, then column.
         /// </summary>
-        public static void FindDies(SmallInfoMap map, PositionInfo pos, HShapeModel model)
+        public static void FindDies(SmallInfoMap map, PositionInfo pos, HTuple models)
         {
             MatchInfo match = pos.FineMatchs[0];
-            map.Imgs[0].FindShapeModel(model, new HTuple(match.angleStart).TupleRad(), new HTuple(match.angleEnd).TupleRad(), match.minScore / 100, 0,
-                match.overLap, "least_squares", match.numLevels, match.greediness, out HTuple rows, out HTuple cols, out HTuple angles, out HTuple scores);
+            HOperatorSet.FindShapeModels(map.Imgs[0], models, new HTuple(match.angleStart).TupleRad(), new HTuple(match.angleEnd).TupleRad(), match.minScore / 100, 0,
+                match.overLap, "least_squares", match.numLevels, match.greediness, out HTuple rows, out HTuple cols, out HTuple angles, out HTuple scores, out HTuple _);
             for (int i = 0; i < rows.TupleLength(); i++)
             {
                 map.SmallInfos.Add(new SmallInfo { Row = rows[i].D - pos.RectOffRow, Column = cols[i].D - pos.RectOffCol, Angle = angles[i].D });
@@ -189,8 +212,8 @@ namespace NormeDor.Chip
         }
 
         /// <summary>
-        /// Position, row, column, the grading defect (ID and class, or OK), its channel and the
-        /// flaws found.
+        /// Position, row, column, the grading defect (ID and class, or OK), its channel, the check
+        /// of its flaw (the first flaw of its defect ID) and the flaws found.
         /// </summary>
         public static string DieLine(ProductInfo product, PositionInfo pos, SmallInfo die)
         {
@@ -200,8 +223,9 @@ namespace NormeDor.Chip
             if (die.DLInfo == null || die.DLInfo.DefectID == product.OKClassID())
                 return line + " OK";
             line += " NG " + die.DLInfo.DefectID + " " + product.GetNGClassName(die.DLInfo.DefectID) + " 通道 " + die.DLInfo.ChannelID;
-            if (die.defectData != null)
-                line += " " + die.defectData.funtype;
+            FlawInfo grading = die.Flaws.Find(f => f.defectID == die.DLInfo.DefectID);
+            if (grading != null)
+                line += " " + grading.desc;
             foreach (FlawInfo flaw in die.Flaws)
             {
                 line += " [" + flaw.desc + " 面积 " + flaw.area + "]";

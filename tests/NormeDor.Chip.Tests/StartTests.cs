@@ -57,7 +57,7 @@ namespace NormeDor.Chip.Tests
             return 180;
         }
 
-        private void WriteRecipe(bool saveReport)
+        private void WriteRecipe(bool saveReport, Action<PositionInfo> change = null)
         {
             Directory.CreateDirectory("1/Pos1");
             Gray(80, 40, (r, c) => DiePixel(r, c, true)).WriteImage("png", 0, "die.png");
@@ -80,8 +80,10 @@ namespace NormeDor.Chip.Tests
             var product = new ProductInfo
             {
                 id = 1, Positions = { pos },
-                DefectClasses = { new DefectClass { id = 1, name = "OK", isOK = true }, new DefectClass { id = 2, name = "黑点", NGLevel = 1 } }
+                DefectClasses = { new DefectClass { id = 1, name = "OK", isOK = true }, new DefectClass { id = 2, name = "黑点", NGLevel = 1 },
+                    new DefectClass { id = 3, name = "偏暗", NGLevel = 2 } }
             };
+            change?.Invoke(pos);
             File.WriteAllText("products.json", JsonConvert.SerializeObject(new Dictionary<string, ProductInfo> { ["1"] = product }));
         }
 
@@ -96,6 +98,51 @@ namespace NormeDor.Chip.Tests
             string[] lines = output.ToString().Trim().Split('\n');
             Assert.Equal("Pos1 row 19.5 col 19.5 OK", lines[0]);
             Assert.StartsWith("Pos1 row 19.5 col 59.5 NG 2 黑点 通道 1 Bin值 [Bin值 面积 9]", lines[1]);
+        }
+
+        [Fact]
+        public void StartPlacesADeformRegionOnItsOutline()
+        {
+            WriteRecipe(false, pos => pos.MulRegions[0][0].SegType = RegionSegType.形变动态分割);
+            Gray(40, 40, (r, c) => (byte)(r >= 15 && r <= 18 && c >= 15 && c <= 28 ? 255 : 0)).WriteImage("tif", 0, "1/Pos1/region_0_1.tif");
+            File.WriteAllText("1/Pos1/deform_0_1.hobj", "20 20\n20 28\n28 28\n28 20\n20 20\n");
+
+            Assert.Equal(0, Program.Main(new[] { "1", "die.png" }));
+
+            Assert.Contains("col 59.5 NG 2 黑点", output.ToString());
+        }
+
+        [Fact]
+        public void StartPlacesTheRegionsAtThePoseOfTheMatchedModel()
+        {
+            WriteRecipe(false, pos =>
+            {
+                pos.MulShapeModel = true;
+                pos.MulRegionModelRows = new List<List<double>> { new List<double> { 29.5, 19.5 } };
+                pos.MulRegionModelCols = new List<List<double>> { new List<double> { 19.5, 19.5 } };
+                pos.MulRegionModelAngles = new List<List<double>> { new List<double> { 0, 0 } };
+            });
+            File.Move("1/Pos1/model_0.shm", "1/Pos1/model_0_2.shm");
+            Gray(32, 32, (r, c) => (byte)(c % 8 < 4 ? 30 : 180)).WriteImage("png", 0, "1/Pos1/model_0.shm");
+
+            Assert.Equal(0, Program.Main(new[] { "1", "die.png" }));
+
+            Assert.Contains("col 19.5 OK\nPos1 row 19.5 col 59.5 NG 2 黑点", output.ToString());
+        }
+
+        [Fact]
+        public void StartNamesTheCheckOfTheGradingDefect()
+        {
+            var gray = new RegionInfo { id = 2 };
+            gray.AnnualDefect.enabled = true;
+            gray.AnnualDefect.defectID = 3;
+            gray.AnnualDefect.grayDown = 200;
+            WriteRecipe(false, pos => pos.MulRegions[0].Add(gray));
+            File.Copy("1/Pos1/region_0_1.tif", "1/Pos1/region_0_2.tif");
+
+            Assert.Equal(0, Program.Main(new[] { "1", "die.png" }));
+
+            Assert.Contains("col 59.5 NG 2 黑点 通道 1 Bin值 [Bin值 面积 9] [平均灰度", output.ToString());
         }
 
         [Fact]
