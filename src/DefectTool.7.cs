@@ -269,8 +269,9 @@ namespace NormeDor.Chip
                     }
                 }
                 HRegion regionArea = regionConn.SelectShape("area", "and", Math.Max(1.0, defect.area), 9999999.0);
-                // rect2_len1 is a half-length, so the stripe length is compared with its double.
-                HRegion regionSel = regionArea.SelectShape("rect2_len1", "and", defect.length / 2.0, 9999999.0);
+                // rect2_len1 is a half-length between pixel centres, so the stripe's length in
+                // pixels is 2 * rect2_len1 + 1.
+                HRegion regionSel = regionArea.SelectShape("rect2_len1", "and", (defect.length - 1) / 2.0, 9999999.0);
                 int count = regionSel.CountObj();
                 if (count > 0)
                 {
@@ -537,25 +538,32 @@ namespace NormeDor.Chip
                 for (int i = 1; i <= n; i++)
                 {
                     HRegion groove = parts.SelectObj(i);
-                    // Length1 runs along the groove and phi is its direction; 2 * length2 is the
-                    // groove width.
-                    groove.SmallestRectangle2(out double row, out double column, out double phi, out double length1, out double length2);
+                    // Area over the skeleton's pixel count is about the groove's mean width.
+                    HRegion skeleton = groove.Skeleton();
+                    double meanWidth = (double)groove.Area / (double)skeleton.Area;
+                    skeleton.Dispose();
                     double grooveGray = groove.Intensity(image, out double _);
                     HImage ho_ReducedImage = image.ReduceDomain(groove);
                     HRegion regionThre = ContrastThreshold(ho_ReducedImage, grooveGray, defect.threshold, defect.contrast);
                     HRegion regionConn = regionThre.Connection();
                     HRegion regionSel = regionConn.SelectShape("area", "and", Math.Max(1.0, defect.area), 9999999.0);
-                    // Turning by -phi about the groove centre lays the groove along the columns,
-                    // so a blob's row extent is its extent across the groove.
-                    HHomMat2D hHomMat2D = new HHomMat2D();
-                    hHomMat2D.VectorAngleToRigid(row, column, phi, row, column, 0);
-                    double grooveWidth = Math.Max(1.0, length2 * 2.0);
                     for (int j = 1; j <= regionSel.CountObj(); j++)
                     {
                         HRegion blob = regionSel.SelectObj(j);
+                        // The groove within half its mean width of the blob is the stretch the blob
+                        // lies in, also on a ring (and it holds the whole width when the blob reaches
+                        // half across): length1 runs along it, phi is its direction and 2 * length2 + 1
+                        // pixels its width.
+                        HRegion near = groove.Intersection(blob.DilationCircle(meanWidth / 2));
+                        near.SmallestRectangle2(out double row, out double column, out double phi, out double length1, out double length2);
+                        near.Dispose();
+                        // Turning by -phi about the stretch's centre lays it along the columns, so a
+                        // blob's row extent is its extent across the groove.
+                        HHomMat2D hHomMat2D = new HHomMat2D();
+                        hHomMat2D.VectorAngleToRigid(row, column, phi, row, column, 0);
                         HRegion blobTurned = blob.AffineTransRegion(hHomMat2D, "nearest_neighbor");
                         blobTurned.SmallestRectangle1(out int r1, out int c1, out int r2, out int c2);
-                        double span = (r2 - r1 + 1) / grooveWidth * 100;
+                        double span = (r2 - r1 + 1) / (length2 * 2.0 + 1) * 100;
                         // A membrane that bridges the groove reaches across it; a spot on one
                         // side does not.
                         if (span >= defect.spanPercent)

@@ -111,11 +111,12 @@ namespace NormeDor.Chip.Tests
         [InlineData("stripe", true)]
         [InlineData("spot", false)]
         [InlineData("none", false)]
-        public void CBZhuTiao_FindsALongDarkStripeNotASpot(string mark, bool found)
+        public void CBZhuTiao_FindsADarkStripeOfLengthPixelsNotASpot(string mark, bool found)
         {
             Cfg();
             HRegion region = Box(10, 10, 49, 49);
-            HRegion shape = mark == "stripe" ? Box(15, 28, 38, 30) : mark == "spot" ? Box(25, 25, 32, 32) : None;
+            // The stripe is exactly length (20) pixels long.
+            HRegion shape = mark == "stripe" ? Box(15, 28, 34, 30) : mark == "spot" ? Box(25, 25, 32, 32) : None;
             HImage img = Img(60, 60, 150, (shape, 90));
 
             // funtype 0: SmallInfoMap passes the region itself as the base region.
@@ -181,13 +182,14 @@ namespace NormeDor.Chip.Tests
         [InlineData("across", true)]
         [InlineData("one side", false)]
         [InlineData("none", false)]
-        public void Straddle_FindsALightBarAcrossAnUprightGrooveNotASpotOnOneSide(string mark, bool found)
+        public void Straddle_FindsALightBarAcrossARingGrooveNotASpotOnOneWall(string mark, bool found)
         {
             Cfg();
-            // The groove runs down the image (columns 25..34), so across it means along the rows.
-            HRegion groove = Box(5, 25, 54, 34);
-            HRegion shape = mark == "across" ? Box(28, 25, 31, 34) : mark == "one side" ? Box(28, 25, 32, 29) : None;
-            HImage img = Img(60, 60, 150, (groove, 50), (shape, 200));
+            // The groove is a ring 12 px wide around the die; the bar crosses its right side (upright
+            // there), the spot reaches 9 of the 12 px (75%) from the outer wall of its top side.
+            HRegion groove = Box(5, 5, 84, 84).Difference(Box(17, 17, 72, 72));
+            HRegion shape = mark == "across" ? Box(40, 73, 43, 84) : mark == "one side" ? Box(5, 40, 13, 43) : None;
+            HImage img = Img(90, 90, 150, (groove, 50), (shape, 200));
 
             Tool.FindStraddleDefect(new StraddleDefectInfo { enabled = true }, groove, img, out DefectData d); // the raw image
 
