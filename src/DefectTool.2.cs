@@ -1829,11 +1829,11 @@ namespace NormeDor.Chip
                             // pixels is the reference. DynThreshold keeps pixels that differ from
                             // it by at least threfun in the contrast direction.
                             m_DirImage = image_reduce.MeanImage(defect.matrixwidth, defect.matrixheight);
-                            region1 = m_DirImage.DynThreshold(image_reduce, defect.threfun, contrast);
+                            region1 = image_reduce.DynThreshold(m_DirImage, defect.threfun, contrast);
                             break;
                         case FunType.Median:
                             m_DirImage = image_reduce.MedianRect(defect.matrixwidth, defect.matrixheight);
-                            region1 = m_DirImage.DynThreshold(image_reduce, defect.threfun, contrast);
+                            region1 = image_reduce.DynThreshold(m_DirImage, defect.threfun, contrast);
                             break;
                         case FunType.Gray:
                             // For a light contrast, an opening (erosion then dilation) removes
@@ -1850,7 +1850,7 @@ namespace NormeDor.Chip
                                 tempImageDirMax = image_reduce.GrayDilationRect(defect.matrixwidth, defect.matrixheight);
                                 m_DirImage = tempImageDirMax.GrayErosionRect(defect.matrixwidth, defect.matrixheight);
                             }
-                            region1 = m_DirImage.DynThreshold(image_reduce, defect.threfun, contrast);
+                            region1 = image_reduce.DynThreshold(m_DirImage, defect.threfun, contrast);
                             break;
                         // Standard works on local variance. The ring around regionTrans is first
                         // filled with the area's mean gray value, so the variance window does not

@@ -27,7 +27,10 @@ namespace HalconDotNet
         {
         }
 
-        /// <summary>Decodes bmp, jpg, png, gif and tif; a grey picture gives one plane, any other three (R, G, B).</summary>
+        /// <summary>
+        /// Decodes bmp, jpg, png, gif and tif, keeping the file's channels: a colour file (24 bits a pixel or more) gives
+        /// three planes (R, G, B); a grey or palette file one plane when its pixels are all grey, else three.
+        /// </summary>
         public void ReadImage(string fileName)
         {
             using (var img = Image.Load<Rgb24>(fileName))
@@ -36,7 +39,7 @@ namespace HalconDotNet
                 var r = new byte[w * h];
                 var g = new byte[w * h];
                 var b = new byte[w * h];
-                bool grey = true;
+                bool grey = !(Image.Identify(fileName)?.PixelType.BitsPerPixel >= 24);
                 img.ProcessPixelRows(acc =>
                 {
                     for (int y = 0; y < h; y++)
@@ -416,8 +419,8 @@ namespace HalconDotNet
 
         /// <summary>
         /// "smooth_histo": the domain's gray histogram (first plane) is smoothed with a growing Gaussian until at most two
-        /// peaks remain; the threshold is the minimum between the two ("dark": gray &lt;= threshold, "light": gray &gt;
-        /// threshold). With a single peak (a nearly uniform domain) the threshold is that peak.
+        /// peaks remain; the threshold is the minimum between the two, the middle of a flat one ("dark": gray &lt;=
+        /// threshold, "light": gray &gt; threshold). With a single peak (a nearly uniform domain) the threshold is that peak.
         /// </summary>
         public HRegion BinaryThreshold(string method, string lightDark, out HTuple usedThreshold)
         {
@@ -437,8 +440,10 @@ namespace HalconDotNet
             int t;
             if (peaks.Count >= 2)
             {
-                t = peaks[0];
-                for (int i = peaks[0]; i <= peaks[1]; i++) if (s[i] < s[t]) t = i;
+                int t1 = peaks[0], t2;
+                for (int i = peaks[0]; i <= peaks[1]; i++) if (s[i] < s[t1]) t1 = i;
+                for (t2 = t1; s[t2 + 1] == s[t1]; t2++) { }
+                t = (t1 + t2) / 2;
             }
             else t = peaks.Count == 1 ? peaks[0] : 128;
             usedThreshold = new HTuple(t);
@@ -479,16 +484,16 @@ namespace HalconDotNet
         }
 
         /// <summary>
-        /// The receiver is the smoothed reference, image the original; over both domains keeps the pixels of image (first
-        /// plane) with "dark": g &lt;= ref - offset, "light": g &gt;= ref + offset, "equal": |g - ref| &lt;= offset,
-        /// "not_equal": |g - ref| &gt; offset.
+        /// The receiver is the original, thresholdImage the smoothed reference; over both domains keeps the pixels of the
+        /// receiver (first plane) with "dark": g &lt;= ref - offset, "light": g &gt;= ref + offset, "equal": |g - ref| &lt;=
+        /// offset, "not_equal": |g - ref| &gt; offset.
         /// </summary>
-        public HRegion DynThreshold(HImage image, double offset, string lightDark)
+        public HRegion DynThreshold(HImage thresholdImage, double offset, string lightDark)
         {
-            if (image.Width != Width || image.Height != Height) throw new ArgumentException("DynThreshold: the images differ in size");
-            byte[] rf = Gray, g = image.Gray;
+            if (thresholdImage.Width != Width || thresholdImage.Height != Height) throw new ArgumentException("DynThreshold: the images differ in size");
+            byte[] g = Gray, rf = thresholdImage.Gray;
             int w = Width;
-            var dom = Intersect(Domain, image.Domain) ?? FullDomain();
+            var dom = Intersect(Domain, thresholdImage.Domain) ?? FullDomain();
             switch (lightDark)
             {
                 case "dark": return Pick(dom, (r, c) => g[r * w + c] <= rf[r * w + c] - offset);

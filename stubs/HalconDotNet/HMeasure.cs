@@ -29,10 +29,10 @@ namespace HalconDotNet
         /// <summary>
         /// Subpixel edges along the profile of the image's first plane (its domain is ignored, samples outside the image
         /// take the nearest border pixel): the profile is smoothed with a Gaussian of sigma, differentiated (central
-        /// difference, gray levels per pixel); an edge is a local extremum of the derivative with |derivative| &gt;= threshold,
-        /// refined by a parabola. transition "positive" (dark to light along the profile), "negative" or "all";
-        /// select "first", "last" or "all" (in profile order). amplitude is the signed derivative, distance the
-        /// distances between consecutive returned edges.
+        /// difference) and scaled by sigma·√(2π), so a step of height h gives an amplitude of about h; an edge is a local
+        /// extremum of that amplitude with |amplitude| &gt;= threshold, refined by a parabola. transition "positive" (dark
+        /// to light along the profile), "negative" or "all"; select "first", "last" or "all" (in profile order).
+        /// amplitude is the signed scaled derivative, distance the distances between consecutive returned edges.
         /// </summary>
         public void MeasurePos(HImage image, double sigma, double threshold, string transition, string select,
             out HTuple rowEdge, out HTuple columnEdge, out HTuple amplitude, out HTuple distance)
@@ -73,8 +73,9 @@ namespace HalconDotNet
                 }
             }
             var d = new double[n];
-            for (int k = 1; k < n - 1; k++) d[k] = (sm[k + 1] - sm[k - 1]) / 2;
-            if (n > 1) { d[0] = sm[1] - sm[0]; d[n - 1] = sm[n - 1] - sm[n - 2]; }
+            double sc = sigma > 0 ? sigma * Math.Sqrt(2 * Math.PI) : 1;
+            for (int k = 1; k < n - 1; k++) d[k] = sc * (sm[k + 1] - sm[k - 1]) / 2;
+            if (n > 1) { d[0] = sc * (sm[1] - sm[0]); d[n - 1] = sc * (sm[n - 1] - sm[n - 2]); }
             var edges = new List<(double t, double amp)>();
             for (int k = 1; k < n - 1; k++)
             {

@@ -191,6 +191,19 @@ namespace NormeDor.Chip.Tests
         }
 
         [Fact]
+        public void FindBinaryDefect_FindsALightSpotOnATwoGrayDie()
+        {
+            Cfg();
+            var img = Img(60, 60, (r, c) => In(r, 25, 30) && In(c, 25, 30) ? 240 : 150);
+            var info = new BinaryInfo { enabled = true, contrast = DefectContrast.亮瑕疵, area = 10, usethreshold = 20 };
+
+            new DefectTool().FindBinaryDefect(info, Rect((10, 10, 49, 49)), img, out DefectData d);
+
+            Assert.True(d.Found);
+            Assert.Equal(36, Assert.Single(d.flawInfos).area);
+        }
+
+        [Fact]
         public void FindGrayDefect_GivesTheMeanGrayOfTheRegionsPixelsInTheBand()
         {
             Cfg();
@@ -270,6 +283,20 @@ namespace NormeDor.Chip.Tests
             Assert.Equal(defect, d.Found);
             Assert.InRange(Math.Abs(d.RealValue), value - 1.5, value + 1.5);
             Assert.Equal(d.RealValue, d.meaData.RealValue);
+        }
+
+        [Fact]
+        public void FindMeasureDefect_FindsTheEdgesOfA60LevelBandAtTheDefaultThreshold()
+        {
+            Cfg();
+            // A band 20 rows high from row 40, 60 levels darker; one region over each edge.
+            var img = Img(100, 100, (r, c) => In(r, 40, 59) ? 140 : 200);
+            var info = new MeasureInfo { Enabled = true, SizeKValue = 1, MeaType = MeaShapeType.平行边距离, RealSizeDown = 15, RealSizeUp = 25 };
+
+            new DefectTool().FindMeasureDefect(Match(), info, ModelRect((30, 20, 50, 79), (52, 20, 85, 79)), img, img, img, out DefectData d);
+
+            Assert.False(d.Found);
+            Assert.InRange(Math.Abs(d.RealValue), 18.5, 21.5);
         }
 
         // ---- FindCutWavesDefect, FindFFTDefect -----------------------------------------------
@@ -369,6 +396,25 @@ namespace NormeDor.Chip.Tests
             new DefectTool().FindSideSizeDefect(info, region, img, Spaces(img), Match(), out DefectData d);
             Assert.Equal(found, d.Found);
             Assert.InRange(d.locationResult.RowOff, barB - 20 - 1, barB - 20 + 1);
+        }
+
+        [Fact]
+        public void FindSideSizeDefect_FindsTheEdgesOf60LevelBarsAtTheDefaultThreshold()
+        {
+            Cfg();
+            // As above, two bars 20 rows high, but 60 levels above the background.
+            var img = Img(100, 120, (r, c) => In(c, 10, 89) && (In(r, 20, 39) || In(r, 70, 89)) ? 160 : 100);
+            var region = ModelRect((10, 20, 30, 79), (32, 20, 48, 79), (62, 20, 76, 79), (80, 20, 110, 79));
+            var info = new SideSizeInfo
+            {
+                enabled = true, ValueDown = 0, ValueUp = 10,
+                EdgePola1 = EdgePolarity.黑到白, EdgePola2 = EdgePolarity.白到黑, EdgePola3 = EdgePolarity.黑到白, EdgePola4 = EdgePolarity.白到黑,
+            };
+
+            new DefectTool().FindSideSizeDefect(info, region, img, Spaces(img), Match(), out DefectData d);
+
+            Assert.False(d.Found);
+            Assert.InRange(d.locationResult.RowOff, -1, 1);
         }
 
         // ---- converters ----------------------------------------------------------------------
