@@ -2,9 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
-using System.Text;
 
 namespace HalconDotNet
 {
@@ -68,13 +66,10 @@ namespace HalconDotNet
         public double D => ToDouble(First());
         /// <summary>Element 0 as an int (a double element is truncated toward zero, as a C# cast does).</summary>
         public int I => checked((int)ToLong(First()));
-        /// <summary>Element 0 as a long (a double element is truncated toward zero).</summary>
-        public long L => ToLong(First());
         /// <summary>Element 0 as a string (numbers are formatted with the invariant culture).</summary>
         public string S => First() is string s ? s : Format(First());
 
         public double[] DArr => Vals.Select(ToDouble).ToArray();
-        public int[] IArr => Vals.Select(v => checked((int)ToLong(v))).ToArray();
         public long[] LArr => Vals.Select(ToLong).ToArray();
         public string[] SArr => Vals.Select(v => v is string s ? s : Format(v)).ToArray();
 
@@ -167,70 +162,6 @@ namespace HalconDotNet
             if (n <= 0) return t;
             object v = value.First();
             for (int i = 0; i < n; i++) t.Vals.Add(v);
-            return t;
-        }
-
-        /// <summary>
-        /// Writes the tuple as a plain text file (not HALCON's binary .tup format), one value per line:
-        /// an int or long as its digits, a double in round-trip form always holding '.', 'E' or a NaN/Infinity word,
-        /// a string as a double-quoted line with \\, \" and \n escaped. Handles cannot be written.
-        /// </summary>
-        public void WriteTuple(string fileName)
-        {
-            var sb = new StringBuilder();
-            foreach (var v in Vals)
-            {
-                switch (v)
-                {
-                    case int _:
-                    case long _:
-                        sb.Append(Format(v));
-                        break;
-                    case double d:
-                        string s = d.ToString("R", CultureInfo.InvariantCulture);
-                        if (!double.IsNaN(d) && !double.IsInfinity(d) && s.IndexOfAny(new[] { '.', 'E' }) < 0) s += ".0";
-                        sb.Append(s);
-                        break;
-                    case string str:
-                        sb.Append('"').Append(str.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n").Replace("\r", "\\r")).Append('"');
-                        break;
-                    default:
-                        throw new InvalidOperationException("WriteTuple cannot write a handle");
-                }
-                sb.Append('\n');
-            }
-            File.WriteAllText(fileName, sb.ToString());
-        }
-
-        /// <summary>Reads a file written by WriteTuple: plain text, one value per line (see WriteTuple).</summary>
-        public static HTuple ReadTuple(string fileName)
-        {
-            var t = new HTuple();
-            foreach (var raw in File.ReadAllLines(fileName))
-            {
-                string line = raw.TrimEnd('\r');
-                if (line.Length == 0) continue;
-                if (line[0] == '"')
-                {
-                    var sb = new StringBuilder();
-                    int end = line.Length - 1 > 0 && line[line.Length - 1] == '"' ? line.Length - 1 : line.Length;
-                    for (int i = 1; i < end; i++)
-                    {
-                        char c = line[i];
-                        if (c == '\\' && i + 1 < end)
-                        {
-                            char e = line[++i];
-                            sb.Append(e == 'n' ? '\n' : e == 'r' ? '\r' : e);
-                        }
-                        else sb.Append(c);
-                    }
-                    t.Vals.Add(sb.ToString());
-                }
-                else if (long.TryParse(line.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out long l))
-                    t.Vals.Add(Integer(l));
-                else
-                    t.Vals.Add(double.Parse(line.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture));
-            }
             return t;
         }
 

@@ -5,15 +5,10 @@
    with the machine's C compiler into advapi32.dll, Advapi32.DLL and kernel32.dll. */
 #include <stdint.h>
 
-int LogonUserW(const void *user, const void *domain, const void *password, int logonType, int logonProvider, intptr_t *token)
+int LogonUser(const void *user, const void *domain, const void *password, int logonType, int logonProvider, intptr_t *token)
 {
     *token = 1;
     return 1;
-}
-
-int LogonUser(const void *user, const void *domain, const void *password, int logonType, int logonProvider, intptr_t *token)
-{
-    return LogonUserW(user, domain, password, logonType, logonProvider, token);
 }
 
 int ImpersonateLoggedOnUser(intptr_t token)
