@@ -251,12 +251,12 @@ namespace NormeDor.Chip.Tests
                     break;
                 case "平行边距离 水平":
                 case "平行边距离 垂直":
-                    // A dark band value pixels wide from row (or column) 40 on bright; one region
-                    // over each of its edges.
+                    // A band value pixels wide from row (or column) 40, 60 levels darker: its edges
+                    // reach the default edge threshold. One region over each of its edges.
                     info.MeaType = MeaShapeType.平行边距离;
                     bool across = type.EndsWith("垂直");
                     info.EdgeDir = across ? EdgeDir.垂直 : EdgeDir.水平;
-                    img = Img(100, 100, (r, c) => In(across ? c : r, 40, 39 + (int)value) ? 0 : 200);
+                    img = Img(100, 100, (r, c) => In(across ? c : r, 40, 39 + (int)value) ? 140 : 200);
                     region = across ? ModelRect((20, 30, 79, 50), (20, 52, 79, 85)) : ModelRect((30, 20, 50, 79), (52, 20, 85, 79));
                     (info.RealSizeDown, info.RealSizeUp) = (15, 25);
                     break;
@@ -284,20 +284,6 @@ namespace NormeDor.Chip.Tests
             Assert.Equal(defect, d.Found);
             Assert.InRange(Math.Abs(d.RealValue), value - 1.5, value + 1.5);
             Assert.Equal(d.RealValue, d.meaData.RealValue);
-        }
-
-        [Fact]
-        public void FindMeasureDefect_FindsTheEdgesOfA60LevelBandAtTheDefaultThreshold()
-        {
-            Cfg();
-            // A band 20 rows high from row 40, 60 levels darker; one region over each edge.
-            var img = Img(100, 100, (r, c) => In(r, 40, 59) ? 140 : 200);
-            var info = new MeasureInfo { Enabled = true, SizeKValue = 1, MeaType = MeaShapeType.平行边距离, RealSizeDown = 15, RealSizeUp = 25 };
-
-            new DefectTool().FindMeasureDefect(Match(), info, ModelRect((30, 20, 50, 79), (52, 20, 85, 79)), img, img, img, out DefectData d);
-
-            Assert.False(d.Found);
-            Assert.InRange(Math.Abs(d.RealValue), 18.5, 21.5);
         }
 
         // ---- FindCutWavesDefect, FindFFTDefect -----------------------------------------------
@@ -384,9 +370,9 @@ namespace NormeDor.Chip.Tests
         public void FindSideSizeDefect_ComparesTheSpacingOfEdges1And2WithThatOf3And4(int barB, bool found)
         {
             Cfg();
-            // Two bright bars: rows 20..39 and, barB rows high, from row 70; one region over each
-            // of their four edges.
-            var img = Img(100, 120, (r, c) => In(c, 10, 89) && (In(r, 20, 39) || In(r, 70, 69 + barB)) ? 200 : 0);
+            // Two bars 60 levels above the background, at the default edge thresholds: rows 20..39
+            // and, barB rows high, from row 70; one region over each of their four edges.
+            var img = Img(100, 120, (r, c) => In(c, 10, 89) && (In(r, 20, 39) || In(r, 70, 69 + barB)) ? 160 : 100);
             var region = ModelRect((10, 20, 30, 79), (32, 20, 48, 79), (62, 20, 76, 79), (80, 20, 110, 79));
             var info = new SideSizeInfo
             {
@@ -397,25 +383,6 @@ namespace NormeDor.Chip.Tests
             new DefectTool().FindSideSizeDefect(info, region, img, Spaces(img), Match(), out DefectData d);
             Assert.Equal(found, d.Found);
             Assert.InRange(d.locationResult.RowOff, barB - 20 - 1, barB - 20 + 1);
-        }
-
-        [Fact]
-        public void FindSideSizeDefect_FindsTheEdgesOf60LevelBarsAtTheDefaultThreshold()
-        {
-            Cfg();
-            // As above, two bars 20 rows high, but 60 levels above the background.
-            var img = Img(100, 120, (r, c) => In(c, 10, 89) && (In(r, 20, 39) || In(r, 70, 89)) ? 160 : 100);
-            var region = ModelRect((10, 20, 30, 79), (32, 20, 48, 79), (62, 20, 76, 79), (80, 20, 110, 79));
-            var info = new SideSizeInfo
-            {
-                enabled = true, ValueDown = 0, ValueUp = 10,
-                EdgePola1 = EdgePolarity.黑到白, EdgePola2 = EdgePolarity.白到黑, EdgePola3 = EdgePolarity.黑到白, EdgePola4 = EdgePolarity.白到黑,
-            };
-
-            new DefectTool().FindSideSizeDefect(info, region, img, Spaces(img), Match(), out DefectData d);
-
-            Assert.False(d.Found);
-            Assert.InRange(d.locationResult.RowOff, -1, 1);
         }
 
         // ---- converters ----------------------------------------------------------------------
