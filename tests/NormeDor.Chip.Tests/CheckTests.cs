@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using HalconDotNet;
 using NormeDor.Chip;
 using Xunit;
@@ -20,20 +19,7 @@ namespace NormeDor.Chip.Tests
 
         /// <summary>A one-channel byte image whose pixel (row, column) is gray(row, column), clipped to 0..255.</summary>
         private static HImage Img(int width, int height, Func<int, int, double> gray)
-        {
-            var px = new byte[width * height];
-            for (int r = 0; r < height; r++)
-                for (int c = 0; c < width; c++)
-                    px[r * width + c] = (byte)Math.Max(0, Math.Min(255, Math.Round(gray(r, c))));
-            GCHandle pin = GCHandle.Alloc(px, GCHandleType.Pinned);
-            try
-            {
-                var img = new HImage();
-                img.GenImage1("byte", width, height, pin.AddrOfPinnedObject());
-                return img;
-            }
-            finally { pin.Free(); }
-        }
+            => StartTests.Gray(width, height, (r, c) => (byte)Math.Max(0, Math.Min(255, Math.Round(gray(r, c)))));
 
         private static bool In(int v, int lo, int hi) => v >= lo && v <= hi;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using HalconDotNet;
 using NormeDor.Chip;
 using Xunit;
@@ -26,11 +25,7 @@ namespace NormeDor.Chip.Tests
         /// <summary>A one-channel byte image of gray bg with the shapes painted on it in order.</summary>
         private static HImage Img(int width, int height, byte bg, params (HRegion shape, byte v)[] shapes)
         {
-            var px = Enumerable.Repeat(bg, width * height).ToArray();
-            GCHandle pin = GCHandle.Alloc(px, GCHandleType.Pinned);
-            var img = new HImage();
-            try { img.GenImage1("byte", width, height, pin.AddrOfPinnedObject()); }
-            finally { pin.Free(); }
+            HImage img = StartTests.Gray(width, height, (r, c) => bg);
             foreach (var (shape, v) in shapes) img = img.PaintRegion(shape, v, "fill");
             return img;
         }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
-using System.Runtime.InteropServices;
 using HalconDotNet;
 using NormeDor.Chip;
 using Xunit;
@@ -25,21 +24,7 @@ namespace NormeDor.Chip.Tests
 
         /// <summary>A one-channel byte image of background bg with boxes (r1, c1, r2, c2, gray), corners inclusive.</summary>
         private static HImage Image(int width, int height, byte bg, params (int r1, int c1, int r2, int c2, byte v)[] boxes)
-        {
-            var px = Enumerable.Repeat(bg, width * height).ToArray();
-            foreach (var b in boxes)
-                for (int r = b.r1; r <= b.r2; r++)
-                    for (int c = b.c1; c <= b.c2; c++)
-                        px[r * width + c] = b.v;
-            GCHandle pin = GCHandle.Alloc(px, GCHandleType.Pinned);
-            try
-            {
-                var img = new HImage();
-                img.GenImage1("byte", width, height, pin.AddrOfPinnedObject());
-                return img;
-            }
-            finally { pin.Free(); }
-        }
+            => StartTests.Gray(width, height, (r, c) => boxes.Where(b => r >= b.r1 && r <= b.r2 && c >= b.c1 && c <= b.c2).Select(b => b.v).DefaultIfEmpty(bg).Last());
 
         private static HRegion Box(int r1, int c1, int r2, int c2)
         {
