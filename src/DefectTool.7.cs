@@ -704,7 +704,9 @@ namespace NormeDor.Chip
                     regionThre = regionClose;
                 }
                 HRegion regionConn = regionThre.Connection();
-                HRegion regionLong = regionConn.SelectShape("rect2_len1", "and", defect.length / 2.0, 9999999.0);
+                // rect2_len1 is a half-length between pixel centres, so the crack's length in
+                // pixels is 2 * rect2_len1 + 1.
+                HRegion regionLong = regionConn.SelectShape("rect2_len1", "and", (defect.length - 1) / 2.0, 9999999.0);
                 int count = 0;
                 HRegion kept = new HRegion();
                 for (int j = 1; j <= regionLong.CountObj(); j++)
@@ -719,7 +721,7 @@ namespace NormeDor.Chip
                         kept.Dispose();
                         kept = concat;
                         count++;
-                        defectData.area = Math.Max(defectData.area, Math.Round(length1 * 2, 2));
+                        defectData.area = Math.Max(defectData.area, Math.Round(length1 * 2 + 1, 2));
                     }
                     blob.Dispose();
                 }
@@ -768,11 +770,12 @@ namespace NormeDor.Chip
                 for (int j = 1; j <= regionConn.CountObj(); j++)
                 {
                     HRegion blob = regionConn.SelectObj(j);
-                    // The skeleton's contour runs along both sides of it, so half its length is
-                    // the scratch length (a diagonal step counts sqrt(2), not 1 as a pixel count
-                    // would); it also follows curved scratches. Area over length is the mean width.
+                    // The skeleton's contour runs along both sides of it between the end pixels'
+                    // centres, so half its length plus one pixel is the scratch length (a diagonal
+                    // step counts sqrt(2), not 1 as a pixel count would); it also follows curved
+                    // scratches. Area over length is the mean width.
                     HRegion skeleton = blob.Skeleton();
-                    double length = (double)skeleton.Area > 0 ? skeleton.RegionFeatures("contlength").D / 2 : 0;
+                    double length = (double)skeleton.Area > 0 ? skeleton.RegionFeatures("contlength").D / 2 + 1 : 0;
                     double width = length > 0 ? (double)blob.Area / length : 0;
                     if (length >= defect.length && length > 0 && width <= defect.widthMax)
                     {

@@ -215,7 +215,8 @@ namespace NormeDor.Chip.Tests
         {
             Cfg();
             HRegion region = Box(10, 10, 49, 49);
-            HRegion shape = mark == "crack" ? Box(29, 16, 30, 43) : mark == "patch" ? Box(19, 19, 40, 40) : None;
+            // The crack is 20 x 2 px, exactly the default length.
+            HRegion shape = mark == "crack" ? Box(29, 16, 30, 35) : mark == "patch" ? Box(19, 19, 40, 40) : None;
             HImage img = Img(60, 60, 150, (shape, 60));
 
             // threfunid 0: SmallInfoMap passes the region itself as the threshold region.
@@ -232,7 +233,8 @@ namespace NormeDor.Chip.Tests
         {
             Cfg();
             HRegion region = Box(5, 5, 54, 54);
-            HRegion shape = mark == "scratch" ? Rect2(30, 30, Math.PI / 4, 20, 1) : mark == "band" ? Box(24, 8, 35, 51) : None;
+            // The scratch is 30 x 1 px, exactly the default length.
+            HRegion shape = mark == "scratch" ? Box(30, 15, 30, 44) : mark == "band" ? Box(24, 8, 35, 51) : None;
             HImage img = Img(60, 60, 150, (shape, 80));
             HImage timg = img.ReduceDomain(region); // as SmallInfoMap reduces it
 
