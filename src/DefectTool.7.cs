@@ -554,9 +554,11 @@ namespace NormeDor.Chip
                         // lies in, also on a ring (and it holds the whole width when the blob reaches
                         // half across): length1 runs along it, phi is its direction and 2 * length2 + 1
                         // pixels its width.
-                        HRegion near = groove.Intersection(blob.DilationCircle(meanWidth / 2));
+                        HRegion blobWide = blob.DilationCircle(meanWidth / 2);
+                        HRegion near = groove.Intersection(blobWide);
                         near.SmallestRectangle2(out double row, out double column, out double phi, out double length1, out double length2);
                         near.Dispose();
+                        blobWide.Dispose();
                         // Turning by -phi about the stretch's centre lays it along the columns, so a
                         // blob's row extent is its extent across the groove.
                         HHomMat2D hHomMat2D = new HHomMat2D();
