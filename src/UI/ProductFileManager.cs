@@ -89,6 +89,12 @@ namespace NormeDor.Chip.UI
                 #region 读算法小图到内存
                 new System.Threading.Thread(new System.Threading.ThreadStart(() =>
                 {
+                    try
+                    {
+                    // One load at a time fills the dictionary; a reader that locks it too never
+                    // sees it half filled or its images disposed.
+                    lock (ModelCropImages)
+                    {
                     // Old images are disposed before clearing, since HImage holds native HALCON
                     // memory that the GC does not track.
                     foreach (var model in ModelCropImages)
@@ -141,8 +147,14 @@ namespace NormeDor.Chip.UI
                         // position.
                         ModelCropImages.TryAdd(i, temp7);
                     }
+                    }
 
                     ModelImageChanged?.Invoke(ModelCropImages);
+                    }
+                    catch (Exception e)
+                    {
+                        AppLog.Error(e.ToString());
+                    }
                 })).Start();
                 #endregion
               
@@ -164,6 +176,8 @@ namespace NormeDor.Chip.UI
                 #region 读Pos3的RotateImage
                 new System.Threading.Thread(new System.Threading.ThreadStart(() =>
                 {
+                    try
+                    {
                     string sDirPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, CurrentProductID.ToString(), $"Pos3");
                     
                     if (BLL.IsHost)
@@ -197,6 +211,11 @@ namespace NormeDor.Chip.UI
                         
                     }
                     RotateImageChanged?.Invoke(LaserRotateImage, LaserNccModelROI,LaserNccModel);
+                    }
+                    catch (Exception e)
+                    {
+                        AppLog.Error(e.ToString());
+                    }
                 })).Start();
                 #endregion
 
@@ -218,6 +237,10 @@ namespace NormeDor.Chip.UI
                 #region 读算法小图到内存
                 new System.Threading.Thread(new System.Threading.ThreadStart(() =>
                 {
+                    try
+                    {
+                    lock (RegionCropImages)
+                    {
                     foreach (var model in RegionCropImages)
                     {
                         foreach (var img in model.Value)
@@ -260,8 +283,14 @@ namespace NormeDor.Chip.UI
 
                         RegionCropImages.TryAdd(i, temp7);
                     }
+                    }
 
                     RegionImageChanged?.Invoke(RegionCropImages);
+                    }
+                    catch (Exception e)
+                    {
+                        AppLog.Error(e.ToString());
+                    }
                 })).Start();
                 #endregion
 
@@ -323,8 +352,7 @@ namespace NormeDor.Chip.UI
       
 
         /// <summary>
-        /// Releases model crops and space images only; region crops, saved regions and laser
-        /// objects are not disposed here.
+        /// Releases the model and region crops, space images, saved regions and laser objects.
         /// </summary>
         public void Dispose()
         {
@@ -344,6 +372,23 @@ namespace NormeDor.Chip.UI
                 model.Dispose();
             }
             ModelSpaceImages.Clear();
+
+            foreach (var model in RegionCropImages)
+            {
+                foreach (var img in model.Value)
+                {
+                    img?.Dispose();
+                }
+            }
+            RegionCropImages.Clear();
+            foreach (var region in SavedRegions)
+            {
+                region?.Dispose();
+            }
+            SavedRegions.Clear();
+            LaserRotateImage?.Dispose();
+            LaserNccModelROI?.Dispose();
+            LaserNccModel?.Dispose();
         }
     }
     /// <summary>

@@ -494,6 +494,7 @@ namespace NormeDor.PCB
                 hv_ImageReduced.FindShapeModel(hv_ShapeModel, hv_AngleStart, hv_AngleEnd, hv_MinScore,
                     hv_NumMatches, hv_MaxOverlap, "least_squares", hv_NumLevels, hv_Greediness, out hv_Row4,
                     out hv_Column4, out hv_Angle4, out hv_Score4);
+                hv_ShapeModel.Dispose();
                 // Without the global mark there is no reference pose, so an empty string is
                 // returned, the same as when a file is missing.
                 if (hv_Row4.Length == 0)
@@ -601,6 +602,7 @@ namespace NormeDor.PCB
                     };
                     result_list.Add(laserItem);
                 }
+                hv_ShapeModel2.Dispose();
 
                 LaserResultLED obj = new LaserResultLED
                 {
@@ -674,6 +676,7 @@ namespace NormeDor.PCB
                                 0,
                                 LaserMark.greediness,
                                 out HTuple markRow, out HTuple markCol, out HTuple hv_ScoreMark, out HTuple modelIndices, out HTuple modelID);
+                markTemplates.ForEach(m => m.Dispose());
                 //构建排序用的产品信息
 
                 ProductInfo productInfo = new ProductInfo();
@@ -717,11 +720,10 @@ namespace NormeDor.PCB
                         int areaOffsetX = 0;
                         int areaOffsetY = 0;
                         // A chip's global label is its index inside its area plus the ChipNumX of
-                        // every area with a smaller AreaIndexX. For example, with areas of 5 and 4
-                        // columns at indices 0 and 1, X = 2 in area 1 becomes label 7. Every
-                        // configured area that matches the condition adds its count, including
-                        // areas in other rows.
-                        var areaXs = product.LaserConfig.LaserAreas.Where(p => p.AreaIndexX < area.AreaIndexX);
+                        // every area with a smaller AreaIndexX in the same row. For example, with
+                        // areas of 5 and 4 columns at indices 0 and 1, X = 2 in area 1 becomes
+                        // label 7. Areas in other rows add nothing.
+                        var areaXs = product.LaserConfig.LaserAreas.Where(p => p.AreaIndexX < area.AreaIndexX && p.AreaIndexY == area.AreaIndexY);
                         if (areaXs.Any())
                         {
                             areaXs.ForEach(p =>
@@ -730,8 +732,8 @@ namespace NormeDor.PCB
                             });
                         }
                         // The same accumulation runs on the Y axis: ChipNumY is summed over every
-                        // area with a smaller AreaIndexY.
-                        var areaYs = product.LaserConfig.LaserAreas.Where(p => p.AreaIndexY < area.AreaIndexY);
+                        // area with a smaller AreaIndexY in the same column.
+                        var areaYs = product.LaserConfig.LaserAreas.Where(p => p.AreaIndexY < area.AreaIndexY && p.AreaIndexX == area.AreaIndexX);
                         if (areaYs.Any())
                         {
                             areaYs.ForEach(p =>
