@@ -18,8 +18,8 @@ public class GlobalDefectTool
         TimeCount time = new TimeCount();
         time.Reset();
         defectData = new DefectData();
-        // Found starts as true and only the circle-centre branch can set it back to false. In
-        // every other branch the tolerance checks below can only reassign true.
+        // Found starts as true, so a part that is not measured counts as a defect; each
+        // measurement sets it from its tolerance check.
         defectData.Found = true;
         try
         {
@@ -57,10 +57,8 @@ public class GlobalDefectTool
                     // Converts pixels to real units with the linear factor SizeKValue and offset
                     // SizeBValue.
                     defectData.RealValue = Math.Round((double)defectData.PixelValue * defect.SizeKValue + defect.SizeBValue, 2);
-                    if (defectData.RealValue < defect.RealSizeDown || defectData.RealValue > defect.RealSizeUp)
-                    {
-                        defectData.Found = true;
-                    }
+                    defectData.Found = defectData.RealValue < defect.RealSizeDown || defectData.RealValue > defect.RealSizeUp;
+                    result = true;
                     defectData.meaData.PixelValue = defectData.PixelValue;
                     defectData.meaData.RealValue = defectData.RealValue;
                     // The label is drawn 20 pixels up and to the left of the region centre.
@@ -265,10 +263,7 @@ public class GlobalDefectTool
                         // The pixel value is converted linearly to real units and rounded to 2
                         // places. For example, 120.70 × 0.01 + 0.05 gives 1.26.
                         defectData.RealValue = Math.Round((double)defectData.PixelValue * defect.SizeKValue + defect.SizeBValue, 2);
-                        if (defectData.RealValue < defect.RealSizeDown || defectData.RealValue > defect.RealSizeUp)
-                        {
-                            defectData.Found = true;
-                        }
+                        defectData.Found = defectData.RealValue < defect.RealSizeDown || defectData.RealValue > defect.RealSizeUp;
                         defectData.meaData.PixelValue = defectData.PixelValue;
                         defectData.meaData.RealValue = defectData.RealValue;
                     }
@@ -339,6 +334,8 @@ public class GlobalDefectTool
                         else
                         {
                             // Returns false when the first edge has fewer than three points.
+                            regIncline.Dispose();
+                            defectData.ProcTime = time.GetTime();
                             return false;
                         }
                         xld4 = null;
@@ -396,6 +393,8 @@ public class GlobalDefectTool
                         }
                         else
                         {
+                            regIncline.Dispose();
+                            defectData.ProcTime = time.GetTime();
                             return false;
                         }
                         double distance = 0;
@@ -410,10 +409,7 @@ public class GlobalDefectTool
                         defectData.PixelValue = (distance + distance2) / 2;
                         defectData.PixelValue = Math.Round(defectData.PixelValue, 2);
                         defectData.RealValue = Math.Round((double)defectData.PixelValue * defect.SizeKValue + defect.SizeBValue, 2);
-                        if (defectData.RealValue < defect.RealSizeDown || defectData.RealValue > defect.RealSizeUp)
-                        {
-                            defectData.Found = true;
-                        }
+                        defectData.Found = defectData.RealValue < defect.RealSizeDown || defectData.RealValue > defect.RealSizeUp;
                         defectData.meaData.PixelValue = defectData.PixelValue;
                         defectData.meaData.RealValue = defectData.RealValue;
                     }
@@ -439,10 +435,8 @@ public class GlobalDefectTool
                     // length. For example, 40.5 becomes 81.00.
                     defectData.PixelValue = Math.Round(pixelValue * 2, 2);
                     defectData.RealValue = Math.Round((double)defectData.PixelValue * defect.SizeKValue + defect.SizeBValue, 2);
-                    if (defectData.RealValue < defect.RealSizeDown || defectData.RealValue > defect.RealSizeUp)
-                    {
-                        defectData.Found = true;
-                    }
+                    defectData.Found = defectData.RealValue < defect.RealSizeDown || defectData.RealValue > defect.RealSizeUp;
+                    result = true;
                     defectData.meaData.PixelValue = defectData.PixelValue;
                     defectData.meaData.RealValue = defectData.RealValue;
                     defectData.meaData.Row = inhomogeneous.Row - 20;
@@ -468,10 +462,8 @@ public class GlobalDefectTool
                     // The smaller half-length doubled is the width.
                     defectData.PixelValue = Math.Round(len0 * 2, 2);
                     defectData.RealValue = Math.Round((double)defectData.PixelValue * defect.SizeKValue + defect.SizeBValue, 2);
-                    if (defectData.RealValue < defect.RealSizeDown || defectData.RealValue > defect.RealSizeUp)
-                    {
-                        defectData.Found = true;
-                    }
+                    defectData.Found = defectData.RealValue < defect.RealSizeDown || defectData.RealValue > defect.RealSizeUp;
+                    result = true;
                     defectData.meaData.PixelValue = defectData.PixelValue;
                     defectData.meaData.RealValue = defectData.RealValue;
                     defectData.meaData.Row = inhomogeneous.Row - 20;
@@ -565,6 +557,8 @@ public class GlobalDefectTool
                     }
                     else
                     {
+                        regIncline.Dispose();
+                        defectData.ProcTime = time.GetTime();
                         return false;
                     }
                     xld6 = null;
@@ -638,6 +632,8 @@ public class GlobalDefectTool
                     }
                     else
                     {
+                        regIncline.Dispose();
+                        defectData.ProcTime = time.GetTime();
                         return false;
                     }
                     if (xld5 != null && xld6 != null)
@@ -651,10 +647,7 @@ public class GlobalDefectTool
                         defectData.PixelValue = Math.Round(defectData.PixelValue, 2);
                         // The angle stays in degrees, and no K/B conversion is applied.
                         defectData.RealValue = defectData.PixelValue;
-                        if (defectData.RealValue < defect.RealSizeDown || defectData.RealValue > defect.RealSizeUp)
-                        {
-                            defectData.Found = true;
-                        }
+                        defectData.Found = defectData.RealValue < defect.RealSizeDown || defectData.RealValue > defect.RealSizeUp;
                         defectData.meaData.PixelValue = defectData.PixelValue;
                         defectData.meaData.RealValue = defectData.RealValue;
                         result = true;
@@ -668,9 +661,9 @@ public class GlobalDefectTool
                 int needMeaObjectCnt = defect.SingleRegion ? 1 : 2;
                 if (count == needMeaObjectCnt)
                 {
-                    // The smallest circle around the region gives the rough centre and radius that
-                    // the rays are cast from.
-                    regIncline.SmallestCircle(out double row, out double column, out double radius);
+                    // The smallest circle around the region, or around both regions together, gives
+                    // the rough centre and radius that the rays are cast from.
+                    regIncline.Union1().SmallestCircle(out double row, out double column, out double radius);
                     HTuple firstEdgeRows = new HTuple();
                     HTuple firstEdgeCols = new HTuple();
                     HTuple secoindEdgeRows = new HTuple();
@@ -761,10 +754,8 @@ public class GlobalDefectTool
                 }
             }
             #endregion
-            // Any path that reaches this line without an exception returns true. The vertical-edge
-            // and line-angle branches return false directly when they collect too few edge points,
-            // and those returns skip the ProcTime assignment below.
-            result = true;
+            // result is true only where a value was measured. The vertical-edge and line-angle
+            // branches return false directly when they collect too few edge points.
             regIncline.Dispose();
         }
         catch (Exception ex)
