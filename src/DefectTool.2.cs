@@ -21,9 +21,9 @@ namespace NormeDor.Chip
         /// <returns></returns>
         public bool FindBlobDefect(DefectInfo defect, HRegion regionTrans, HRegion regionBase, HImage image, List<HImage> images, out DefectData defectData, List<HImage> spaceImages = null, double RowCenter = 0, double ColCenter = 0, int imgSizeW = 0, int imgSizeH = 0)
         {
-            // The result flag starts false and nothing below sets it, so the method returns false
-            // on every path that reaches the end; each detection exit returns true directly, and
-            // the outcome is also reported through defectData.Found.
+            // The result flag starts false and only the catch block sets it, so the method returns
+            // false on every other path that reaches the end; each detection exit returns true
+            // directly, and the outcome is also reported through defectData.Found.
             bool isFound = false;
             // defectData is assigned before anything can throw, so callers always get a non-null
             // object, even when the catch block swallows an exception.
@@ -2435,9 +2435,11 @@ namespace NormeDor.Chip
             }
             catch (Exception ex)
             {
-                // Any HALCON or indexing exception is logged, and the method returns false with
-                // whatever defectData held at that point.
+                // Any HALCON or indexing exception is logged, and the part counts as defective:
+                // the method returns true with Found set, since it could not be inspected.
                 AppLog.Error("FindBlobDefect Error:" + ex.ToString());
+                defectData.Found = true;
+                isFound = true;
             }
             return isFound;
         }

@@ -986,9 +986,10 @@ namespace NormeDor.Chip
             }
             catch (Exception ex)
             {
-                // Any HALCON or runtime error ends up here. result stays false, and Found keeps
-                // whatever value it had.
+                // Any HALCON or runtime error ends up here. result stays false, and Found is set,
+                // since a value that could not be measured is not within tolerance.
                 AppLog.Error("FindMeasureDefect Error:" + ex.ToString());
+                defectData.Found = true;
             }
             // Processing time is stored on every path that reaches the end, including after an
             // exception.

@@ -697,7 +697,9 @@ namespace NormeDor.Chip
             }
             catch (Exception ex)
             {
+                // A chip that could not be located, as one that is missing, sets Found.
                 AppLog.Error("FindExtractDefect Error:" + ex.ToString());
+                defectData.Found = true;
             }
 
             defectData.ProcTime = timeCount.GetTime();

@@ -11,8 +11,8 @@ namespace NormeDor.Chip
         /// Measures four straight edges in regions placed relative to the matched part, fits a line
         /// to each, and compares the spacing of edge pair 1–2 with edge pair 3–4. defectData.Found
         /// is set when the calibrated difference is outside [ValueDown, ValueUp], when the region
-        /// count is not 4, or when any edge has too few points. Exceptions are logged and
-        /// swallowed, so defectData may be partly filled, but ProcTime is still set.
+        /// count is not 4, when any edge has too few points, or when an exception is logged;
+        /// defectData may then be partly filled, but ProcTime is still set.
         /// </summary>
         public bool FindSideSizeDefect(SideSizeInfo defect, HRegion regionInspect, HImage image, List<HImage> imgSpaces,
          TransInfo transData, out DefectData defectData)
@@ -402,9 +402,10 @@ namespace NormeDor.Chip
             }
             catch (Exception ex)
             {
-                // Exceptions leave Found as already set. A failure before any fault is recorded
-                // therefore reports no defect.
+                // Like a missing edge, a measurement that fails with an exception is reported as
+                // a fault, so an unmeasured part never passes.
                 AppLog.Error("FindSideSizeDefect Error:" + ex.ToString());
+                defectData.Found = true;
             }
             defectData.ProcTime = timeCount.GetTime();
             return ret;

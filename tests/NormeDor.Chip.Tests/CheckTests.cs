@@ -136,6 +136,21 @@ namespace NormeDor.Chip.Tests
                 $"box {res.ImageRow1},{res.ImageColumn1} - {res.ImageRow2},{res.ImageColumn2}");
         }
 
+        [Fact]
+        public void FindBlobDefect_ReportsAColourModeWithoutItsChannelImagesAsADefect()
+        {
+            Cfg();
+            // An even die; the RGB mode reads R, G and B from spaceImages, which holds only one.
+            var img = Img(60, 60, (r, c) => 150);
+            var region = Rect((5, 5, 54, 54));
+            var info = new DefectInfo { enabled = true, thresholdType = ThresholdType.颜色RGB, area = 10 };
+
+            bool found = new DefectTool().FindBlobDefect(info, region, region, img, new List<HImage> { img }, out DefectData d, new List<HImage> { img }, 30, 30, 60, 60);
+
+            Assert.True(found);
+            Assert.True(d.Found);
+        }
+
         // ---- FindSplitDefect, FindBinaryDefect, FindGrayDefect -------------------------------
 
         [Theory]
@@ -210,6 +225,7 @@ namespace NormeDor.Chip.Tests
         [Theory]
         [InlineData("圆直径", false, 20)]
         [InlineData("圆直径", true, 30)]
+        [InlineData("圆直径", true, 0)]
         [InlineData("平行边距离 水平", false, 20)]
         [InlineData("平行边距离 水平", true, 32)]
         [InlineData("平行边距离 垂直", false, 20)]
@@ -229,7 +245,7 @@ namespace NormeDor.Chip.Tests
             switch (type)
             {
                 case "圆直径":
-                    // A disc of gray 150, radius value / 2.
+                    // A disc of gray 150, radius value / 2; with value 0 no circle at all.
                     info.MeaType = MeaShapeType.圆直径;
                     img = Img(100, 100, (r, c) => (r - 50) * (r - 50) + (c - 50) * (c - 50) <= value * value / 4 ? 150 : 0);
                     region = ModelRect((25, 25, 75, 75));
@@ -369,6 +385,29 @@ namespace NormeDor.Chip.Tests
             new DefectTool().FindSideSizeDefect(info, region, img, Spaces(img), Match(), out DefectData d);
             Assert.Equal(found, d.Found);
             Assert.InRange(d.locationResult.RowOff, barB - 20 - 1, barB - 20 + 1);
+        }
+
+        [Theory]
+        [InlineData(ImageSpace.原始, false)]
+        [InlineData(ImageSpace.RGB自定义, true)]
+        public void SideSizeAndExtract_ReportAnImageSpaceWithoutAConvertedImageAsADefect(ImageSpace space, bool found)
+        {
+            Cfg();
+            // Good parts: two bars of the same height, and a chip at the centre of its pocket. The
+            // image space 8 (RGB自定义) has no converted image.
+            var img = Img(100, 120, (r, c) => In(c, 10, 89) && (In(r, 20, 39) || In(r, 70, 89)) ? 160 : 100);
+            var side = new SideSizeInfo
+            {
+                enabled = true, EdgeDir = EdgeDir.水平, RoiWidth = 10, KValue = 1, BValue = 0, ValueDown = 0, ValueUp = 10, imgSpace1 = space,
+                EdgePola1 = EdgePolarity.黑到白, EdgePola2 = EdgePolarity.白到黑, EdgePola3 = EdgePolarity.黑到白, EdgePola4 = EdgePolarity.白到黑,
+            };
+            new DefectTool().FindSideSizeDefect(side, ModelRect((10, 20, 30, 79), (32, 20, 48, 79), (62, 20, 76, 79), (80, 20, 110, 79)), img, Spaces(img), Match(), out DefectData d);
+            Assert.Equal(found, d.Found);
+
+            img = Img(100, 100, (r, c) => In(r, 40, 59) && In(c, 35, 64) ? 200 : 0);
+            var extract = new ExtractChipLocInfo { enabled = true, inspectType = 1, baseSpace = space, grayDown = 128, grayUp = 255, baseGrayDown = 0, baseGrayUp = 128 };
+            new DefectTool().FindExtractDefect(extract, null, ModelRect((20, 20, 79, 79)), img, img, Spaces(img), Match(), out d);
+            Assert.Equal(found, d.Found);
         }
 
         // ---- converters ----------------------------------------------------------------------
