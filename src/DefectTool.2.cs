@@ -788,6 +788,7 @@ namespace NormeDor.Chip
                                         rrc1 = rrc1.TupleConcat(j);
                                         flagtemp = true;
                                     }
+                                    rone.Dispose(); area.Dispose(); feature.Dispose();
                                 }
                                 // Only the selected indices are kept. They are split again because
                                 // SelectObj returns a tuple of regions that is used as one set
@@ -857,6 +858,7 @@ namespace NormeDor.Chip
                                     {
                                         rrc1 = rrc1.TupleConcat(j);
                                     }
+                                    rone.Dispose(); area.Dispose(); feature.Dispose();
                                 }
                                 var rtemp = rfResult.SelectObj(rrc1);
                                 rfResult.Dispose();
@@ -1538,10 +1540,13 @@ namespace NormeDor.Chip
                                         rrc1 = rrc1.TupleConcat(j);
                                         flagtemp = true;
                                     }
+                                    rone.Dispose(); area.Dispose(); feature.Dispose();
                                 }
                                 // The selection result is assigned back to rfResult and then split
                                 // into parts. Later counts refer to the split parts.
-                                rfResult = rfResult.SelectObj(rrc1);
+                                var rsel = rfResult.SelectObj(rrc1);
+                                rfResult.Dispose();
+                                rfResult = rsel;
                                 var cntemp = rfResult.Connection();
                                 rfResult.Dispose();
                                 rfResult = cntemp;
@@ -1596,8 +1601,11 @@ namespace NormeDor.Chip
                                     {
                                         rrc1 = rrc1.TupleConcat(j);
                                     }
+                                    rone.Dispose(); area.Dispose(); feature.Dispose();
                                 }
-                                rfResult = rfResult.SelectObj(rrc1);
+                                var rsel = rfResult.SelectObj(rrc1);
+                                rfResult.Dispose();
+                                rfResult = rsel;
                             }
                         }
 
@@ -1732,7 +1740,9 @@ namespace NormeDor.Chip
                         // number that passed, which is 0 or 1.
                         if (regionNum > 0 && !defect.areaAddReverse)
                         {
-                            rfResult = rfResult.SelectObj(rrc1);
+                            var rsel = rfResult.SelectObj(rrc1);
+                            rfResult.Dispose();
+                            rfResult = rsel;
                             var area2 = rfResult.RegionFeatures("area");
                             var rtemp2 = rfResult.Union1();
 
@@ -2150,9 +2160,13 @@ namespace NormeDor.Chip
                                         rrc1 = rrc1.TupleConcat(j);
                                         flagtemp = true;
                                     }
+                                    rone.Dispose(); area.Dispose(); feature.Dispose();
                                 }
                                 // The selection is split into parts, which replaces rfResult.
-                                rfResult = rfResult.SelectObj(rrc1).Connection();
+                                var rsel = rfResult.SelectObj(rrc1);
+                                rfResult.Dispose();
+                                rfResult = rsel.Connection();
+                                rsel.Dispose();
 
                             }
                             else if (defect.Condition == ConditionType.满足所有)
@@ -2205,6 +2219,7 @@ namespace NormeDor.Chip
                                     {
                                         rrc1 = rrc1.TupleConcat(j);
                                     }
+                                    rone.Dispose(); area.Dispose(); feature.Dispose();
                                 }
                                 var rtemp = rfResult.SelectObj(rrc1);
                                 rfResult.Dispose();

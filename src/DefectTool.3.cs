@@ -124,7 +124,7 @@ namespace NormeDor.Chip
                     if (tupleMax > 1)
                     {
                         m++;
-                        totalRegion = totalRegion.ConcatObj(ho_RegionDynThresh);
+                        HRegion total = totalRegion.ConcatObj(ho_RegionDynThresh); totalRegion.Dispose(); totalRegion = total;
                         defectData.funtype = "断开数";
                         if (AppCfg.Cfg.showTest)
                         {
@@ -150,7 +150,7 @@ namespace NormeDor.Chip
                         if (num5 < (double)defect.percent)
                         {
                             m++;
-                            totalRegion = totalRegion.ConcatObj(ho_RegionDynThresh);
+                            HRegion total = totalRegion.ConcatObj(ho_RegionDynThresh); totalRegion.Dispose(); totalRegion = total;
                             defectData.area = num5;
                             defectData.funtype = "百分比";
                             defectData.DefectRegion = totalRegion.Union1();
@@ -169,8 +169,10 @@ namespace NormeDor.Chip
                         defectData.Found = true;
                         defectData.funtype = "灰度差";
                         if (flag) ho_ReducedImage.SetGrayval(rows, columns, hTuple);
-                        // The break skips the per-iteration disposal below, so roi, roi2, region
-                        // and the images of this iteration are left undisposed.
+                        // The break skips the per-iteration disposal below, so this iteration's
+                        // objects are released here.
+                        roi.Dispose(); roi2.Dispose(); region.Dispose();
+                        ho_ReducedImage.Dispose(); ho_ImageMean.Dispose(); ho_RegionDynThresh.Dispose();
                         break;
                     }
                     if (flag) ho_ReducedImage.SetGrayval(rows, columns, hTuple);
@@ -262,12 +264,12 @@ namespace NormeDor.Chip
                 // The smooth_histo threshold is chosen automatically from the histogram of the
                 // reduced image and returned in hv_Threshold for the contrast check below.
                 HRegion ho_RegionDynThresh = ho_ReducedImage.BinaryThreshold("smooth_histo", defValue, out hv_Threshold);
-                ho_RegionDynThresh = ho_RegionDynThresh.Connection();
-                if (defect.openValue > 0) ho_RegionDynThresh = ho_RegionDynThresh.OpeningCircle(defect.openValue);
-                ho_RegionDynThresh = ho_RegionDynThresh.Connection();
+                HRegion obj = ho_RegionDynThresh.Connection(); ho_RegionDynThresh.Dispose(); ho_RegionDynThresh = obj;
+                if (defect.openValue > 0) { obj = ho_RegionDynThresh.OpeningCircle(defect.openValue); ho_RegionDynThresh.Dispose(); ho_RegionDynThresh = obj; }
+                obj = ho_RegionDynThresh.Connection(); ho_RegionDynThresh.Dispose(); ho_RegionDynThresh = obj;
                 // Blobs larger than half of regionTrans are dropped, so a threshold that covers
                 // most of the region does not count as a spot.
-                ho_RegionDynThresh = ho_RegionDynThresh.SelectShape("area", "and", (double)defect.area, (double)regionTrans.Area / 2.0);
+                obj = ho_RegionDynThresh.SelectShape("area", "and", (double)defect.area, (double)regionTrans.Area / 2.0); ho_RegionDynThresh.Dispose(); ho_RegionDynThresh = obj;
                 int tupleMax = ho_RegionDynThresh.CountObj();
                 if (tupleMax > 0)
                 {

@@ -709,7 +709,7 @@ namespace NormeDor.Chip
                         defectData.meaData.RealValue = defectData.RealValue;
                         defectData.meaData.Row = regionThre.Row - 20;
                         defectData.meaData.Col = regionThre.Column - 20;
-
+                        regionThre.Dispose();
                     }
                 }
                 else if (defect.MeaType == MeaShapeType.直线角度)

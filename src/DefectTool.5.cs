@@ -281,7 +281,9 @@ namespace NormeDor.Chip
                     {
                         // Opening removes specks narrower than about twice erovalue. The added 0.5
                         // makes the disc cover whole pixels at integer radii.
-                        regResult = regResult.OpeningCircle(defect.erovalue + 0.5);
+                        var regOpen = regResult.OpeningCircle(defect.erovalue + 0.5);
+                        regResult.Dispose();
+                        regResult = regOpen;
                     }
 
 
@@ -309,6 +311,7 @@ namespace NormeDor.Chip
                                 flaw.imgChannel = defect.imgchannel;
                                 defectData.flawInfos.Add(flaw);
                                 regionUnion.Dispose();
+                                select.Dispose();
                             }
                         }
                         defectData.Found = true;
@@ -330,6 +333,8 @@ namespace NormeDor.Chip
                     connext = null;
                     selected.Dispose();
                     selected = null;
+                    regResult.Dispose();
+                    regObj.Dispose();
 
                 }
 
@@ -391,7 +396,7 @@ namespace NormeDor.Chip
                 // The largest blob stands for the pocket, and its rectangle is the reference for
                 // all offsets below.
                 baseRegion = tempConnc.SelectShapeStd("max_area", 70);
-                tempThres.Dispose(); tempClosing.Dispose(); tempConnc.Dispose();
+                tempThres.Dispose(); tempClosing.Dispose(); tempConnc.Dispose(); baseImg.Dispose();
 
                 HRegion calssRegion = new HRegion();
                 if (defect.inspectType == 0)//灰度阈值
@@ -480,7 +485,7 @@ namespace NormeDor.Chip
                     greenThres.Dispose(); blueImg.Dispose(); blueThres.Dispose();
                     valueOpen.Dispose(); valueThres1.Dispose(); saturImg.Dispose();
                     saturThres.Dispose(); hueImg.Dispose();
-                    valuImg.Dispose();
+                    valuImg.Dispose(); valueImg.Dispose();
                 }
                 // Opening after connecting cuts thin bridges between blobs, and closing then fills
                 // small gaps in each blob.
@@ -529,6 +534,7 @@ namespace NormeDor.Chip
                         rectRegion.Dispose();
                         tempRegion.Dispose();
                         rectRegionDown.Dispose();
+                        tempRegionDown.Dispose();
                         regUnionChip.SmallestRectangle2(out rectRow, out rectCol, out rectAngle, out length1, out length2);
                     }
                     else
@@ -537,7 +543,10 @@ namespace NormeDor.Chip
                         regUnionChip.Dispose();
                         regUnionChip = calssOut.Clone();
 
-                        HRegion regMaxUnion = regUnionChip.Connection().FillUp().SelectShapeStd("max_area", 70);
+                        HRegion regConnect = regUnionChip.Connection();
+                        HRegion regFillUp = regConnect.FillUp();
+                        HRegion regMaxUnion = regFillUp.SelectShapeStd("max_area", 70);
+                        regConnect.Dispose(); regFillUp.Dispose();
 
                         HXLDCont contour = regMaxUnion.GenContourRegionXld("border");
                         string metd;
@@ -658,6 +667,7 @@ namespace NormeDor.Chip
                         defectData.Found = true;
                     }
                     regUnionChip.Dispose();
+                    calssOut.Dispose();
                 }
                 else
                 {

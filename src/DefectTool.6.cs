@@ -215,6 +215,7 @@ namespace NormeDor.Chip
                                             distances.Add(distan);
                                         }
                                         var avgValue1 = distances.Average();
+                                        region1.Dispose(); tuple1.Dispose(); tuple2.Dispose();
 
 
                                         HRegion region2 = new HRegion();
@@ -233,6 +234,7 @@ namespace NormeDor.Chip
                                             distances2.Add(distan);
                                         }
                                         var avgValue2 = distances2.Average();
+                                        region2.Dispose(); tuple11.Dispose(); tuple22.Dispose();
 
                                         // Only the absolute difference of the two spacings
                                         // matters, so the pair order does not change the sign. For
@@ -384,6 +386,7 @@ namespace NormeDor.Chip
                 {
                     // A wrong region count is a failure rather than a skip, so a bad saved setup
                     // is never silently passed.
+                    regionInspectCon.Dispose();
                     defectData.Found = true;
 
                     if (AppCfg.Cfg.showTest)
