@@ -582,7 +582,7 @@ namespace NormeDor.Chip
                             var calssLen2New = calssLen2 - 3;
                             // A zero or negative half-width cannot build a rectangle, so it is set
                             // to one pixel.
-                            if (calssLen2New < 0)
+                            if (calssLen2New <= 0)
                                 calssLen2New = 1;
                             reggene.GenRectangle2(calssRow, calssCol, calssPhi, calssLen1, calssLen2New);
 
