@@ -11,8 +11,8 @@ namespace NormeDor.Chip
         /// Measures four straight edges in regions placed relative to the matched part, fits a line
         /// to each, and compares the spacing of edge pair 1–2 with edge pair 3–4. defectData.Found
         /// is set when the calibrated difference is outside [ValueDown, ValueUp], when the region
-        /// count is not 4, or when any edge has too few points. Exceptions are logged and
-        /// swallowed, so defectData may be partly filled, but ProcTime is still set.
+        /// count is not 4, when any edge has too few points, or when an exception is logged;
+        /// defectData may then be partly filled, but ProcTime is still set.
         /// </summary>
         public bool FindSideSizeDefect(SideSizeInfo defect, HRegion regionInspect, HImage image, List<HImage> imgSpaces,
          TransInfo transData, out DefectData defectData)
@@ -215,6 +215,7 @@ namespace NormeDor.Chip
                                             distances.Add(distan);
                                         }
                                         var avgValue1 = distances.Average();
+                                        region1.Dispose(); tuple1.Dispose(); tuple2.Dispose();
 
 
                                         HRegion region2 = new HRegion();
@@ -233,6 +234,7 @@ namespace NormeDor.Chip
                                             distances2.Add(distan);
                                         }
                                         var avgValue2 = distances2.Average();
+                                        region2.Dispose(); tuple11.Dispose(); tuple22.Dispose();
 
                                         // Only the absolute difference of the two spacings
                                         // matters, so the pair order does not change the sign. For
@@ -384,6 +386,7 @@ namespace NormeDor.Chip
                 {
                     // A wrong region count is a failure rather than a skip, so a bad saved setup
                     // is never silently passed.
+                    regionInspectCon.Dispose();
                     defectData.Found = true;
 
                     if (AppCfg.Cfg.showTest)
@@ -402,9 +405,10 @@ namespace NormeDor.Chip
             }
             catch (Exception ex)
             {
-                // Exceptions leave Found as already set. A failure before any fault is recorded
-                // therefore reports no defect.
+                // Like a missing edge, a measurement that fails with an exception is reported as
+                // a fault, so an unmeasured part never passes.
                 AppLog.Error("FindSideSizeDefect Error:" + ex.ToString());
+                defectData.Found = true;
             }
             defectData.ProcTime = timeCount.GetTime();
             return ret;
