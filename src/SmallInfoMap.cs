@@ -1395,7 +1395,7 @@ namespace NormeDor.Chip
 
                                             }
                                             HImage timg = curImg.ReduceDomain(hR);
-                                            pass = _TDefect.FindSplitDefect(defectInfo3, hR, Imgs[defectInfo3.imgchannel - 1], out flawInfos);
+                                            pass = _TDefect.FindSplitDefect(defectInfo3, hR, curImg, out flawInfos);
                                             timg.Dispose();
                                             timg = null;
                                         }
