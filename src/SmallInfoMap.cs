@@ -1114,7 +1114,9 @@ namespace NormeDor.Chip
                                                 // preFlaws or RegionTime entry. The channel loop
                                                 // still goes on, so other channels are inspected.
                                                 // With procAll on, every check and region runs and a
-                                                // die can collect several defects.
+                                                // die can collect several defects. The region's
+                                                // placed copies are released before the break.
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                         }
@@ -1255,6 +1257,7 @@ namespace NormeDor.Chip
                                             }
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                         }
@@ -1334,6 +1337,7 @@ namespace NormeDor.Chip
                                             // check.
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                             if (AppCfg.Cfg.showTest)
@@ -1426,6 +1430,7 @@ namespace NormeDor.Chip
                                             }
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                             if (AppCfg.Cfg.showTest)
@@ -1522,6 +1527,7 @@ namespace NormeDor.Chip
 
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                             if (AppCfg.Cfg.showTest)
@@ -1617,6 +1623,8 @@ namespace NormeDor.Chip
                                             pass = _TDefect.FindCBZhuTiao(defectInfo5, f1, hR, hR5, curImg, out flawInfos);
                                         }
                                         #endregion
+                                        // The base region placed above is this die's own copy; hR stays with hRegionCurT.
+                                        if (defectInfo5.funtype > 0) hR5.Dispose();
                                         if (AppCfg.Cfg.showTest)
                                         {
                                             hPreFlawInfos5.AddRange(flawInfos.preFlawInfos);
@@ -1643,6 +1651,7 @@ namespace NormeDor.Chip
                                             }
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                             if (AppCfg.Cfg.showTest)
@@ -1725,6 +1734,7 @@ namespace NormeDor.Chip
                                             pass = _TDefect.FindMesaLost(defectInfo6, hR, hR6, curImg, out flawInfos);
                                         }
                                         #endregion
+                                        if (defectInfo6.funtype > 0) hR6.Dispose();
                                         if (AppCfg.Cfg.showTest)
                                         {
                                             hPreFlawInfos6.AddRange(flawInfos.preFlawInfos);
@@ -1751,6 +1761,7 @@ namespace NormeDor.Chip
                                             }
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                             if (AppCfg.Cfg.showTest)
@@ -1839,6 +1850,7 @@ namespace NormeDor.Chip
 
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                             if (AppCfg.Cfg.showTest)
@@ -1929,6 +1941,7 @@ namespace NormeDor.Chip
 
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                             if (AppCfg.Cfg.showTest)
@@ -2018,6 +2031,7 @@ namespace NormeDor.Chip
 
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                             if (AppCfg.Cfg.showTest)
@@ -2107,6 +2121,7 @@ namespace NormeDor.Chip
 
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                             if (AppCfg.Cfg.showTest)
@@ -2200,6 +2215,7 @@ namespace NormeDor.Chip
 
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                             if (AppCfg.Cfg.showTest)
@@ -2291,6 +2307,7 @@ namespace NormeDor.Chip
                                             pass = _TDefect.FindDarkSplit(defectInfo12, hR, hR12, curImg, out flawInfos);
                                         }
                                         #endregion
+                                        if (defectInfo12.threfunid > 0) hR12.Dispose();
                                         if (AppCfg.Cfg.showTest)
                                         {
                                             hPreFlawInfos12.AddRange(flawInfos.preFlawInfos);
@@ -2318,6 +2335,7 @@ namespace NormeDor.Chip
 
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                             if (AppCfg.Cfg.showTest)
@@ -2435,6 +2453,7 @@ namespace NormeDor.Chip
 
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                             if (AppCfg.Cfg.showTest)
@@ -2538,6 +2557,7 @@ namespace NormeDor.Chip
 
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                             if (AppCfg.Cfg.showTest)
@@ -2729,6 +2749,7 @@ namespace NormeDor.Chip
 
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                             if (AppCfg.Cfg.showTest)
@@ -2866,6 +2887,7 @@ namespace NormeDor.Chip
 
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                             if (AppCfg.Cfg.showTest)
