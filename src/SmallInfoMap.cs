@@ -162,9 +162,10 @@ namespace NormeDor.Chip
         /// </summary>
         public SmallInfoMap() { }
         /// <summary>
-        /// Images in SpaceImgs and SobelImgs, the SmallInfos, the Deforms handed to the constructor
-        /// and ReduceRegion are disposed here. Imgs and the models from paramFile are not, so their
-        /// owners must release them. Callers must not use Deforms after disposal.
+        /// Images in SpaceImgs and SobelImgs, the SmallInfos, the Deforms handed to the constructor,
+        /// ReduceRegion and the ChipModel the constructor read are disposed here. Imgs and the models
+        /// from paramFile are not, so their owners must release them. Callers must not use Deforms
+        /// after disposal.
         /// </summary>
         public void Dispose()
         {
@@ -238,6 +239,8 @@ namespace NormeDor.Chip
             }
             ReduceRegion?.Dispose();
             ReduceRegion = null;
+            ChipModel?.Dispose();
+            ChipModel = null;
         }
 
         public void ProcSmall()

@@ -44,6 +44,12 @@ namespace HalconDotNet
             TW = width; TH = height; T = gray;
         }
 
+        /// <summary>Frees the model (HALCON's clear_shape_model); a search with it then throws.</summary>
+        public void Dispose()
+        {
+            TW = TH = 0; T = null;
+        }
+
         /// <summary>
         /// The model's outline around the origin (0, 0) = the reference point, at full resolution whatever the level: the
         /// convex hull (pixel corners) of the largest 8-connected part of the template's Otsu class that touches the
