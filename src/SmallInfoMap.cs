@@ -3646,6 +3646,8 @@ namespace NormeDor.Chip
                     }
                 case SolidWeldingDefectType.SideSizeColOff:
                     {
+                        // The side-size check writes its difference to RowOff whatever its
+                        // direction, so the column display reads it there too.
                         smallInfo.WeldingDisplay.DiaphragmSideSizeColumn = defectData.locationResult.RowOff;
                         smallInfo.WeldingDisplay.DiaphragmSideSizeColumnReal = defectData.locationResult.RowOffReal;
                         break;
