@@ -162,9 +162,10 @@ namespace NormeDor.Chip
         /// </summary>
         public SmallInfoMap() { }
         /// <summary>
-        /// Images in SpaceImgs and SobelImgs, the SmallInfos, the Deforms handed to the constructor
-        /// and ReduceRegion are disposed here. Imgs and the models from paramFile are not, so their
-        /// owners must release them. Callers must not use Deforms after disposal.
+        /// Images in SpaceImgs and SobelImgs, the SmallInfos, the Deforms handed to the constructor,
+        /// ReduceRegion and the ChipModel the constructor read are disposed here. Imgs and the models
+        /// from paramFile are not, so their owners must release them. Callers must not use Deforms
+        /// after disposal.
         /// </summary>
         public void Dispose()
         {
@@ -238,6 +239,8 @@ namespace NormeDor.Chip
             }
             ReduceRegion?.Dispose();
             ReduceRegion = null;
+            ChipModel?.Dispose();
+            ChipModel = null;
         }
 
         public void ProcSmall()
@@ -1114,7 +1117,9 @@ namespace NormeDor.Chip
                                                 // preFlaws or RegionTime entry. The channel loop
                                                 // still goes on, so other channels are inspected.
                                                 // With procAll on, every check and region runs and a
-                                                // die can collect several defects.
+                                                // die can collect several defects. The region's
+                                                // placed copies are released before the break.
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                         }
@@ -1255,6 +1260,7 @@ namespace NormeDor.Chip
                                             }
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                         }
@@ -1334,6 +1340,7 @@ namespace NormeDor.Chip
                                             // check.
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                             if (AppCfg.Cfg.showTest)
@@ -1395,7 +1402,7 @@ namespace NormeDor.Chip
 
                                             }
                                             HImage timg = curImg.ReduceDomain(hR);
-                                            pass = _TDefect.FindSplitDefect(defectInfo3, hR, Imgs[defectInfo3.imgchannel - 1], out flawInfos);
+                                            pass = _TDefect.FindSplitDefect(defectInfo3, hR, curImg, out flawInfos);
                                             timg.Dispose();
                                             timg = null;
                                         }
@@ -1426,6 +1433,7 @@ namespace NormeDor.Chip
                                             }
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                             if (AppCfg.Cfg.showTest)
@@ -1522,6 +1530,7 @@ namespace NormeDor.Chip
 
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                             if (AppCfg.Cfg.showTest)
@@ -1617,6 +1626,8 @@ namespace NormeDor.Chip
                                             pass = _TDefect.FindCBZhuTiao(defectInfo5, f1, hR, hR5, curImg, out flawInfos);
                                         }
                                         #endregion
+                                        // The base region placed above is this die's own copy; hR stays with hRegionCurT.
+                                        if (defectInfo5.funtype > 0) hR5.Dispose();
                                         if (AppCfg.Cfg.showTest)
                                         {
                                             hPreFlawInfos5.AddRange(flawInfos.preFlawInfos);
@@ -1643,6 +1654,7 @@ namespace NormeDor.Chip
                                             }
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                             if (AppCfg.Cfg.showTest)
@@ -1725,6 +1737,7 @@ namespace NormeDor.Chip
                                             pass = _TDefect.FindMesaLost(defectInfo6, hR, hR6, curImg, out flawInfos);
                                         }
                                         #endregion
+                                        if (defectInfo6.funtype > 0) hR6.Dispose();
                                         if (AppCfg.Cfg.showTest)
                                         {
                                             hPreFlawInfos6.AddRange(flawInfos.preFlawInfos);
@@ -1751,6 +1764,7 @@ namespace NormeDor.Chip
                                             }
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                             if (AppCfg.Cfg.showTest)
@@ -1839,6 +1853,7 @@ namespace NormeDor.Chip
 
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                             if (AppCfg.Cfg.showTest)
@@ -1929,6 +1944,7 @@ namespace NormeDor.Chip
 
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                             if (AppCfg.Cfg.showTest)
@@ -2018,6 +2034,7 @@ namespace NormeDor.Chip
 
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                             if (AppCfg.Cfg.showTest)
@@ -2107,6 +2124,7 @@ namespace NormeDor.Chip
 
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                             if (AppCfg.Cfg.showTest)
@@ -2200,6 +2218,7 @@ namespace NormeDor.Chip
 
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                             if (AppCfg.Cfg.showTest)
@@ -2291,6 +2310,7 @@ namespace NormeDor.Chip
                                             pass = _TDefect.FindDarkSplit(defectInfo12, hR, hR12, curImg, out flawInfos);
                                         }
                                         #endregion
+                                        if (defectInfo12.threfunid > 0) hR12.Dispose();
                                         if (AppCfg.Cfg.showTest)
                                         {
                                             hPreFlawInfos12.AddRange(flawInfos.preFlawInfos);
@@ -2318,6 +2338,7 @@ namespace NormeDor.Chip
 
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                             if (AppCfg.Cfg.showTest)
@@ -2435,6 +2456,7 @@ namespace NormeDor.Chip
 
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                             if (AppCfg.Cfg.showTest)
@@ -2538,6 +2560,7 @@ namespace NormeDor.Chip
 
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                             if (AppCfg.Cfg.showTest)
@@ -2729,6 +2752,7 @@ namespace NormeDor.Chip
 
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                             if (AppCfg.Cfg.showTest)
@@ -2866,6 +2890,7 @@ namespace NormeDor.Chip
 
                                             if (!AppCfg.Cfg.procAll)
                                             {
+                                                hRegionCurT.ForEach(r => r?.Dispose());
                                                 break;
                                             }
                                             if (AppCfg.Cfg.showTest)
@@ -3621,6 +3646,8 @@ namespace NormeDor.Chip
                     }
                 case SolidWeldingDefectType.SideSizeColOff:
                     {
+                        // The side-size check writes its difference to RowOff whatever its
+                        // direction, so the column display reads it there too.
                         smallInfo.WeldingDisplay.DiaphragmSideSizeColumn = defectData.locationResult.RowOff;
                         smallInfo.WeldingDisplay.DiaphragmSideSizeColumnReal = defectData.locationResult.RowOffReal;
                         break;
