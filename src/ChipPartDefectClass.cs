@@ -46,50 +46,50 @@ namespace NormeDor.Chip
             // Changing the attribute's private field (<Browsable>k__BackingField) alters what the
             // grid shows, so the grid has to refresh its properties before the change becomes
             // visible.
-            PropertyDescriptorCollection attributes = TypeDescriptor.GetProperties(this);
+            PropertyDescriptorCollection properties = TypeDescriptor.GetProperties(this);
             // The string must match a property name exactly; an unknown name makes the indexer
             // return null and the next lines throw.
-            Attribute attr = attributes["ThreDown"].Attributes[typeof(BrowsableAttribute)];
-            FieldInfo img = typeof(BrowsableAttribute).GetField("<Browsable>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
+            Attribute attr = properties["ThreDown"].Attributes[typeof(BrowsableAttribute)];
+            FieldInfo field = typeof(BrowsableAttribute).GetField("<Browsable>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
             // The gray-limit rows follow bShow, while the parallel-edge rows set below take the
             // opposite value, so only one group is shown at a time.
-            img.SetValue(attr, bShow);
+            field.SetValue(attr, bShow);
 
-            attributes = TypeDescriptor.GetProperties(this);
-            attr = attributes["ThreUp"].Attributes[typeof(BrowsableAttribute)];
-            img = typeof(BrowsableAttribute).GetField("<Browsable>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
-            img.SetValue(attr, bShow);
+            properties = TypeDescriptor.GetProperties(this);
+            attr = properties["ThreUp"].Attributes[typeof(BrowsableAttribute)];
+            field = typeof(BrowsableAttribute).GetField("<Browsable>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
+            field.SetValue(attr, bShow);
 
             //取反
-            attributes = TypeDescriptor.GetProperties(this);
-            attr = attributes["EdgeDir"].Attributes[typeof(BrowsableAttribute)];
-            img = typeof(BrowsableAttribute).GetField("<Browsable>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
-            img.SetValue(attr, !bShow);
+            properties = TypeDescriptor.GetProperties(this);
+            attr = properties["EdgeDir"].Attributes[typeof(BrowsableAttribute)];
+            field = typeof(BrowsableAttribute).GetField("<Browsable>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
+            field.SetValue(attr, !bShow);
 
-            attributes = TypeDescriptor.GetProperties(this);
-            attr = attributes["EdgePola1"].Attributes[typeof(BrowsableAttribute)];
-            img = typeof(BrowsableAttribute).GetField("<Browsable>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
-            img.SetValue(attr, !bShow);
+            properties = TypeDescriptor.GetProperties(this);
+            attr = properties["EdgePola1"].Attributes[typeof(BrowsableAttribute)];
+            field = typeof(BrowsableAttribute).GetField("<Browsable>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
+            field.SetValue(attr, !bShow);
 
-            attributes = TypeDescriptor.GetProperties(this);
-            attr = attributes["SeleType1"].Attributes[typeof(BrowsableAttribute)];
-            img = typeof(BrowsableAttribute).GetField("<Browsable>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
-            img.SetValue(attr, !bShow);
+            properties = TypeDescriptor.GetProperties(this);
+            attr = properties["SeleType1"].Attributes[typeof(BrowsableAttribute)];
+            field = typeof(BrowsableAttribute).GetField("<Browsable>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
+            field.SetValue(attr, !bShow);
 
-            attributes = TypeDescriptor.GetProperties(this);
-            attr = attributes["EdgePola2"].Attributes[typeof(BrowsableAttribute)];
-            img = typeof(BrowsableAttribute).GetField("<Browsable>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
-            img.SetValue(attr, !bShow);
+            properties = TypeDescriptor.GetProperties(this);
+            attr = properties["EdgePola2"].Attributes[typeof(BrowsableAttribute)];
+            field = typeof(BrowsableAttribute).GetField("<Browsable>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
+            field.SetValue(attr, !bShow);
 
-            attributes = TypeDescriptor.GetProperties(this);
-            attr = attributes["SeleType2"].Attributes[typeof(BrowsableAttribute)];
-            img = typeof(BrowsableAttribute).GetField("<Browsable>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
-            img.SetValue(attr, !bShow);
+            properties = TypeDescriptor.GetProperties(this);
+            attr = properties["SeleType2"].Attributes[typeof(BrowsableAttribute)];
+            field = typeof(BrowsableAttribute).GetField("<Browsable>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
+            field.SetValue(attr, !bShow);
 
-            attributes = TypeDescriptor.GetProperties(this);
-            attr = attributes["EdgeThre"].Attributes[typeof(BrowsableAttribute)];
-            img = typeof(BrowsableAttribute).GetField("<Browsable>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
-            img.SetValue(attr, !bShow);
+            properties = TypeDescriptor.GetProperties(this);
+            attr = properties["EdgeThre"].Attributes[typeof(BrowsableAttribute)];
+            field = typeof(BrowsableAttribute).GetField("<Browsable>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
+            field.SetValue(attr, !bShow);
         }
 
         //设置特性属性
@@ -97,10 +97,10 @@ namespace NormeDor.Chip
         {
             // Same reflection step as in SetAvgShow, for any attribute type and private field
             // name; it throws if the property or the field is not found.
-            PropertyDescriptorCollection attributes = TypeDescriptor.GetProperties(obj);
-            Attribute attr = attributes[propertyName].Attributes[attrType];
-            FieldInfo img = attrType.GetField(attrField, BindingFlags.NonPublic | BindingFlags.Instance);
-            img.SetValue(attr, value);
+            PropertyDescriptorCollection properties = TypeDescriptor.GetProperties(obj);
+            Attribute attr = properties[propertyName].Attributes[attrType];
+            FieldInfo field = attrType.GetField(attrField, BindingFlags.NonPublic | BindingFlags.Instance);
+            field.SetValue(attr, value);
         }
         [Category("1基本信息")]
         [Description("1基本信息:代表此区域的测量位置点，显示列表名称"),
@@ -396,18 +396,18 @@ namespace NormeDor.Chip
             // shift the split done in ConvertFrom.
             if (destinationType == typeof(string) && value is MeasureInfo)
             {
-                MeasureInfo objs = (MeasureInfo)value;
+                MeasureInfo info = (MeasureInfo)value;
                 // Example: "测量位置:其他,启用:False,测量类型:圆直径,转换比例:1,转换补偿:0,真值下限:5". The last field has no
                 // trailing comma.
                 string str = "";
-                str =str+ "测量位置:" + objs.MeaPosition + ",";
-                str =str+ "启用:" + objs.Enabled.ToString() + ",";
-                str =str+ "测量类型:" + objs.MeaType.ToString() + ",";
+                str =str+ "测量位置:" + info.MeaPosition + ",";
+                str =str+ "启用:" + info.Enabled.ToString() + ",";
+                str =str+ "测量类型:" + info.MeaType.ToString() + ",";
 
-                str =str+ "转换比例:" + objs.SizeKValue.ToString() + ",";
-                str = str + "转换补偿:" + objs.SizeBValue.ToString() + ",";
+                str =str+ "转换比例:" + info.SizeKValue.ToString() + ",";
+                str = str + "转换补偿:" + info.SizeBValue.ToString() + ",";
 
-                str = str + "真值下限:" + objs.RealSizeDown.ToString();
+                str = str + "真值下限:" + info.RealSizeDown.ToString();
 
                 return str;
 
