@@ -102,17 +102,17 @@ namespace NormeDor.Chip
             // Example: enabled, model 2, channels 1 and 3 give "启用:True,模型id:2,光源通道:1,3".
             if (destinationType == typeof(string) && value is AiDetectInfo)
             {
-                AiDetectInfo objs = (AiDetectInfo)value;
+                AiDetectInfo info = (AiDetectInfo)value;
                 string str = "";
-                str =str+ "启用:" + objs.enabled.ToString()+",";
-                str =str+ "模型id:" + objs.modelID.ToString() + ",";
+                str =str+ "启用:" + info.enabled.ToString()+",";
+                str =str+ "模型id:" + info.modelID.ToString() + ",";
                 str =str+ "光源通道:";
-                for (int i = 0; i < objs.LightID.Count(); i++)
+                for (int i = 0; i < info.LightID.Count(); i++)
 				{
-                    str = str + objs.LightID[i].ToString();
+                    str = str + info.LightID[i].ToString();
                     // The comma is skipped after the last channel, so the list has no trailing
                     // separator.
-                    if (i == objs.LightID.Count()-1)
+                    if (i == info.LightID.Count()-1)
                     {
                         break;
                     }
