@@ -191,12 +191,12 @@ namespace NormeDor.Chip
 
             if (destinationType == typeof(string) && value is LocOffsetInfo)
             {
-                LocOffsetInfo si = (LocOffsetInfo)value;
+                LocOffsetInfo info = (LocOffsetInfo)value;
 
                 // The order of fields here sets the summary text layout. Example:
                 // "启用:True,检测通道:1,行最小值:0.5,列最小值:0.5,角度最小值:2". The numbers use the current
                 // culture's number format.
-                return $"启用:{si.enabled},检测通道:{si.imgchannel},行最小值:{si.rowOffMin},列最小值:{si.colOffMin},角度最小值:{si.angleOffMin}";
+                return $"启用:{info.enabled},检测通道:{info.imgchannel},行最小值:{info.rowOffMin},列最小值:{info.colOffMin},角度最小值:{info.angleOffMin}";
             }
             else
             {
@@ -233,29 +233,29 @@ namespace NormeDor.Chip
                 int indexdouhao = data.IndexOf(",");
                 if (indexmaohao != -1 && indexdouhao != -1)
                 {
-                    string itnum1 = data.Substring(indexmaohao + 1, indexdouhao - indexmaohao - 1);
+                    string enabledText = data.Substring(indexmaohao + 1, indexdouhao - indexmaohao - 1);
 
                     indexmaohao = data.IndexOf(':', indexdouhao + 1);
                     indexdouhao = data.IndexOf(',', indexdouhao + 1);
-                    string itnum2 = data.Substring(indexmaohao + 1, indexdouhao - indexmaohao - 1);
+                    string channelText = data.Substring(indexmaohao + 1, indexdouhao - indexmaohao - 1);
 
                     indexmaohao = data.IndexOf(':', indexdouhao + 1);
                     indexdouhao = data.IndexOf(',', indexdouhao + 1);
-                    string itnum3 = data.Substring(indexmaohao + 1, indexdouhao - indexmaohao - 1);
+                    string rowOffMinText = data.Substring(indexmaohao + 1, indexdouhao - indexmaohao - 1);
 
                     indexmaohao = data.IndexOf(':', indexdouhao + 1);
                     indexdouhao = data.IndexOf(',', indexdouhao + 1);
-                    string itnum4 = data.Substring(indexmaohao + 1, indexdouhao - indexmaohao - 1);
+                    string colOffMinText = data.Substring(indexmaohao + 1, indexdouhao - indexmaohao - 1);
 
                     indexmaohao = data.IndexOf(':', indexdouhao + 1);
-                    string itnum5 = data.Substring(indexmaohao + 1);
-                    LocOffsetInfo sizeInfo = new LocOffsetInfo();
-                    sizeInfo.enabled = bool.Parse(itnum1);
-                    sizeInfo.imgchannel = int.Parse(itnum2);
-                    sizeInfo.rowOffMin = double.Parse(itnum3);
-                    sizeInfo.colOffMin = double.Parse(itnum4);
-                    sizeInfo.angleOffMin = double.Parse(itnum5);
-                    return sizeInfo;
+                    string angleOffMinText = data.Substring(indexmaohao + 1);
+                    LocOffsetInfo info = new LocOffsetInfo();
+                    info.enabled = bool.Parse(enabledText);
+                    info.imgchannel = int.Parse(channelText);
+                    info.rowOffMin = double.Parse(rowOffMinText);
+                    info.colOffMin = double.Parse(colOffMinText);
+                    info.angleOffMin = double.Parse(angleOffMinText);
+                    return info;
                 }
                 #endregion
 
