@@ -177,10 +177,10 @@ namespace NormeDor.Chip
 
             if (destinationType == typeof(string) && value is OcrInfo)
             {
-                OcrInfo si = (OcrInfo)value;
+                OcrInfo info = (OcrInfo)value;
                 // Example summary: "启用:True,检测通道:1,缺陷类型:3,灰度下限:128,灰度上限:255,预设字符:AB12". A null
                 // strOCR appears as empty text at the end.
-                return $"启用:{si.enabled},检测通道:{si.imgchannel},缺陷类型:{si.defectID},灰度下限:{si.threDown},灰度上限:{si.threUp},预设字符:{si.strOCR}";
+                return $"启用:{info.enabled},检测通道:{info.imgchannel},缺陷类型:{info.defectID},灰度下限:{info.threDown},灰度上限:{info.threUp},预设字符:{info.strOCR}";
             }
             else
             {
