@@ -117,14 +117,12 @@ namespace NormeDor.Chip
             {
                 // Only names longer than five characters parse: the text after the fifth character
                 // must be a whole integer, else the catch logs it and null is returned.
-                int read_size = shm_name.Length; // 大图
-                string platform_str = this.shm_name.Substring(5, shm_name.Length - 5);
-                int img_index = int.Parse(platform_str);
+                string index_str = this.shm_name.Substring(5, shm_name.Length - 5);
+                int img_index = int.Parse(index_str);
                 // When the index is not in BaseSvr.ShareList, cur_img stays null and the caller
                 // gets null, though read_done is still set.
                 if (BaseSvr.ShareList.ContainsKey(img_index))
                 {
-                    string imageName = $"#|0|{title}|{index}|{shm_name}|-1000|None|0";
                     // The block holds width x height pixels, one byte each or three interleaved (bgr).
                     byte[] data = new byte[shm_length];
                     using (var view = BaseSvr.ShareList[img_index].CreateViewStream(0, shm_length, MemoryMappedFileAccess.Read))
