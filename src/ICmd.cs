@@ -50,9 +50,9 @@ namespace NormeDor.Chip
             {
                 if (System.IO.File.Exists(result.ImgFiles[i]))
                 {
-                    HImage tmp = new HImage();
-                    tmp.ReadImage(result.ImgFiles[i]);
-                    result.Imgs.Add(tmp);
+                    HImage img = new HImage();
+                    img.ReadImage(result.ImgFiles[i]);
+                    result.Imgs.Add(img);
                 }
                 else
                 {
