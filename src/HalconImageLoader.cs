@@ -86,13 +86,13 @@ namespace NormeDor.Chip
 
             // Expected byte counts for tightly packed rows with no padding; 2448x2048 needs
             // 5013504 bytes for one channel and 15040512 for three.
-            int p1 = width * height;
-            int p3 = width * height * 3;
+            int oneChannelSize = width * height;
+            int threeChannelSize = width * height * 3;
             if (channels == 1)
             {
-                if (data.Length != p1)
+                if (data.Length != oneChannelSize)
                     throw new InvalidOperationException(
-                        $"按单通道裸数据解析失败：字节数 {data.Length} 与期望 {p1}（{width}x{height}）不一致。路径：{pathForMessage}");
+                        $"按单通道裸数据解析失败：字节数 {data.Length} 与期望 {oneChannelSize}（{width}x{height}）不一致。路径：{pathForMessage}");
 
                 // The array is pinned only while HALCON builds the image; the buffer is copied
                 // into it, so freeing the pin afterwards is required to avoid leaking the handle.
@@ -100,9 +100,9 @@ namespace NormeDor.Chip
                     data, System.Runtime.InteropServices.GCHandleType.Pinned);
                 try
                 {
-                    var r = new HImage();
-                    r.GenImage1("byte", width, height, gch.AddrOfPinnedObject());
-                    return r;
+                    var image = new HImage();
+                    image.GenImage1("byte", width, height, gch.AddrOfPinnedObject());
+                    return image;
                 }
                 finally
                 {
@@ -112,20 +112,20 @@ namespace NormeDor.Chip
 
             if (channels == 3)
             {
-                if (data.Length != p3)
+                if (data.Length != threeChannelSize)
                     throw new InvalidOperationException(
-                        $"按三通道裸数据解析失败：字节数 {data.Length} 与期望 {p3}（{width}x{height}x3）不一致。路径：{pathForMessage}");
+                        $"按三通道裸数据解析失败：字节数 {data.Length} 与期望 {threeChannelSize}（{width}x{height}x3）不一致。路径：{pathForMessage}");
 
                 var gch = System.Runtime.InteropServices.GCHandle.Alloc(
                     data, System.Runtime.InteropServices.GCHandleType.Pinned);
                 try
                 {
-                    var r = new HImage();
+                    var image = new HImage();
                     // Bytes are read in blue, green, red order per pixel, so a buffer stored as
                     // red, green, blue comes out with red and blue swapped.
-                    r.GenImageInterleaved(gch.AddrOfPinnedObject(), "bgr",
+                    image.GenImageInterleaved(gch.AddrOfPinnedObject(), "bgr",
                         width, height, -1, "byte", width, height, 0, 0, -1, 0);
-                    return r;
+                    return image;
                 }
                 finally
                 {
@@ -170,8 +170,8 @@ namespace NormeDor.Chip
             // Unknown extensions try HALCON first, since it reads more formats than the ones
             // checked here; only on failure is the data treated as raw pixels sized by the station
             // settings.
-            if (TryReadImageFile(path, out var h))
-                return h;
+            if (TryReadImageFile(path, out var image))
+                return image;
 
             return FromRawPixelBuffer(data, rawWidth, rawHeight, rawChannels, path);
         }
