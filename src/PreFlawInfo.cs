@@ -38,7 +38,7 @@ namespace NormeDor.Chip
             if (hRegion == null) return;
             region?.Dispose();
             region = hRegion.Union1();
-            area = (double)region.Area;
+            area = region.Area;
         }
 
         public void Dispose()
