@@ -108,7 +108,7 @@ namespace NormeDor.Chip.UI
 
                     for (int i = 1; i <= CurrProduct.Positions.Count; i++)// 分位置
                     {
-                        List<HImage> temp7 = new List<HImage>();
+                        List<HImage> channelImages = new List<HImage>();
                         for (int j = 0; j < CurrProduct.GetPos(i).ChannelCount; j++)
                         {
                             List<string> strName = new List<string>();
@@ -130,22 +130,22 @@ namespace NormeDor.Chip.UI
 
                             if (File.Exists(sDirPath + strCrop))
                             {
-                                HImage cropImg1 = new HImage(sDirPath + strCrop);
+                                HImage cropImg = new HImage(sDirPath + strCrop);
                                 AppLog.Info($"{sDirPath + strCrop}" + "读取完成");
-                                temp7.Add(cropImg1);
+                                channelImages.Add(cropImg);
                             }
                             else
                             {
                                 // A null placeholder keeps list index equal to channel index, so
                                 // consumers must null-check each entry.
-                                temp7.Add(null);
+                                channelImages.Add(null);
                                 AppLog.Error($"PanelModelSet通道{strName[0]}小图不存在");
                             }
                         }
 
                         // The dictionary was just cleared, so TryAdd always succeeds for each
                         // position.
-                        ModelCropImages.TryAdd(i, temp7);
+                        ModelCropImages.TryAdd(i, channelImages);
                     }
                     }
 
@@ -252,7 +252,7 @@ namespace NormeDor.Chip.UI
 
                     for (int i = 1; i <= CurrProduct.Positions.Count; i++)// 分位置
                     {
-                        List<HImage> temp7 = new List<HImage>();
+                        List<HImage> channelImages = new List<HImage>();
                         for (int j = 0; j < CurrProduct.GetPos(i).ChannelCount; j++)
                         {
                             string sDirPath = $"{CurrProduct.id}/Pos{i}/";
@@ -270,18 +270,18 @@ namespace NormeDor.Chip.UI
 
                             if (File.Exists(sDirPath + strCrop))
                             {
-                                HImage cropImg1 = new HImage(sDirPath + strCrop);
+                                HImage cropImg = new HImage(sDirPath + strCrop);
                                 AppLog.Info($"{sDirPath + strCrop}" + "读取完成");
-                                temp7.Add(cropImg1);
+                                channelImages.Add(cropImg);
                             }
                             else
                             {
-                                temp7.Add(null);
+                                channelImages.Add(null);
                                 AppLog.Error($"PanelModelSet通道{strName[0]}小图不存在");
                             }
                         }
 
-                        RegionCropImages.TryAdd(i, temp7);
+                        RegionCropImages.TryAdd(i, channelImages);
                     }
                     }
 
@@ -316,10 +316,10 @@ namespace NormeDor.Chip.UI
             {
                 sDirPath = $@"AlgorithmConfig/{CurrProduct.materialID}/Pos{CurPos}/";
             }
-            var p = CurrProduct.GetPos(CurPos);
+            var position = CurrProduct.GetPos(CurPos);
             // CurChannel indexes MulRegions directly, so it must be a valid channel for the
             // current position.
-            var regions = p.MulRegions[CurChannel];
+            var regions = position.MulRegions[CurChannel];
             for (int j = 0; j < regions.Count; j++) // 区域列表
             {
                 // SavedRegions keeps one slot per configured region: disabled regions and missing
