@@ -520,12 +520,12 @@ namespace NormeDor.PCB
                     };
                     laserPoints.Add(markPoint);
                 }
-                var p = laserPoints.FirstOrDefault(p => p.LabelX == 0 && p.LabelY == 0);
-                var p2 = laserPoints.FirstOrDefault(p => p.LabelX == 1 && p.LabelY == 0);
-                var p3 = laserPoints.FirstOrDefault(p => p.LabelX == 0 && p.LabelY == 1);
+                var origin = laserPoints.FirstOrDefault(p => p.LabelX == 0 && p.LabelY == 0);
+                var nextColumn = laserPoints.FirstOrDefault(p => p.LabelX == 1 && p.LabelY == 0);
+                var nextRow = laserPoints.FirstOrDefault(p => p.LabelX == 0 && p.LabelY == 1);
                 //6.6.9 计算相邻点位的像素间距
-                double distanceWidth = Math.Abs(p2.PixelColumn - p.PixelColumn);
-                double distanceHeight = Math.Abs(p3.PixelRow - p.PixelRow);
+                double distanceWidth = Math.Abs(nextColumn.PixelColumn - origin.PixelColumn);
+                double distanceHeight = Math.Abs(nextRow.PixelRow - origin.PixelRow);
 
                 //6.6.10 计算参考模板位置到当前模板位置的刚体变换
                 HHomMat2D hv_HomMat2DReferenceTrans = new HHomMat2D();
