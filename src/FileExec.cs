@@ -32,8 +32,8 @@ namespace NormeDor.Chip
             {
                 // Each subfolder is copied into the folder just created, so the tree shape is kept
                 // at every depth.
-                DirectoryInfo nextOldDirectory = new DirectoryInfo(PathOfNewDirectory);
-                CopyDirectory(directoryInfo, nextOldDirectory);
+                DirectoryInfo targetDirectory = new DirectoryInfo(PathOfNewDirectory);
+                CopyDirectory(directoryInfo, targetDirectory);
             }
         }
 
