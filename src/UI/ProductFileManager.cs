@@ -116,8 +116,8 @@ namespace NormeDor.Chip.UI
                             // Channel index maps to a letter: j=0 gives "a", j=2 gives "c", so
                             // files are small_a.bmp, small_c.bmp and so on.
                             byte[] byteArrray = new byte[] { (byte)(97 + j) };
-                            string newString = encoding.GetString(byteArrray);
-                            strName.Add(newString);
+                            string channelLetter = encoding.GetString(byteArrray);
+                            strName.Add(channelLetter);
 
                             // Relative path, resolved against the process working directory; the
                             // host uses the material id folder instead of the product id.
@@ -263,8 +263,8 @@ namespace NormeDor.Chip.UI
                             List<string> strName = new List<string>();
                             var encoding = new ASCIIEncoding();
                             byte[] byteArrray = new byte[] { (byte)(97 + j) };
-                            string newString = encoding.GetString(byteArrray);
-                            strName.Add(newString);
+                            string channelLetter = encoding.GetString(byteArrray);
+                            strName.Add(channelLetter);
 
                             string strCrop = $"smallregion_{strName[0]}.bmp";
 
