@@ -259,23 +259,23 @@ namespace NormeDor.Chip
                 ReduceRegion = new HRegion();
                 ReduceRegion.GenEmptyRegion();
             }
-            bool flag = false;
+            bool hasModels = false;
             int countModel = 0;
             if(CurrProduct.GetPos((int)Pos).MulShapeModel)
             {
-                flag = hShapesModels != null;
-                if (flag) countModel = hShapesModels.Count;
+                hasModels = hShapesModels != null;
+                if (hasModels) countModel = hShapesModels.Count;
             }
             else
             {
-                flag = hModels != null;
-                if (flag) countModel = hModels.Count;
+                hasModels = hModels != null;
+                if (hasModels) countModel = hModels.Count;
             }
 
             // All inputs must be present: at least one die, a wafer title, a product, at least one
             // image and a non-empty model list of the kind selected by MulShapeModel. Otherwise
             // only an error is logged and ProcDone is left unchanged.
-            if (SmallInfos.Count > 0 && WaferTitle != "" && CurrProduct != null && Imgs != null && Imgs.Count > 0 && flag && countModel > 0)
+            if (SmallInfos.Count > 0 && WaferTitle != "" && CurrProduct != null && Imgs != null && Imgs.Count > 0 && hasModels && countModel > 0)
             {
                 
                 for (int i = 0; i < SmallInfos.Count; i++)
@@ -330,29 +330,27 @@ namespace NormeDor.Chip
                     }
                     // -1000 means the angle is not overridden. It becomes 0 when a useRect2 match
                     // setting exists.
-                    double anglefix = -1000;
-                    MatchInfo matchtemp = null;
-                    int findex = -1;
+                    double angleOverride = -1000;
+                    MatchInfo rect2Match = null;
                     for (int k = 0; k < CurrProduct.GetPos((int)Pos).FineMatchs.Count; k++) 
                     {
                         if (CurrProduct.GetPos((int)Pos).FineMatchs[k].useRect2)
                         {
-                            matchtemp = CurrProduct.GetPos((int)Pos).FineMatchs[k];
-                            findex = k;
+                            rect2Match = CurrProduct.GetPos((int)Pos).FineMatchs[k];
                             break;
                         }
                     }
                     // If any FineMatchs entry has useRect2 set, every channel's recorded angle is
                     // forced to 0 below, whatever the matcher reported. angleFix, the fallback
                     // angle, still keeps the raw matched angle.
-                    if(matchtemp != null)
+                    if(rect2Match != null)
                     {
-                        anglefix = 0;
+                        angleOverride = 0;
                     }
 
                     #region 晶粒匹配
                     double rowFix = 0, colFix = 0, angleFix = 0, modelIdFix = 0;
-                    for (int chanel = 0; chanel < channelCount; chanel++)
+                    for (int channel = 0; channel < channelCount; channel++)
                     {
                         HTuple row = new HTuple();
                         HTuple column = new HTuple();
@@ -361,22 +359,22 @@ namespace NormeDor.Chip
                         HTuple modelID = new HTuple();
                         // FineMatchs and LightModelEnables must have at least channelCount
                         // entries.
-                        MatchInfo matchInfo = CurrProduct.GetPos((int)Pos).FineMatchs[chanel];
-                        if (CurrProduct.GetPos((int)Pos).LightModelEnables[chanel] && Imgs[chanel] != null && matchInfo.enabled)
+                        MatchInfo matchInfo = CurrProduct.GetPos((int)Pos).FineMatchs[channel];
+                        if (CurrProduct.GetPos((int)Pos).LightModelEnables[channel] && Imgs[channel] != null && matchInfo.enabled)
                         {
                             HImage image = null;
                             if (matchInfo.imgspace == ImageSpace.原始)
                             {
                                 // The crop's origin is the top-left corner of the clamped window,
                                 // which is why row1 and column1 are added back.
-                                image = Imgs[chanel].ReduceDomain(matchRegion).CropDomain();
+                                image = Imgs[channel].ReduceDomain(matchRegion).CropDomain();
                             }
                             else
                             {
                                 // ImageSpace values above zero index SpaceImgs from 0, so the
                                 // space with value k is SpaceImgs[channel][k-1]. The same rule
                                 // applies wherever imgSpace is used below.
-                                image = SpaceImgs[chanel][(int)matchInfo.imgspace - 1].ReduceDomain(matchRegion).CropDomain();
+                                image = SpaceImgs[channel][(int)matchInfo.imgspace - 1].ReduceDomain(matchRegion).CropDomain();
                             }
                             
                             if (!matchInfo.useThreshold)
@@ -386,11 +384,11 @@ namespace NormeDor.Chip
                                 // degrees and converted to radians.
                                 if(CurrProduct.GetPos((int)Pos).MulShapeModel)
                                 {
-                                    HOperatorSet.FindShapeModels(image, hShapesModels[chanel], new HTuple(matchInfo.angleStart).TupleRad(), new HTuple(matchInfo.angleEnd).TupleRad(), (double)matchInfo.minScore / 100, 1, matchInfo.overLap, "least_squares_very_high", matchInfo.numLevels, matchInfo.greediness, out row, out column, out angle, out score, out modelID);
+                                    HOperatorSet.FindShapeModels(image, hShapesModels[channel], new HTuple(matchInfo.angleStart).TupleRad(), new HTuple(matchInfo.angleEnd).TupleRad(), (double)matchInfo.minScore / 100, 1, matchInfo.overLap, "least_squares_very_high", matchInfo.numLevels, matchInfo.greediness, out row, out column, out angle, out score, out modelID);
                                 }
                                 else
                                 {
-                                    image.FindShapeModel(hModels[chanel], new HTuple(matchInfo.angleStart).TupleRad(), new HTuple(matchInfo.angleEnd).TupleRad(), (double)matchInfo.minScore / 100, 1, matchInfo.overLap, "least_squares_very_high", matchInfo.numLevels, matchInfo.greediness, out row, out column, out angle, out score);
+                                    image.FindShapeModel(hModels[channel], new HTuple(matchInfo.angleStart).TupleRad(), new HTuple(matchInfo.angleEnd).TupleRad(), (double)matchInfo.minScore / 100, 1, matchInfo.overLap, "least_squares_very_high", matchInfo.numLevels, matchInfo.greediness, out row, out column, out angle, out score);
                                     // A single-model search has no model index, so 0 is recorded.
                                     // Later code indexes the per-model reference lists with this
                                     // value when MulShapeModel is on.
@@ -419,18 +417,18 @@ namespace NormeDor.Chip
                                 // coordinates, which every later placement assumes.
                                 HTuple hRowT = row + row1[0];
                                 HTuple hColumnT = column + column1[0];
-                                hRows[chanel] = hRowT[0];
-                                hColumns[chanel] = hColumnT[0];
+                                hRows[channel] = hRowT[0];
+                                hColumns[channel] = hColumnT[0];
                                 // hAngle is in radians, as returned by the matcher.
-                                hAngle[chanel] = angle[0];
-                                if(matchtemp != null && anglefix != -1000)
+                                hAngle[channel] = angle[0];
+                                if(rect2Match != null && angleOverride != -1000)
                                 {
-                                    hAngle[chanel] = anglefix;
+                                    hAngle[channel] = angleOverride;
                                 }
                                 // hModelIDs selects which model reference row, column and angle
                                 // the regions are placed from when several shape models are used.
-                                hModelIDs[chanel] = modelID[0];
-                                hMatched[chanel] = 1;
+                                hModelIDs[channel] = modelID[0];
+                                hMatched[channel] = 1;
                                 // A row of 0 counts as "not yet set". The first channel that
                                 // matches with a non-zero row becomes the fallback pose for every
                                 // later channel that is disabled or fails to match. Channels
@@ -445,25 +443,25 @@ namespace NormeDor.Chip
                             }
                             else
                             {
-                                hMatched[chanel] = 0;
+                                hMatched[channel] = 0;
                                 // model_channel is 1-based. If the reference channel fails to
                                 // match, the die is flagged IsRepeat and the channel loop stops.
                                 // ProcSmall then skips the die here and on every later call,
                                 // because of the IsRepeat test at the top of the die loop.
-                                if (chanel == CurrProduct.GetPos((int)Pos).model_channel - 1)
+                                if (channel == CurrProduct.GetPos((int)Pos).model_channel - 1)
                                 {
                                     //没有匹配到，标记为重复值
                                     smallInfo.IsRepeat = true;
                                     break;
                                 }
-                                hRows[chanel] = rowFix;
-                                hColumns[chanel] = colFix;
-                                hAngle[chanel] = angleFix;
-                                if (matchtemp != null && anglefix != -1000)
+                                hRows[channel] = rowFix;
+                                hColumns[channel] = colFix;
+                                hAngle[channel] = angleFix;
+                                if (rect2Match != null && angleOverride != -1000)
                                 {
-                                    hAngle[chanel] = anglefix;
+                                    hAngle[channel] = angleOverride;
                                 }
-                                hModelIDs[chanel] = modelIdFix;
+                                hModelIDs[channel] = modelIdFix;
                             }
 
                             image.Dispose();
@@ -473,28 +471,28 @@ namespace NormeDor.Chip
                         {
                             // Disabled channels, and channels with no image, reuse the fallback
                             // pose and are marked unmatched.
-                            hRows[chanel] = rowFix;
-                            hColumns[chanel] = colFix;
-                            hAngle[chanel] = angleFix;
-                            if (matchtemp != null && anglefix != -1000)
+                            hRows[channel] = rowFix;
+                            hColumns[channel] = colFix;
+                            hAngle[channel] = angleFix;
+                            if (rect2Match != null && angleOverride != -1000)
                             {
-                                hAngle[chanel] = anglefix;
+                                hAngle[channel] = angleOverride;
                             }
-                            hModelIDs[chanel] = modelIdFix;
-                            hMatched[chanel] = 0;
+                            hModelIDs[channel] = modelIdFix;
+                            hMatched[channel] = 0;
                         }
                         // showTest adds one contour entry per channel, with null where nothing is
                         // drawn, so hMatchContours stays indexed by channel.
                         if(AppCfg.Cfg.showTest)
                         {
-                            if(ModelContours[chanel] != null && CurrProduct.GetPos((int)Pos).LightModelEnables[chanel] && (int)hMatched[chanel] == 1)
+                            if(ModelContours[channel] != null && CurrProduct.GetPos((int)Pos).LightModelEnables[channel] && (int)hMatched[channel] == 1)
                             {
-                                HXLDCont onemodel = ModelContours[chanel];
+                                HXLDCont modelContour = ModelContours[channel];
                                 HHomMat2D hHomMat2D1 = new HHomMat2D();
                                 // The stored model contour is moved from the channel's model
                                 // reference pose to the matched pose for display only.
-                                hHomMat2D1.VectorAngleToRigid(CurrProduct.GetPos((int)Pos).ModelRows[chanel], CurrProduct.GetPos((int)Pos).ModelCols[chanel], CurrProduct.GetPos((int)Pos).ModelAngles[chanel], (double)hRows[chanel], (double)hColumns[chanel], (double)hAngle[chanel]);
-                                smallInfo.hMatchContours.Add(onemodel.AffineTransContourXld(hHomMat2D1));
+                                hHomMat2D1.VectorAngleToRigid(CurrProduct.GetPos((int)Pos).ModelRows[channel], CurrProduct.GetPos((int)Pos).ModelCols[channel], CurrProduct.GetPos((int)Pos).ModelAngles[channel], (double)hRows[channel], (double)hColumns[channel], (double)hAngle[channel]);
+                                smallInfo.hMatchContours.Add(modelContour.AffineTransContourXld(hHomMat2D1));
                             }
                             else
                             {
