@@ -526,20 +526,20 @@ namespace NormeDor.Chip
                         {
                             HHomMat2D hHomMat2D = new HHomMat2D();
                             // With mul_model_channel off, only channel 0 holds a pose.
-                            int mc = channelCount == 1 ? 0 : channelID;
+                            int poseChannel = channelCount == 1 ? 0 : channelID;
                             // Rotates the channel image about the matched point by minus the match
                             // angle, which makes the die axis-aligned. It is used only for the
                             // images the FFT check reads.
-                            hHomMat2D.VectorAngleToRigid((double)smallInfo.MatchRows[mc], (double)smallInfo.MatchColumns[mc], (double)smallInfo.MatchAngle[mc], (double)smallInfo.MatchRows[mc], (double)smallInfo.MatchColumns[mc], 0);
+                            hHomMat2D.VectorAngleToRigid((double)smallInfo.MatchRows[poseChannel], (double)smallInfo.MatchColumns[poseChannel], (double)smallInfo.MatchAngle[poseChannel], (double)smallInfo.MatchRows[poseChannel], (double)smallInfo.MatchColumns[poseChannel], 0);
                             #region 图像变换
                             Dictionary<int, HImage> reflectImgs = new Dictionary<int, HImage>();
                             // Only image spaces used by an enabled FFT check in this channel are
                             // transformed, because AffineTransImage on a full line-scan image is
                             // costly. Key 0 is the raw channel image and key k is
                             // SpaceImgs[channelID][k-1].
-                            List<int> idlst = GetFFT(CurrProduct.GetPos((int)Pos).MulRegions[channelID]);
+                            List<int> fftSpaces = GetFFT(CurrProduct.GetPos((int)Pos).MulRegions[channelID]);
                              
-                            foreach (int id in idlst)
+                            foreach (int id in fftSpaces)
                             {
                                 HImage curr;
                                 if (id == 0)
@@ -572,8 +572,8 @@ namespace NormeDor.Chip
                             {
                                 // Removal regions from every region of this channel are collected
                                 // here and released at the end of the channel.
-                                HRegion hRegion_Total = new HRegion();
-                                hRegion_Total.GenEmptyRegion();
+                                HRegion removalRegion = new HRegion();
+                                removalRegion.GenEmptyRegion();
                                 for (int regionIndex = 0; regionIndex < CurrProduct.GetPos((int)Pos).MulRegions[channelID].Count; regionIndex++)//前后检区域
                                 {
                                     List<List<PreFlawInfo>> resultFlaws = new List<List<PreFlawInfo>>();
@@ -643,13 +643,13 @@ namespace NormeDor.Chip
                                             // second set of points.
                                             if (hRegionI.AiDetect.enabled && hRegionI.AiDetect.LightID.Contains(j + 1))
                                             {
-                                                HRegion temp = new HRegion();
-                                                temp = hRegionCur.Connection();
-                                                int nums = temp.CountObj();
-                                                List<RegionDetectResult> regionRainDetectResults = new List<RegionDetectResult>();
-                                                for (int num = 0; num < nums; num++)
+                                                HRegion parts = new HRegion();
+                                                parts = hRegionCur.Connection();
+                                                int partCount = parts.CountObj();
+                                                List<RegionDetectResult> objDetectResults = new List<RegionDetectResult>();
+                                                for (int num = 0; num < partCount; num++)
                                                 {
-                                                    HRegion oneRegion = temp.SelectObj(num + 1);
+                                                    HRegion oneRegion = parts.SelectObj(num + 1);
                                                     //运算出最小外接矩形的角度
                                                     double angle = ImgProcUtil.GetRect2Point(oneRegion, out HTuple row, out HTuple column);
                                                     //填充缺陷内部孔洞
@@ -692,7 +692,7 @@ namespace NormeDor.Chip
                                                     }
                                                     else if (hRegionI.AiDetect.Mode == AIMode.目标检测)
                                                     {
-                                                        regionRainDetectResults.Add(new RegionDetectResult()
+                                                        objDetectResults.Add(new RegionDetectResult()
                                                         {
                                                             Enabled = true,
                                                             Point1 = new HPoint() { X = column[0].D, Y = row[0].D },
@@ -718,10 +718,10 @@ namespace NormeDor.Chip
                                                 // because its records were already added to
                                                 // AiDetects.
                                                 if (hRegionI.AiDetect.Mode == AIMode.目标检测)
-                                                    smallInfo.AiObjDetects.Add(regionRainDetectResults);
+                                                    smallInfo.AiObjDetects.Add(objDetectResults);
                                                 else
-                                                    regionRainDetectResults = null;
-                                                temp.Dispose();
+                                                    objDetectResults = null;
+                                                parts.Dispose();
                                             }
                                             // Deform segmentation needs a deform entry for this
                                             // channel and region. Without one, the affine-placed
@@ -739,7 +739,7 @@ namespace NormeDor.Chip
                                                     hom.VectorAngleToRigid(Deforms[channelID][regionIndex]
                                                     .Row, Deforms[channelID][regionIndex]
                                                     .Col, Deforms[channelID][regionIndex]
-                                                    .Angle, (double)hRows[mc], (double)hColumns[mc], (double)hAngle[mc]);
+                                                    .Angle, (double)hRows[poseChannel], (double)hColumns[poseChannel], (double)hAngle[poseChannel]);
                                                     HXLDCont xldCurAff = Deforms[channelID][regionIndex]
                                                         .deformedContour.AffineTransContourXld(hom);
                                                     hRegionCur.Dispose();
@@ -790,37 +790,37 @@ namespace NormeDor.Chip
                                                 // thresholded on its own. With selectstd on, only
                                                 // the largest blob of each part survives, rather
                                                 // than the largest blob of the whole region.
-                                                HRegion temp = hRegionCur.Connection();
-                                                int nums = temp.CountObj();
-                                                HRegion regionD = new HRegion();
-                                                regionD.GenEmptyRegion();
-                                                for (int num = 1; num <= nums; num++)
+                                                HRegion parts = hRegionCur.Connection();
+                                                int partCount = parts.CountObj();
+                                                HRegion thresholded = new HRegion();
+                                                thresholded.GenEmptyRegion();
+                                                for (int num = 1; num <= partCount; num++)
                                                 {
                                                     // The image is reduced to one part before
                                                     // thresholding, so thresholds only see pixels inside
                                                     // that part.
-                                                    HImage reflectImgR = reflectImg.ReduceDomain(temp.SelectObj(num));
-                                                    HRegion regionR = reflectImgR.Threshold(hRegionI.minthreshold, hRegionI.maxthreshold);
+                                                    HImage partImg = reflectImg.ReduceDomain(parts.SelectObj(num));
+                                                    HRegion partRegion = partImg.Threshold(hRegionI.minthreshold, hRegionI.maxthreshold);
                                                     if (hRegionI.selectstd) 
                                                     {
-                                                        regionR = regionR.Connection();
-                                                        regionR = regionR.SelectShapeStd("max_area", 70);
+                                                        partRegion = partRegion.Connection();
+                                                        partRegion = partRegion.SelectShapeStd("max_area", 70);
                                                     }
-                                                    if (hRegionI.shapetrans) regionR = regionR.ShapeTrans("convex");
-                                                    if (hRegionI.openvalue > 0) regionR = regionR.OpeningCircle(hRegionI.openvalue);
-                                                    if (hRegionI.closevalue > 0) regionR = regionR.ClosingCircle(hRegionI.closevalue);
-                                                    if (hRegionI.erovalue > 0) regionR = regionR.ErosionCircle(hRegionI.erovalue);
-                                                    if (hRegionI.dilavalue > 0) regionR = regionR.DilationCircle(hRegionI.dilavalue);
-                                                    regionD = regionD.Union2(regionR);
-                                                    regionR.Dispose();
+                                                    if (hRegionI.shapetrans) partRegion = partRegion.ShapeTrans("convex");
+                                                    if (hRegionI.openvalue > 0) partRegion = partRegion.OpeningCircle(hRegionI.openvalue);
+                                                    if (hRegionI.closevalue > 0) partRegion = partRegion.ClosingCircle(hRegionI.closevalue);
+                                                    if (hRegionI.erovalue > 0) partRegion = partRegion.ErosionCircle(hRegionI.erovalue);
+                                                    if (hRegionI.dilavalue > 0) partRegion = partRegion.DilationCircle(hRegionI.dilavalue);
+                                                    thresholded = thresholded.Union2(partRegion);
+                                                    partRegion.Dispose();
                                                 }
                                                 // The region is split into parts and merged again,
                                                 // so the result is always a single region object.
-                                                regionD = regionD.Connection().Union1();
+                                                thresholded = thresholded.Connection().Union1();
                                                 hRegionCur.Dispose();
-                                                hRegionCur = regionD;
-                                                temp.Dispose();
-                                                temp = null;
+                                                hRegionCur = thresholded;
+                                                parts.Dispose();
+                                                parts = null;
                                             }
                                             else if (hRegionI.SegType == RegionSegType.匹配动态分割)
                                             {
@@ -843,30 +843,30 @@ namespace NormeDor.Chip
                                                     // uses model conIndex-1 and match settings
                                                     // conIndex-1. Parts without a model or settings are
                                                     // skipped.
-                                                    HRegion imgConn = hMulRegions[channelID][regionIndex].Connection();
-                                                    int connSize = imgConn.CountObj();
+                                                    HRegion parts = hMulRegions[channelID][regionIndex].Connection();
+                                                    int partCount = parts.CountObj();
                                                     HRegion matchRst = new HRegion();
                                                     matchRst.GenEmptyRegion();
-                                                    for (int conIndex = 1; conIndex <= connSize; conIndex++)
+                                                    for (int conIndex = 1; conIndex <= partCount; conIndex++)
                                                     {
                                                         if (MatchRegionModels[channelID][regionIndex].Count < conIndex || MatchRegionModels[channelID][regionIndex][conIndex - 1] == null
                                                             || hRegionI.MatchRegionInfo.Count < conIndex)
                                                             continue;
                                                         HShapeModel model = MatchRegionModels[channelID][regionIndex][conIndex - 1];
-                                                        HRegion hRegionOne = imgConn.SelectObj(conIndex);
+                                                        HRegion hRegionOne = parts.SelectObj(conIndex);
                                                         // The part is placed with the transform of entry j,
                                                         // then widened by a radius of 6.5 px. This lets the
                                                         // matcher find the part even when it sits a few
                                                         // pixels off its nominal place.
                                                         HRegion hRegionAfOne = hRegionOne.AffineTransRegion(hHomMat2D1, "nearest_neighbor");
-                                                        HRegion dila = hRegionAfOne.DilationCircle(6.5);
-                                                        HImage timg = reflectImg.ReduceDomain(dila);
+                                                        HRegion searchRegion = hRegionAfOne.DilationCircle(6.5);
+                                                        HImage searchImg = reflectImg.ReduceDomain(searchRegion);
 
                                                         MatchInfo hMatchInfo = hRegionI.MatchRegionInfo[conIndex - 1];
                                                         HTuple mrow = new HTuple(), mcolumn = new HTuple(), mangle = new HTuple(), mscore = new HTuple();
                                                         mrow.Dispose(); mcolumn.Dispose(); mangle.Dispose(); mscore.Dispose();
 
-                                                        timg.FindShapeModel(model, new HTuple(hMatchInfo.angleStart).TupleRad(), new HTuple(hMatchInfo.angleEnd).TupleRad(), 
+                                                        searchImg.FindShapeModel(model, new HTuple(hMatchInfo.angleStart).TupleRad(), new HTuple(hMatchInfo.angleEnd).TupleRad(), 
                                                             (double)hMatchInfo.minScore / 100, 1, hMatchInfo.overLap, "least_squares", hMatchInfo.numLevels, hMatchInfo.greediness, out mrow, out mcolumn, out mangle, out mscore);
                                                         if (mrow.TupleLength() > 0)
                                                         {
@@ -877,22 +877,22 @@ namespace NormeDor.Chip
                                                             // to the found pose.
                                                             hom.VectorAngleToRigid(0, 0, 0, (double)mrow[0], (double)mcolumn[0], (double)mangle[0]);
                                                             HXLDCont xldCurAff = hXLDCont.AffineTransContourXld(hom);
-                                                            HRegion region1 = xldCurAff.GenRegionContourXld("filled");
-                                                            if (hRegionI.openvalue > 0) region1 = region1.OpeningCircle(hRegionI.openvalue);
-                                                            if (hRegionI.closevalue > 0) region1 = region1.ClosingCircle(hRegionI.closevalue);
-                                                            if (hRegionI.erovalue > 0) region1 = region1.ErosionCircle(hRegionI.erovalue);
-                                                            if (hRegionI.dilavalue > 0) region1 = region1.DilationCircle(hRegionI.dilavalue);
-                                                            matchRst = matchRst.Union2(region1);
+                                                            HRegion partRegion = xldCurAff.GenRegionContourXld("filled");
+                                                            if (hRegionI.openvalue > 0) partRegion = partRegion.OpeningCircle(hRegionI.openvalue);
+                                                            if (hRegionI.closevalue > 0) partRegion = partRegion.ClosingCircle(hRegionI.closevalue);
+                                                            if (hRegionI.erovalue > 0) partRegion = partRegion.ErosionCircle(hRegionI.erovalue);
+                                                            if (hRegionI.dilavalue > 0) partRegion = partRegion.DilationCircle(hRegionI.dilavalue);
+                                                            matchRst = matchRst.Union2(partRegion);
                                                             hXLDCont.Dispose();
                                                             xldCurAff.Dispose();
-                                                            region1.Dispose();
+                                                            partRegion.Dispose();
                                                         }
                                                         else
                                                         {
                                                             AppLog.Error($"工位:{Pos}，通道:{channelID + 1},区域:{regionIndex + 1},连通域:{conIndex}匹配失败，请调整参数或模板!");
                                                         }
                                                         hRegionOne.Dispose();
-                                                        dila.Dispose();
+                                                        searchRegion.Dispose();
                                                         hRegionAfOne.Dispose();
                                                         mrow.Dispose(); mcolumn.Dispose(); mangle.Dispose(); mscore.Dispose();
                                                     }
@@ -903,7 +903,7 @@ namespace NormeDor.Chip
                                                         hRegionCur.Dispose();
                                                         hRegionCur = matchRst;
                                                     }
-                                                    imgConn.Dispose();
+                                                    parts.Dispose();
                                                 }
                                             }
                                             // hRegionCurT takes ownership of the placed region,
@@ -3432,7 +3432,7 @@ namespace NormeDor.Chip
                                     {
                                         if (hRegionCir != null)
                                         {
-                                            hRegion_Total = hRegion_Total.Union2(hRegionCir);
+                                            removalRegion = removalRegion.Union2(hRegionCir);
                                         }
                                     }
 
@@ -3449,8 +3449,8 @@ namespace NormeDor.Chip
                                     RegionTime[channelID][regionIndex] += tc2.GetTime();
                                     preFlaws.Add(regionIndex, resultFlaws);
                                 }
-                                hRegion_Total.Dispose();
-                                hRegion_Total = null;
+                                removalRegion.Dispose();
+                                removalRegion = null;
                             }
                             // PreFlaws receives one dictionary per channel, keyed by region index.
                             // Regions that stopped early or were skipped are missing from it.
