@@ -954,12 +954,12 @@ namespace NormeDor.Chip
                                         // pm picks which channel's placed region this check
                                         // inspects. It must name a channel that GetTransLst
                                         // marked, or hRegionCurT[pm] is null.
-                                        int pn = 0;
+                                        int pm = 0;
                                         if (CurrProduct.GetPos((int)Pos).mul_model_channel)
                                         {
-                                            pn = defectInfo.modelChannel - 1;
+                                            pm = defectInfo.modelChannel - 1;
                                         }
-                                        HRegion hR = hRegionCurT[pn];
+                                        HRegion hR = hRegionCurT[pm];
                                         HRegion hRegion = hR;
 
                                         // baseRegion is a region id, not an index. The last region
@@ -1576,7 +1576,7 @@ namespace NormeDor.Chip
                                             pm = defectInfo5.modelChannel - 1;
                                         }
                                         HRegion hR = hRegionCurT[pm];
-                                        HRegion hR5 = hR;
+                                        HRegion baseRegion = hR;
                                         if (defectInfo5.funtype > 0)
                                         {
                                             // A baseID of 0 is rewritten to 1 in the shared
@@ -1587,26 +1587,26 @@ namespace NormeDor.Chip
                                             {
                                                 defectInfo5.baseID = 1;
                                             }
-                                            hR5 = hMulRegions[channelID][defectInfo5.baseID - 1];
-                                            HHomMat2D hHomMat2D5 = new HHomMat2D();
+                                            baseRegion = hMulRegions[channelID][defectInfo5.baseID - 1];
+                                            HHomMat2D baseHomMat2D = new HHomMat2D();
                                             // The base region is placed with the whole-die model
                                             // reference (ModelRows and related fields) plus this
                                             // region's offsets. The per-channel RowOffset,
                                             // ColOffset and AngleOffset are not added here.
-                                            hHomMat2D5.VectorAngleToRigid(CurrProduct.GetPos((int)Pos).ModelRows[pm], CurrProduct.GetPos((int)Pos).ModelCols[pm], CurrProduct.GetPos((int)Pos).ModelAngles[pm], (double)hRows[pm] + CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex].OffsetRow, 
+                                            baseHomMat2D.VectorAngleToRigid(CurrProduct.GetPos((int)Pos).ModelRows[pm], CurrProduct.GetPos((int)Pos).ModelCols[pm], CurrProduct.GetPos((int)Pos).ModelAngles[pm], (double)hRows[pm] + CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex].OffsetRow, 
                                                 (double)hColumns[pm] + CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex].OffsetCol, (double)hAngle[pm] + CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex].OffsetAngle / 1000);
-                                            hR5 = hR5.AffineTransRegion(hHomMat2D5, "nearest_neighbor");
+                                            baseRegion = baseRegion.AffineTransRegion(baseHomMat2D, "nearest_neighbor");
                                         }
                                         else
                                         {
-                                            hR5 = hR;
+                                            baseRegion = hR;
                                         }
-                                        bool f1 = false;
-                                        // f1 is passed to FindCBZhuTiao and is true only for die 0
+                                        bool traced = false;
+                                        // traced is passed to FindCBZhuTiao and is true only for die 0
                                         // of row 11.
                                         if(RowIndex == 11 && i == 0)
                                         {
-                                            f1 = true;
+                                            traced = true;
                                         }
                                         #region 原图/空间转换过的图
                                         if (Imgs[defectInfo5.imgchannel - 1] != null)
@@ -1621,11 +1621,11 @@ namespace NormeDor.Chip
                                                 curImg = SpaceImgs[defectInfo5.imgchannel - 1][(int)defectInfo5.imgSpace - 1];
                                             }
 
-                                            pass = _TDefect.FindCBZhuTiao(defectInfo5, f1, hR, hR5, curImg, out flawInfos);
+                                            pass = _TDefect.FindCBZhuTiao(defectInfo5, traced, hR, baseRegion, curImg, out flawInfos);
                                         }
                                         #endregion
                                         // The base region placed above is this die's own copy; hR stays with hRegionCurT.
-                                        if (defectInfo5.funtype > 0) hR5.Dispose();
+                                        if (defectInfo5.funtype > 0) baseRegion.Dispose();
                                         if (AppCfg.Cfg.showTest)
                                         {
                                             hPreFlawInfos5.AddRange(flawInfos.preFlawInfos);
@@ -1699,22 +1699,22 @@ namespace NormeDor.Chip
                                             pm = defectInfo6.modelChannel - 1;
                                         }
                                         HRegion hR = hRegionCurT[pm];
-                                        HRegion hR6 = hR;
+                                        HRegion baseRegion = hR;
                                         if (defectInfo6.funtype > 0)
                                         {
                                             if (defectInfo6.baseID == 0)
                                             {
                                                 defectInfo6.baseID = 1;
                                             }
-                                            hR6 = hMulRegions[channelID][defectInfo6.baseID - 1];
-                                            HHomMat2D hHomMat2D6 = new HHomMat2D();
-                                            hHomMat2D6.VectorAngleToRigid(CurrProduct.GetPos((int)Pos).ModelRows[pm], CurrProduct.GetPos((int)Pos).ModelCols[pm], CurrProduct.GetPos((int)Pos).ModelAngles[pm], (double)hRows[pm] + CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex].OffsetRow,
+                                            baseRegion = hMulRegions[channelID][defectInfo6.baseID - 1];
+                                            HHomMat2D baseHomMat2D = new HHomMat2D();
+                                            baseHomMat2D.VectorAngleToRigid(CurrProduct.GetPos((int)Pos).ModelRows[pm], CurrProduct.GetPos((int)Pos).ModelCols[pm], CurrProduct.GetPos((int)Pos).ModelAngles[pm], (double)hRows[pm] + CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex].OffsetRow,
                                                 (double)hColumns[pm] + CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex].OffsetCol, (double)hAngle[pm] + CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex].OffsetAngle / 1000);
-                                            hR6 = hR6.AffineTransRegion(hHomMat2D6, "nearest_neighbor");
+                                            baseRegion = baseRegion.AffineTransRegion(baseHomMat2D, "nearest_neighbor");
                                         }
                                         else
                                         {
-                                            hR6 = hR;
+                                            baseRegion = hR;
                                         }
                                         #region 原图/空间转换过的图
                                         if (Imgs[defectInfo6.imgchannel - 1] != null)
@@ -1732,10 +1732,10 @@ namespace NormeDor.Chip
                                             // Mesa loss receives both the placed region and the
                                             // base region. The base region equals the placed
                                             // region when funtype is 0.
-                                            pass = _TDefect.FindMesaLost(defectInfo6, hR, hR6, curImg, out flawInfos);
+                                            pass = _TDefect.FindMesaLost(defectInfo6, hR, baseRegion, curImg, out flawInfos);
                                         }
                                         #endregion
-                                        if (defectInfo6.funtype > 0) hR6.Dispose();
+                                        if (defectInfo6.funtype > 0) baseRegion.Dispose();
                                         if (AppCfg.Cfg.showTest)
                                         {
                                             hPreFlawInfos6.AddRange(flawInfos.preFlawInfos);
@@ -2265,30 +2265,30 @@ namespace NormeDor.Chip
                                             pm = defectInfo12.modelChannel - 1;
                                         }
                                         HRegion hR = hRegionCurT[pm];
-                                        HRegion hR12 = hR;
+                                        HRegion threRegion = hR;
                                         if (defectInfo12.threfunid > 0)
                                         {
-                                            int trd = 0;
+                                            int threIndex = 0;
                                             for (int rr = 0; rr < CurrProduct.GetPos((int)Pos).MulRegions[channelID].Count; rr++)
                                             {
                                                 if (CurrProduct.GetPos((int)Pos).MulRegions[channelID][rr].id == defectInfo12.threfunid)
                                                 {
-                                                    trd = rr;
+                                                    threIndex = rr;
                                                 }
                                             }
-                                            hR12 = hMulRegions[channelID][trd];
-                                            HHomMat2D hHomMat2D12 = new HHomMat2D();
+                                            threRegion = hMulRegions[channelID][threIndex];
+                                            HHomMat2D threHomMat2D = new HHomMat2D();
                                             // threfunid is looked up by region id, like
                                             // baseRegion, and falls back to the first region when
                                             // no id matches. The placement uses the same whole-die
                                             // model reference as the CBZhuTiao base region.
-                                            hHomMat2D12.VectorAngleToRigid(CurrProduct.GetPos((int)Pos).ModelRows[pm], CurrProduct.GetPos((int)Pos).ModelCols[pm], CurrProduct.GetPos((int)Pos).ModelAngles[pm], (double)hRows[pm] + CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex].OffsetRow,
+                                            threHomMat2D.VectorAngleToRigid(CurrProduct.GetPos((int)Pos).ModelRows[pm], CurrProduct.GetPos((int)Pos).ModelCols[pm], CurrProduct.GetPos((int)Pos).ModelAngles[pm], (double)hRows[pm] + CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex].OffsetRow,
                                                 (double)hColumns[pm] + CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex].OffsetCol, (double)hAngle[pm] + CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex].OffsetAngle / 1000);
-                                            hR12 = hR12.AffineTransRegion(hHomMat2D12, "nearest_neighbor");
+                                            threRegion = threRegion.AffineTransRegion(threHomMat2D, "nearest_neighbor");
                                         }
                                         else
                                         {
-                                            hR12 = hR;
+                                            threRegion = hR;
                                         }
                                         #region 原图/空间转换过的图
                                         if (Imgs[defectInfo12.imgchannel - 1] != null)
@@ -2305,10 +2305,10 @@ namespace NormeDor.Chip
                                             // Dark split receives the placed region and the
                                             // threshold reference region. Both are the same region
                                             // when threfunid is 0.
-                                            pass = _TDefect.FindDarkSplit(defectInfo12, hR, hR12, curImg, out flawInfos);
+                                            pass = _TDefect.FindDarkSplit(defectInfo12, hR, threRegion, curImg, out flawInfos);
                                         }
                                         #endregion
-                                        if (defectInfo12.threfunid > 0) hR12.Dispose();
+                                        if (defectInfo12.threfunid > 0) threRegion.Dispose();
                                         if (AppCfg.Cfg.showTest)
                                         {
                                             hPreFlawInfos12.AddRange(flawInfos.preFlawInfos);
@@ -2407,7 +2407,7 @@ namespace NormeDor.Chip
                                         transInfo.MatchRow = (double)hRows[pm] + CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex].OffsetRow + RowOffset[channelID];
                                         transInfo.MatchCol = (double)hColumns[pm] + CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex].OffsetCol + ColOffset[channelID];
                                         transInfo.MatchAngle = (double)hAngle[pm] + CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex].OffsetAngle / 1000 + AngleOffset[channelID];
-                                        HRegion hRc = hMulRegions[channelID][regionIndex].Clone();
+                                        HRegion modelRegion = hMulRegions[channelID][regionIndex].Clone();
 
                                         #region 原图/空间转换过的图
                                         if (Imgs[defectInfo13.imgchannel - 1] != null)
@@ -2424,7 +2424,7 @@ namespace NormeDor.Chip
 
                                             // hRegionCir is returned by FindChipError. It is the
                                             // only source for the removal-area union below.
-                                            pass = _TDefect.FindChipError(defectInfo13, transInfo, hRc, curImg, ChipModel, out flawInfos, out hRegionCir);
+                                            pass = _TDefect.FindChipError(defectInfo13, transInfo, modelRegion, curImg, ChipModel, out flawInfos, out hRegionCir);
                                         }
                                         #endregion
                                         if (AppCfg.Cfg.showTest)
@@ -2669,7 +2669,7 @@ namespace NormeDor.Chip
 
                                         // The measure check gets the unplaced region and places it
                                         // itself from transInfo.
-                                        HRegion hR12 = hMulRegions[channelID][regionIndex].Clone();
+                                        HRegion modelRegion = hMulRegions[channelID][regionIndex].Clone();
                                         #region 原图/空间转换过的图
                                         if (Imgs[defectInfo16.imgchannel - 1] != null)
                                         {
@@ -2689,7 +2689,7 @@ namespace NormeDor.Chip
                                             HImage image2 = defectInfo16.ImageSpace2 == ImageSpace.原始 ? Imgs[defectInfo16.imgchannel - 1] : SpaceImgs[defectInfo16.imgchannel - 1][(int)defectInfo16.ImageSpace2 - 1];
                                             if (defectInfo16.connInspect)
                                             {
-                                                HRegion hConS = hR12.Connection();
+                                                HRegion hConS = modelRegion.Connection();
                                                 int hCountCon = hConS.CountObj();
                                                 for (int hConI = 1; hConI <= hCountCon; hConI++)
                                                 {
@@ -2717,7 +2717,7 @@ namespace NormeDor.Chip
                                             }
                                             else
                                             {
-                                                pass = _TDefect.FindMeasureDefect(transInfo, defectInfo16, hR12, curImg, image1, image2, out flawInfos);
+                                                pass = _TDefect.FindMeasureDefect(transInfo, defectInfo16, modelRegion, curImg, image1, image2, out flawInfos);
                                                 smallInfo.MeaDatas.Add(flawInfos.meaData);
                                                 if (AppCfg.Cfg.showTest)
                                                 {
@@ -2777,7 +2777,7 @@ namespace NormeDor.Chip
                                             if (AppCfg.Cfg.showTest)
                                                 smallInfo.RegionResult[channelID][regionIndex].Add(true);
                                         }
-                                        hR12.Dispose();
+                                        modelRegion.Dispose();
                                     }
                                     else
                                     {
@@ -2804,16 +2804,16 @@ namespace NormeDor.Chip
                                         #region 原图/空间转换过的图
                                         if (Imgs[defectInfo17.imgchannel - 1] != null)
                                         {
-                                            int tp1 = (int)defectInfo17.matchInfo1.imgspace;
-                                            int tp2 = (int)defectInfo17.matchInfo2.imgspace;
+                                            int space1 = (int)defectInfo17.matchInfo1.imgspace;
+                                            int space2 = (int)defectInfo17.matchInfo2.imgspace;
                                             HImage hImg1, hImg2;
                                             // The two images come from the image spaces set in the
                                             // offset check's two match settings, with space 0
                                             // meaning the raw image.
-                                            if (tp1 == 0) hImg1 = Imgs[defectInfo17.imgchannel - 1];
-                                            else hImg1 = SpaceImgs[defectInfo17.imgchannel - 1][tp1 - 1];
-                                            if (tp2 == 0) hImg2 = Imgs[defectInfo17.imgchannel - 1];
-                                            else hImg2 = SpaceImgs[defectInfo17.imgchannel - 1][tp2 - 1];
+                                            if (space1 == 0) hImg1 = Imgs[defectInfo17.imgchannel - 1];
+                                            else hImg1 = SpaceImgs[defectInfo17.imgchannel - 1][space1 - 1];
+                                            if (space2 == 0) hImg2 = Imgs[defectInfo17.imgchannel - 1];
+                                            else hImg2 = SpaceImgs[defectInfo17.imgchannel - 1][space2 - 1];
                                             TransInfo transInfo = new TransInfo();
                                             if (CurrProduct.GetPos((int)Pos).MulShapeModel)
                                             {
@@ -2843,13 +2843,13 @@ namespace NormeDor.Chip
                                             for (int hConI = 1; hConI <= hConS.CountObj(); hConI++)
                                             {
                                                 HRegion hConSelect = hConS.SelectObj(hConI);
-                                                HRegion hRegiontemp = hConSelect.AffineTransRegion(hom1, "nearest_neighbor");
+                                                HRegion placedPart = hConSelect.AffineTransRegion(hom1, "nearest_neighbor");
                                                 // Each connected part is checked against the model
                                                 // set of this channel and region, with the 1-based
                                                 // part number. The loop stops at the first part for
                                                 // which the check returns true.
-                                                pass = _TDefect.FindOffsetDefect(defectInfo17, hRegiontemp, hImg1, hImg2, OffsetModels[channelID][regionIndex], hConI, out flawInfos);
-                                                hRegiontemp.Dispose();
+                                                pass = _TDefect.FindOffsetDefect(defectInfo17, placedPart, hImg1, hImg2, OffsetModels[channelID][regionIndex], hConI, out flawInfos);
+                                                placedPart.Dispose();
                                                 hConSelect.Dispose();
                                                 if (pass)
                                                 {
