@@ -384,11 +384,11 @@ namespace NormeDor.Chip
                                 // degrees and converted to radians.
                                 if(CurrProduct.GetPos((int)Pos).MulShapeModel)
                                 {
-                                    HOperatorSet.FindShapeModels(image, hShapesModels[channel], new HTuple(matchInfo.angleStart).TupleRad(), new HTuple(matchInfo.angleEnd).TupleRad(), (double)matchInfo.minScore / 100, 1, matchInfo.overLap, "least_squares_very_high", matchInfo.numLevels, matchInfo.greediness, out row, out column, out angle, out score, out modelID);
+                                    HOperatorSet.FindShapeModels(image, hShapesModels[channel], new HTuple(matchInfo.angleStart).TupleRad(), new HTuple(matchInfo.angleEnd).TupleRad(), matchInfo.minScore / 100, 1, matchInfo.overLap, "least_squares_very_high", matchInfo.numLevels, matchInfo.greediness, out row, out column, out angle, out score, out modelID);
                                 }
                                 else
                                 {
-                                    image.FindShapeModel(hModels[channel], new HTuple(matchInfo.angleStart).TupleRad(), new HTuple(matchInfo.angleEnd).TupleRad(), (double)matchInfo.minScore / 100, 1, matchInfo.overLap, "least_squares_very_high", matchInfo.numLevels, matchInfo.greediness, out row, out column, out angle, out score);
+                                    image.FindShapeModel(hModels[channel], new HTuple(matchInfo.angleStart).TupleRad(), new HTuple(matchInfo.angleEnd).TupleRad(), matchInfo.minScore / 100, 1, matchInfo.overLap, "least_squares_very_high", matchInfo.numLevels, matchInfo.greediness, out row, out column, out angle, out score);
                                     // A single-model search has no model index, so 0 is recorded.
                                     // Later code indexes the per-model reference lists with this
                                     // value when MulShapeModel is on.
@@ -867,7 +867,7 @@ namespace NormeDor.Chip
                                                         mrow.Dispose(); mcolumn.Dispose(); mangle.Dispose(); mscore.Dispose();
 
                                                         searchImg.FindShapeModel(model, new HTuple(hMatchInfo.angleStart).TupleRad(), new HTuple(hMatchInfo.angleEnd).TupleRad(), 
-                                                            (double)hMatchInfo.minScore / 100, 1, hMatchInfo.overLap, "least_squares", hMatchInfo.numLevels, hMatchInfo.greediness, out mrow, out mcolumn, out mangle, out mscore);
+                                                            hMatchInfo.minScore / 100, 1, hMatchInfo.overLap, "least_squares", hMatchInfo.numLevels, hMatchInfo.greediness, out mrow, out mcolumn, out mangle, out mscore);
                                                         if (mrow.TupleLength() > 0)
                                                         {
                                                             HXLDCont hXLDCont = model.GetShapeModelContours(1);
