@@ -403,7 +403,7 @@ namespace NormeDor.Chip
                                 HRegion hRegionCloss = hRegionClos.ClosingCircle(3.5);
                                 HRegion hRegionCon = hRegionCloss.Connection();
                                 HRegion hRegionSS = hRegionCon.SelectShapeStd("max_area", 70);
-                                HTuple area = hRegionSS.AreaCenter(out row, out column);
+                                hRegionSS.AreaCenter(out row, out column);
                                 angle = 0;
                                 modelID = 0;
                             }
@@ -643,8 +643,7 @@ namespace NormeDor.Chip
                                             // second set of points.
                                             if (hRegionI.AiDetect.enabled && hRegionI.AiDetect.LightID.Contains(j + 1))
                                             {
-                                                HRegion parts = new HRegion();
-                                                parts = hRegionCur.Connection();
+                                                HRegion parts = hRegionCur.Connection();
                                                 int partCount = parts.CountObj();
                                                 List<RegionDetectResult> objDetectResults = new List<RegionDetectResult>();
                                                 for (int num = 0; num < partCount; num++)
@@ -863,8 +862,7 @@ namespace NormeDor.Chip
                                                         HImage searchImg = reflectImg.ReduceDomain(searchRegion);
 
                                                         MatchInfo hMatchInfo = hRegionI.MatchRegionInfo[conIndex - 1];
-                                                        HTuple mrow = new HTuple(), mcolumn = new HTuple(), mangle = new HTuple(), mscore = new HTuple();
-                                                        mrow.Dispose(); mcolumn.Dispose(); mangle.Dispose(); mscore.Dispose();
+                                                        HTuple mrow, mcolumn, mangle, mscore;
 
                                                         searchImg.FindShapeModel(model, new HTuple(hMatchInfo.angleStart).TupleRad(), new HTuple(hMatchInfo.angleEnd).TupleRad(), 
                                                             hMatchInfo.minScore / 100, 1, hMatchInfo.overLap, "least_squares", hMatchInfo.numLevels, hMatchInfo.greediness, out mrow, out mcolumn, out mangle, out mscore);
