@@ -1074,7 +1074,7 @@ namespace NormeDor.Chip
                                             // wflevel is 1 for a check with contrast 0 and 2 for
                                             // any other contrast. Some checks below use a fixed 1
                                             // or 2 instead.
-                                            int wflevel = defectInfo.contrast == 0 ? 1 : 2;
+                                            int wflevel = defectInfo.contrast == DefectContrast.暗瑕疵 ? 1 : 2;
                                             // AllDefectLevel keeps one entry per NG level. A
                                             // second defect at the same level is not added, so the
                                             // first defect found at that level keeps its ID and
@@ -1229,7 +1229,7 @@ namespace NormeDor.Chip
                                             DefectClass defectClass = CurrProduct.GetDefectByID(defectInfo1.defectID);
                                             if (defectClass == null) defectClass = new DefectClass();
                                             if (defectClass != null) levelID = defectClass.NGLevel;
-                                            int wflevel = defectInfo1.contrast == 0 ? 1 : 2;
+                                            int wflevel = defectInfo1.contrast == DefectContrast.暗瑕疵 ? 1 : 2;
                                             bool exists = smallInfo.AllDefectLevel.Exists(d => d.LevelID == levelID);
                                             if (!exists)
                                             {
@@ -1421,7 +1421,7 @@ namespace NormeDor.Chip
                                             DefectClass defectClass = CurrProduct.GetDefectByID(defectInfo3.defectID);
                                             if (defectClass == null) defectClass = new DefectClass();
                                             if (defectClass != null) levelID = defectClass.NGLevel;
-                                            int wflevel = defectInfo3.contrast == 0 ? 1 : 2;
+                                            int wflevel = defectInfo3.contrast == DefectContrast.暗瑕疵 ? 1 : 2;
                                             bool exists = smallInfo.AllDefectLevel.Exists(d => d.LevelID == levelID);
                                             if (!exists)
                                             {
@@ -1642,7 +1642,7 @@ namespace NormeDor.Chip
                                             DefectClass defectClass = CurrProduct.GetDefectByID(defectInfo5.defectID);
                                             if (defectClass == null) defectClass = new DefectClass();
                                             if (defectClass != null) levelID = defectClass.NGLevel;
-                                            int wflevel = defectInfo5.contrast == 0 ? 1 : 2;
+                                            int wflevel = defectInfo5.contrast == DefectContrast.暗瑕疵 ? 1 : 2;
                                             bool exists = smallInfo.AllDefectLevel.Exists(d => d.LevelID == levelID);
                                             if (!exists)
                                             {
@@ -1931,7 +1931,7 @@ namespace NormeDor.Chip
                                             DefectClass defectClass = CurrProduct.GetDefectByID(defectInfo8.defectID);
                                             if (defectClass == null) defectClass = new DefectClass();
                                             if (defectClass != null) levelID = defectClass.NGLevel;
-                                            int wflevel = defectInfo8.contrast == 0 ? 1 : 2;
+                                            int wflevel = defectInfo8.contrast == DefectContrast.暗瑕疵 ? 1 : 2;
                                             bool exists = smallInfo.AllDefectLevel.Exists(d => d.LevelID == levelID);
                                             if (!exists)
                                             {
@@ -2021,7 +2021,7 @@ namespace NormeDor.Chip
                                             DefectClass defectClass = CurrProduct.GetDefectByID(defectInfo9.defectID);
                                             if (defectClass == null) defectClass = new DefectClass();
                                             if (defectClass != null) levelID = defectClass.NGLevel;
-                                            int wflevel = defectInfo9.contrast == 0 ? 1 : 2;
+                                            int wflevel = defectInfo9.contrast == DefectContrast.暗瑕疵 ? 1 : 2;
                                             bool exists = smallInfo.AllDefectLevel.Exists(d => d.LevelID == levelID);
                                             if (!exists)
                                             {
@@ -2111,7 +2111,7 @@ namespace NormeDor.Chip
                                             DefectClass defectClass = CurrProduct.GetDefectByID(defectInfo10.defectID);
                                             if (defectClass == null) defectClass = new DefectClass();
                                             if (defectClass != null) levelID = defectClass.NGLevel;
-                                            int wflevel = defectInfo10.contrast == 0 ? 1 : 2;
+                                            int wflevel = defectInfo10.contrast == DefectContrast.暗瑕疵 ? 1 : 2;
                                             bool exists = smallInfo.AllDefectLevel.Exists(d => d.LevelID == levelID);
                                             if (!exists)
                                             {
@@ -2205,7 +2205,7 @@ namespace NormeDor.Chip
                                             DefectClass defectClass = CurrProduct.GetDefectByID(defectInfo11.defectID);
                                             if (defectClass == null) defectClass = new DefectClass();
                                             if (defectClass != null) levelID = defectClass.NGLevel;
-                                            int wflevel = defectInfo11.contrast == 0 ? 1 : 2;
+                                            int wflevel = defectInfo11.contrast == DefectContrast.暗瑕疵 ? 1 : 2;
                                             bool exists = smallInfo.AllDefectLevel.Exists(d => d.LevelID == levelID);
                                             if (!exists)
                                             {
@@ -2325,7 +2325,7 @@ namespace NormeDor.Chip
                                             DefectClass defectClass = CurrProduct.GetDefectByID(defectInfo12.defectID);
                                             if (defectClass == null) defectClass = new DefectClass();
                                             if (defectClass != null) levelID = defectClass.NGLevel;
-                                            int wflevel = defectInfo12.contrast == 0 ? 1 : 2;
+                                            int wflevel = defectInfo12.contrast == DefectContrast.暗瑕疵 ? 1 : 2;
                                             bool exists = smallInfo.AllDefectLevel.Exists(d => d.LevelID == levelID);
                                             if (!exists)
                                             {
@@ -2546,7 +2546,7 @@ namespace NormeDor.Chip
                                             DefectClass defectClass = CurrProduct.GetDefectByID(defectInfo14.defectID);
                                             if (defectClass == null) defectClass = new DefectClass();
                                             if (defectClass != null) levelID = defectClass.NGLevel;
-                                            int wflevel = defectInfo14.contrast == 0 ? 1 : 2;
+                                            int wflevel = defectInfo14.contrast == DefectContrast.暗瑕疵 ? 1 : 2;
                                             
                                             bool exists = smallInfo.AllDefectLevel.Exists(d => d.LevelID == levelID);
                                             if (!exists)
