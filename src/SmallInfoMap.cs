@@ -584,13 +584,13 @@ namespace NormeDor.Chip
                                     // Holds one null slot per region, keeping its index aligned
                                     // with regionIndex.
                                     smallInfo.RegionTransTupleEro[channelID].Add(null);
-                                    RegionInfo hRegionI = CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex];
+                                    RegionInfo regionInfo = CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex];
                                     // A region that is disabled or has no stored shape adds only
                                     // its RegionResult entry and its null slot. It gets no
                                     // preFlaws entry.
-                                    if (hMulRegions[channelID][regionIndex] != null && hRegionI.enabled)
+                                    if (hMulRegions[channelID][regionIndex] != null && regionInfo.enabled)
                                     {
-                                    List<int> transLst = GetTransLst(hRegionI);
+                                    List<int> transLst = GetTransLst(regionInfo);
                                     // GetTransLst always returns one entry per configured channel,
                                     // so an empty list only happens when ChannelCount is 0. The
                                     // continue then skips straight to the next region, and this
@@ -625,13 +625,13 @@ namespace NormeDor.Chip
                                             if (CurrProduct.GetPos((int)Pos).MulShapeModel)
                                             {
                                                 hHomMat2D1.VectorAngleToRigid(CurrProduct.GetPos((int)Pos).MulRegionModelRows[transLst[j]][(int)hModelIDs[j]], CurrProduct.GetPos((int)Pos).MulRegionModelCols[transLst[j]][(int)hModelIDs[j]],
-                                                    CurrProduct.GetPos((int)Pos).MulRegionModelAngles[transLst[j]][(int)hModelIDs[j]], (double)hRows[j] + hRegionI.OffsetRow + RowOffset[channelID], (double)hColumns[j] + hRegionI.OffsetCol + ColOffset[channelID], (double)hAngle[j] + hRegionI.OffsetAngle / 1000 + AngleOffset[channelID]);
+                                                    CurrProduct.GetPos((int)Pos).MulRegionModelAngles[transLst[j]][(int)hModelIDs[j]], (double)hRows[j] + regionInfo.OffsetRow + RowOffset[channelID], (double)hColumns[j] + regionInfo.OffsetCol + ColOffset[channelID], (double)hAngle[j] + regionInfo.OffsetAngle / 1000 + AngleOffset[channelID]);
                                                 hRegionCur = hMulRegions[channelID][regionIndex].AffineTransRegion(hHomMat2D1, "nearest_neighbor");
                                             }
                                             else
                                             {
                                                 hHomMat2D1.VectorAngleToRigid(CurrProduct.GetPos((int)Pos).RegionModelRows[transLst[j]], CurrProduct.GetPos((int)Pos).RegionModelCols[transLst[j]],
-                                                    CurrProduct.GetPos((int)Pos).RegionModelAngles[transLst[j]], (double)hRows[j] + hRegionI.OffsetRow + RowOffset[channelID], (double)hColumns[j] + hRegionI.OffsetCol + ColOffset[channelID], (double)hAngle[j] + hRegionI.OffsetAngle / 1000 + AngleOffset[channelID]);
+                                                    CurrProduct.GetPos((int)Pos).RegionModelAngles[transLst[j]], (double)hRows[j] + regionInfo.OffsetRow + RowOffset[channelID], (double)hColumns[j] + regionInfo.OffsetCol + ColOffset[channelID], (double)hAngle[j] + regionInfo.OffsetAngle / 1000 + AngleOffset[channelID]);
                                                 hRegionCur = hMulRegions[channelID][regionIndex].AffineTransRegion(hHomMat2D1, "nearest_neighbor");
                                             }
 
@@ -641,7 +641,7 @@ namespace NormeDor.Chip
                                             // smallest enclosing rectangle corners. The corners of
                                             // its holes (fill minus region) are stored as the
                                             // second set of points.
-                                            if (hRegionI.AiDetect.enabled && hRegionI.AiDetect.LightID.Contains(j + 1))
+                                            if (regionInfo.AiDetect.enabled && regionInfo.AiDetect.LightID.Contains(j + 1))
                                             {
                                                 HRegion parts = hRegionCur.Connection();
                                                 int partCount = parts.CountObj();
@@ -666,7 +666,7 @@ namespace NormeDor.Chip
                                                     // Classification records go into one flat list per
                                                     // die. Object-detection records are grouped per
                                                     // region and channel, in the list added below.
-                                                    if (hRegionI.AiDetect.Mode == AIMode.图像分类)
+                                                    if (regionInfo.AiDetect.Mode == AIMode.图像分类)
                                                     {
                                                         smallInfo.AiDetects.Add(new RegionDetectResult()
                                                         {
@@ -681,15 +681,15 @@ namespace NormeDor.Chip
                                                             Point8 = new HPoint() { X = columnHole[3].D, Y = rowHole[3].D },
                                                             Angle = angle,
                                                             Angle1 = angle1,
-                                                            ModelID = hRegionI.AiDetect.modelID,
-                                                            ChannelIDs = hRegionI.AiDetect.LightID,
-                                                            ID = hRegionI.id,
-                                                            Name = hRegionI.AiDetect.Name,
-                                                            Type = hRegionI.AiDetect.Type,
-                                                            AiDefects = hRegionI.AiDetect.aiDefects
+                                                            ModelID = regionInfo.AiDetect.modelID,
+                                                            ChannelIDs = regionInfo.AiDetect.LightID,
+                                                            ID = regionInfo.id,
+                                                            Name = regionInfo.AiDetect.Name,
+                                                            Type = regionInfo.AiDetect.Type,
+                                                            AiDefects = regionInfo.AiDetect.aiDefects
                                                         });
                                                     }
-                                                    else if (hRegionI.AiDetect.Mode == AIMode.目标检测)
+                                                    else if (regionInfo.AiDetect.Mode == AIMode.目标检测)
                                                     {
                                                         objDetectResults.Add(new RegionDetectResult()
                                                         {
@@ -703,12 +703,12 @@ namespace NormeDor.Chip
                                                             Point7 = new HPoint() { X = columnHole[2].D, Y = rowHole[2].D },
                                                             Point8 = new HPoint() { X = columnHole[3].D, Y = rowHole[3].D },
                                                             Angle = angle,
-                                                            ModelID = hRegionI.AiDetect.modelID,
-                                                            ChannelIDs = hRegionI.AiDetect.LightID,
-                                                            ID = hRegionI.id,
-                                                            Name = hRegionI.AiDetect.Name,
-                                                            Type = hRegionI.AiDetect.Type,
-                                                            AiDefects = hRegionI.AiDetect.aiDefects
+                                                            ModelID = regionInfo.AiDetect.modelID,
+                                                            ChannelIDs = regionInfo.AiDetect.LightID,
+                                                            ID = regionInfo.id,
+                                                            Name = regionInfo.AiDetect.Name,
+                                                            Type = regionInfo.AiDetect.Type,
+                                                            AiDefects = regionInfo.AiDetect.aiDefects
                                                         });
                                                     }
                                                 }
@@ -716,7 +716,7 @@ namespace NormeDor.Chip
                                                 // entry. Classification mode discards this list
                                                 // because its records were already added to
                                                 // AiDetects.
-                                                if (hRegionI.AiDetect.Mode == AIMode.目标检测)
+                                                if (regionInfo.AiDetect.Mode == AIMode.目标检测)
                                                     smallInfo.AiObjDetects.Add(objDetectResults);
                                                 else
                                                     objDetectResults = null;
@@ -725,7 +725,7 @@ namespace NormeDor.Chip
                                             // Deform segmentation needs a deform entry for this
                                             // channel and region. Without one, the affine-placed
                                             // region is kept.
-                                            if (hRegionI.SegType == RegionSegType.形变动态分割 && Deforms.Count > channelID && Deforms[channelID].Count > regionIndex
+                                            if (regionInfo.SegType == RegionSegType.形变动态分割 && Deforms.Count > channelID && Deforms[channelID].Count > regionIndex
                                                 && Deforms[channelID][regionIndex] != null)//形变分割
                                             {
                                                 #region 加载FeatureModel数据
@@ -745,7 +745,7 @@ namespace NormeDor.Chip
                                                     hRegionCur = xldCurAff.GenRegionContourXld("filled");
                                                     // IsReverse inspects the area inside the convex hull
                                                     // that the contour does not cover.
-                                                    if (hRegionI.IsReverse)
+                                                    if (regionInfo.IsReverse)
                                                     {
                                                         HRegion convexArea = hRegionCur.ShapeTrans("convex");
                                                         hRegionCur = convexArea.Difference(hRegionCur);
@@ -755,10 +755,10 @@ namespace NormeDor.Chip
                                                     // closing, erosion, then dilation. Each step runs
                                                     // only when its radius is positive. The same order
                                                     // is used by the other dynamic segmentations.
-                                                    if (hRegionI.openvalue > 0) hRegionCur = hRegionCur.OpeningCircle(hRegionI.openvalue);
-                                                    if (hRegionI.closevalue > 0) hRegionCur = hRegionCur.ClosingCircle(hRegionI.closevalue);
-                                                    if (hRegionI.erovalue > 0) hRegionCur = hRegionCur.ErosionCircle(hRegionI.erovalue);
-                                                    if (hRegionI.dilavalue > 0) hRegionCur = hRegionCur.DilationCircle(hRegionI.dilavalue);
+                                                    if (regionInfo.openvalue > 0) hRegionCur = hRegionCur.OpeningCircle(regionInfo.openvalue);
+                                                    if (regionInfo.closevalue > 0) hRegionCur = hRegionCur.ClosingCircle(regionInfo.closevalue);
+                                                    if (regionInfo.erovalue > 0) hRegionCur = hRegionCur.ErosionCircle(regionInfo.erovalue);
+                                                    if (regionInfo.dilavalue > 0) hRegionCur = hRegionCur.DilationCircle(regionInfo.dilavalue);
                                         
                                                     // Union1 merges the results into one region, so
                                                     // later checks see a single object.
@@ -774,16 +774,16 @@ namespace NormeDor.Chip
                                                 }
                                                 #endregion
                                             }
-                                            else if (hRegionI.SegType == RegionSegType.阈值动态分割)
+                                            else if (regionInfo.SegType == RegionSegType.阈值动态分割)
                                             {
                                                 HImage reflectImg;
-                                                if (hRegionI.imgspace == ImageSpace.原始)
+                                                if (regionInfo.imgspace == ImageSpace.原始)
                                                 {
                                                     reflectImg = Imgs[channelID];
                                                 }
                                                 else
                                                 {
-                                                    reflectImg = SpaceImgs[channelID][(int)hRegionI.imgspace - 1];
+                                                    reflectImg = SpaceImgs[channelID][(int)regionInfo.imgspace - 1];
                                                 }
                                                 // Each connected part of the placed region is
                                                 // thresholded on its own. With selectstd on, only
@@ -799,17 +799,17 @@ namespace NormeDor.Chip
                                                     // thresholding, so thresholds only see pixels inside
                                                     // that part.
                                                     HImage partImg = reflectImg.ReduceDomain(parts.SelectObj(num));
-                                                    HRegion partRegion = partImg.Threshold(hRegionI.minthreshold, hRegionI.maxthreshold);
-                                                    if (hRegionI.selectstd) 
+                                                    HRegion partRegion = partImg.Threshold(regionInfo.minthreshold, regionInfo.maxthreshold);
+                                                    if (regionInfo.selectstd) 
                                                     {
                                                         partRegion = partRegion.Connection();
                                                         partRegion = partRegion.SelectShapeStd("max_area", 70);
                                                     }
-                                                    if (hRegionI.shapetrans) partRegion = partRegion.ShapeTrans("convex");
-                                                    if (hRegionI.openvalue > 0) partRegion = partRegion.OpeningCircle(hRegionI.openvalue);
-                                                    if (hRegionI.closevalue > 0) partRegion = partRegion.ClosingCircle(hRegionI.closevalue);
-                                                    if (hRegionI.erovalue > 0) partRegion = partRegion.ErosionCircle(hRegionI.erovalue);
-                                                    if (hRegionI.dilavalue > 0) partRegion = partRegion.DilationCircle(hRegionI.dilavalue);
+                                                    if (regionInfo.shapetrans) partRegion = partRegion.ShapeTrans("convex");
+                                                    if (regionInfo.openvalue > 0) partRegion = partRegion.OpeningCircle(regionInfo.openvalue);
+                                                    if (regionInfo.closevalue > 0) partRegion = partRegion.ClosingCircle(regionInfo.closevalue);
+                                                    if (regionInfo.erovalue > 0) partRegion = partRegion.ErosionCircle(regionInfo.erovalue);
+                                                    if (regionInfo.dilavalue > 0) partRegion = partRegion.DilationCircle(regionInfo.dilavalue);
                                                     thresholded = thresholded.Union2(partRegion);
                                                     partRegion.Dispose();
                                                 }
@@ -821,7 +821,7 @@ namespace NormeDor.Chip
                                                 parts.Dispose();
                                                 parts = null;
                                             }
-                                            else if (hRegionI.SegType == RegionSegType.匹配动态分割)
+                                            else if (regionInfo.SegType == RegionSegType.匹配动态分割)
                                             {
                                                 if (MatchRegionModels != null && MatchRegionModels.Count > channelID
                                                     && MatchRegionModels[channelID] != null
@@ -829,13 +829,13 @@ namespace NormeDor.Chip
                                                     && MatchRegionModels[channelID][regionIndex] != null)
                                                 {
                                                     HImage reflectImg;
-                                                    if (hRegionI.imgspace == ImageSpace.原始)
+                                                    if (regionInfo.imgspace == ImageSpace.原始)
                                                     {
                                                         reflectImg = Imgs[channelID];
                                                     }
                                                     else
                                                     {
-                                                        reflectImg = SpaceImgs[channelID][(int)hRegionI.imgspace - 1];
+                                                        reflectImg = SpaceImgs[channelID][(int)regionInfo.imgspace - 1];
                                                     }
                                                     // Each connected part of the stored region has its
                                                     // own shape model. Part conIndex, counted from 1,
@@ -849,7 +849,7 @@ namespace NormeDor.Chip
                                                     for (int conIndex = 1; conIndex <= partCount; conIndex++)
                                                     {
                                                         if (MatchRegionModels[channelID][regionIndex].Count < conIndex || MatchRegionModels[channelID][regionIndex][conIndex - 1] == null
-                                                            || hRegionI.MatchRegionInfo.Count < conIndex)
+                                                            || regionInfo.MatchRegionInfo.Count < conIndex)
                                                             continue;
                                                         HShapeModel model = MatchRegionModels[channelID][regionIndex][conIndex - 1];
                                                         HRegion hRegionOne = parts.SelectObj(conIndex);
@@ -861,7 +861,7 @@ namespace NormeDor.Chip
                                                         HRegion searchRegion = hRegionAfOne.DilationCircle(6.5);
                                                         HImage searchImg = reflectImg.ReduceDomain(searchRegion);
 
-                                                        MatchInfo hMatchInfo = hRegionI.MatchRegionInfo[conIndex - 1];
+                                                        MatchInfo hMatchInfo = regionInfo.MatchRegionInfo[conIndex - 1];
                                                         HTuple mrow, mcolumn, mangle, mscore;
 
                                                         searchImg.FindShapeModel(model, new HTuple(hMatchInfo.angleStart).TupleRad(), new HTuple(hMatchInfo.angleEnd).TupleRad(), 
@@ -876,10 +876,10 @@ namespace NormeDor.Chip
                                                             hom.VectorAngleToRigid(0, 0, 0, (double)mrow[0], (double)mcolumn[0], (double)mangle[0]);
                                                             HXLDCont xldCurAff = hXLDCont.AffineTransContourXld(hom);
                                                             HRegion partRegion = xldCurAff.GenRegionContourXld("filled");
-                                                            if (hRegionI.openvalue > 0) partRegion = partRegion.OpeningCircle(hRegionI.openvalue);
-                                                            if (hRegionI.closevalue > 0) partRegion = partRegion.ClosingCircle(hRegionI.closevalue);
-                                                            if (hRegionI.erovalue > 0) partRegion = partRegion.ErosionCircle(hRegionI.erovalue);
-                                                            if (hRegionI.dilavalue > 0) partRegion = partRegion.DilationCircle(hRegionI.dilavalue);
+                                                            if (regionInfo.openvalue > 0) partRegion = partRegion.OpeningCircle(regionInfo.openvalue);
+                                                            if (regionInfo.closevalue > 0) partRegion = partRegion.ClosingCircle(regionInfo.closevalue);
+                                                            if (regionInfo.erovalue > 0) partRegion = partRegion.ErosionCircle(regionInfo.erovalue);
+                                                            if (regionInfo.dilavalue > 0) partRegion = partRegion.DilationCircle(regionInfo.dilavalue);
                                                             matchRst = matchRst.Union2(partRegion);
                                                             hXLDCont.Dispose();
                                                             xldCurAff.Dispose();
@@ -914,16 +914,16 @@ namespace NormeDor.Chip
                                                 // then dilated by their own radii. It is rebuilt at
                                                 // the start of every ProcSmall and stays null when
                                                 // IsReduceSave is off.
-                                                if (hRegionI.isReduce)
+                                                if (regionInfo.isReduce)
                                                 {
                                                     HRegion hCur = hRegionCur.Clone();
-                                                    if (hRegionI.reduceErosion > 0)
+                                                    if (regionInfo.reduceErosion > 0)
                                                     {
-                                                        hCur = hCur.ErosionCircle(hRegionI.reduceErosion);
+                                                        hCur = hCur.ErosionCircle(regionInfo.reduceErosion);
                                                     }
-                                                    if (hRegionI.reduceDilation > 0)
+                                                    if (regionInfo.reduceDilation > 0)
                                                     {
-                                                        hCur = hCur.DilationCircle(hRegionI.reduceDilation);
+                                                        hCur = hCur.DilationCircle(regionInfo.reduceDilation);
                                                     }
 
                                                     ReduceRegion = ReduceRegion.Union2(hCur);
