@@ -291,8 +291,8 @@ namespace NormeDor.Chip
                     tc1.Reset();
                     int defectResultIndex = 0;
                     //定位出晶粒的位置
-                    double row_f = smallInfo.Row + CurrProduct.GetPos((int)Pos).RectOffRow;
-                    double col_f = smallInfo.Column + CurrProduct.GetPos((int)Pos).RectOffCol;
+                    double dieRow = smallInfo.Row + CurrProduct.GetPos((int)Pos).RectOffRow;
+                    double dieCol = smallInfo.Column + CurrProduct.GetPos((int)Pos).RectOffCol;
 
                     int waferW = CurrProduct.GetPos((int)Pos).WaferWidth;
                     int waferH = CurrProduct.GetPos((int)Pos).WaferHeight;
@@ -313,7 +313,7 @@ namespace NormeDor.Chip
                     // half-length of 300 and a window 600 px wide before rotation. ShapeTrans then
                     // turns the rotated box into its axis-aligned bounding box, which is what gets
                     // cropped.
-                    matchRegion.GenRectangle2(row_f, col_f, smallInfo.Angle, CurrProduct.GetPos((int)Pos).WaferWidth * CurrProduct.GetPos((int)Pos).ModelZoomSize, CurrProduct.GetPos((int)Pos).WaferHeight * CurrProduct.GetPos((int)Pos).ModelZoomSize);
+                    matchRegion.GenRectangle2(dieRow, dieCol, smallInfo.Angle, CurrProduct.GetPos((int)Pos).WaferWidth * CurrProduct.GetPos((int)Pos).ModelZoomSize, CurrProduct.GetPos((int)Pos).WaferHeight * CurrProduct.GetPos((int)Pos).ModelZoomSize);
                     matchRegion = matchRegion.ShapeTrans("rectangle1");
                     matchRegion.SmallestRectangle1(out HTuple row1, out HTuple column1, out HTuple row2, out HTuple column2);
                     // ReduceDomain clips the domain to the image, so a crop near the top or left
@@ -1019,7 +1019,7 @@ namespace NormeDor.Chip
                                                     HRegion hConS = hCon.SelectObj(hConI);
                                                     // The die centre and die size are passed as well, so
                                                     // the check can relate findings to the die.
-                                                    pass = _TDefect.FindBlobDefect(defectInfo, hConS, hRegion, curImg, Imgs, out flawInfos, colorSpaceImgsByColor, row_f, col_f, waferW, waferH);
+                                                    pass = _TDefect.FindBlobDefect(defectInfo, hConS, hRegion, curImg, Imgs, out flawInfos, colorSpaceImgsByColor, dieRow, dieCol, waferW, waferH);
                                                     hConS.Dispose();
                                                     if (flawInfos.Found)
                                                     {
@@ -1030,7 +1030,7 @@ namespace NormeDor.Chip
                                             }
                                             else
                                             {
-                                                pass = _TDefect.FindBlobDefect(defectInfo, hR, hRegion, curImg, Imgs, out flawInfos, colorSpaceImgsByColor, row_f, col_f, waferW, waferH);
+                                                pass = _TDefect.FindBlobDefect(defectInfo, hR, hRegion, curImg, Imgs, out flawInfos, colorSpaceImgsByColor, dieRow, dieCol, waferW, waferH);
                                             }
                                         }
                                         #endregion
@@ -1190,7 +1190,7 @@ namespace NormeDor.Chip
                                                 for (int hConI = 1; hConI <= hCountCon; hConI++)
                                                 {
                                                     HRegion hConS = hCon.SelectObj(hConI);
-                                                    pass = _TDefect.FindBlobDefect(defectInfo1, hConS, hRegion1, curImg, Imgs, out flawInfos, colorSpaceImgsByColor, row_f, col_f, waferW, waferH);
+                                                    pass = _TDefect.FindBlobDefect(defectInfo1, hConS, hRegion1, curImg, Imgs, out flawInfos, colorSpaceImgsByColor, dieRow, dieCol, waferW, waferH);
                                                     hConS.Dispose();
                                                     if (flawInfos.Found)
                                                     {
@@ -1201,7 +1201,7 @@ namespace NormeDor.Chip
                                             }
                                             else
                                             {
-                                                pass = _TDefect.FindBlobDefect(defectInfo1, hR1, hRegion1, curImg, Imgs, out flawInfos, colorSpaceImgsByColor, row_f, col_f, waferW, waferH);
+                                                pass = _TDefect.FindBlobDefect(defectInfo1, hR1, hRegion1, curImg, Imgs, out flawInfos, colorSpaceImgsByColor, dieRow, dieCol, waferW, waferH);
                                             }
                                         }
                                         #endregion
@@ -3475,7 +3475,7 @@ namespace NormeDor.Chip
                         {
                             // DLInfo.ChannelID is 1-based, so the crop is cut from that channel's
                             // raw image.
-                            int ImgIndex = smallInfo.DLInfo.ChannelID - 1;
+                            int imgIndex = smallInfo.DLInfo.ChannelID - 1;
                             if (smallInfo.Rect == null)
                             {
                                 smallInfo.Rect = new HRegion();
@@ -3489,7 +3489,7 @@ namespace NormeDor.Chip
                             string ngClassName = CurrProduct.GetNGClassName(smallInfo.DLInfo.DefectID);
                             // The crop is cut from the raw image of the defect's channel. tImg and
                             // dImg are released after the write is queued or done.
-                            HImage tImg = Imgs[ImgIndex].ReduceDomain(smallInfo.Rect);
+                            HImage tImg = Imgs[imgIndex].ReduceDomain(smallInfo.Rect);
                             HImage dImg = tImg.CropDomain();
 
                             // fileDir is split at the colon into a drive letter and the rest of
@@ -3800,17 +3800,17 @@ namespace NormeDor.Chip
 
                 // Looks for any marked channel to decide whether the fallback to channel 0 is
                 // needed.
-                bool detect = false;
+                bool anyMarked = false;
                 for (int i = 0; i < CurrProduct.GetPos((int)Pos).ChannelCount; i++)
                 {
                     if (ret[i] != -1)
                     {
-                        detect = true;
+                        anyMarked = true;
                     }
                 }
                 // When no check names a channel, for example when only disabled checks exist,
                 // channel 0 is still marked so the region is placed at least once.
-                if (!detect)
+                if (!anyMarked)
                 {
                     ret[0] = 0;
                 }
