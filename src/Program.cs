@@ -102,13 +102,13 @@ namespace NormeDor.Chip
                 foreach (RegionInfo region in pos.MulRegions[ch])
                 {
                     string name = ch + "_" + region.id;
-                    HRegion one = null;
+                    HRegion shape = null;
                     if (File.Exists(dir + "region_" + name + ".tif"))
                     {
-                        one = new HRegion();
-                        one.ReadRegion(dir + "region_" + name + ".tif");
+                        shape = new HRegion();
+                        shape.ReadRegion(dir + "region_" + name + ".tif");
                     }
-                    channelRegions.Add(one);
+                    channelRegions.Add(shape);
                     channelOffsets.Add(new[] { ReadModels(dir + "offset1_" + name + "_"), ReadModels(dir + "offset2_" + name + "_") });
                     channelMatches.Add(ReadModels(dir + "match_" + name + "_").ToList());
                 }
@@ -151,12 +151,12 @@ namespace NormeDor.Chip
         /// </summary>
         private static HShapeModel[] ReadModels(string prefix, int first = 1)
         {
-            List<HShapeModel> list = new List<HShapeModel>();
+            List<HShapeModel> models = new List<HShapeModel>();
             for (int i = first; File.Exists(prefix + i + ".shm"); i++)
             {
-                list.Add(ReadModel(prefix + i + ".shm"));
+                models.Add(ReadModel(prefix + i + ".shm"));
             }
-            return list.ToArray();
+            return models.ToArray();
         }
 
         /// <summary>
