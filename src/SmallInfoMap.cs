@@ -958,28 +958,28 @@ namespace NormeDor.Chip
                                             pm = defectInfo.modelChannel - 1;
                                         }
                                         HRegion hR = hRegionCurT[pm];
-                                        HRegion hRegion = hR;
+                                        HRegion regionBase = hR;
 
                                         // baseRegion is a region id, not an index. The last region
-                                        // with that id wins. If none matches, rid stays 0 and the
+                                        // with that id wins. If none matches, baseIndex stays 0 and the
                                         // first region is used. The region passed on is the one
                                         // from hMulRegions in model coordinates, not a copy placed
                                         // on this die.
                                         if (defectInfo.baseRegion > 0)
                                         {
-                                            int rid = 0;
+                                            int baseIndex = 0;
                                             for (int rr = 0; rr < CurrProduct.GetPos((int)Pos).MulRegions[channelID].Count; rr++)
                                             {
                                                 if (CurrProduct.GetPos((int)Pos).MulRegions[channelID][rr].id == defectInfo.baseRegion)
                                                 {
-                                                    rid = rr;
+                                                    baseIndex = rr;
                                                 }
                                             }
-                                            hRegion = hMulRegions[channelID][rid];
+                                            regionBase = hMulRegions[channelID][baseIndex];
                                         }
                                         else
                                         {
-                                            hRegion = hR;
+                                            regionBase = hR;
                                         }
                                         #region 原图/空间转换过的图
                                         // imgchannel is 1-based and selects the image to inspect.
@@ -1019,7 +1019,7 @@ namespace NormeDor.Chip
                                                     HRegion hConS = hCon.SelectObj(hConI);
                                                     // The die centre and die size are passed as well, so
                                                     // the check can relate findings to the die.
-                                                    pass = _TDefect.FindBlobDefect(defectInfo, hConS, hRegion, curImg, Imgs, out flawInfos, colorSpaceImgsByColor, dieRow, dieCol, waferW, waferH);
+                                                    pass = _TDefect.FindBlobDefect(defectInfo, hConS, regionBase, curImg, Imgs, out flawInfos, colorSpaceImgsByColor, dieRow, dieCol, waferW, waferH);
                                                     hConS.Dispose();
                                                     if (flawInfos.Found)
                                                     {
@@ -1030,7 +1030,7 @@ namespace NormeDor.Chip
                                             }
                                             else
                                             {
-                                                pass = _TDefect.FindBlobDefect(defectInfo, hR, hRegion, curImg, Imgs, out flawInfos, colorSpaceImgsByColor, dieRow, dieCol, waferW, waferH);
+                                                pass = _TDefect.FindBlobDefect(defectInfo, hR, regionBase, curImg, Imgs, out flawInfos, colorSpaceImgsByColor, dieRow, dieCol, waferW, waferH);
                                             }
                                         }
                                         #endregion
@@ -1147,23 +1147,23 @@ namespace NormeDor.Chip
                                         {
                                             pm = defectInfo1.modelChannel - 1;
                                         }
-                                        HRegion hR1 = hRegionCurT[pm];
-                                        HRegion hRegion1 = hR1;
+                                        HRegion hR = hRegionCurT[pm];
+                                        HRegion regionBase = hR;
                                         if (defectInfo1.baseRegion > 0)
                                         {
-                                            int rid = 0;
+                                            int baseIndex = 0;
                                             for (int rr = 0; rr < CurrProduct.GetPos((int)Pos).MulRegions[channelID].Count; rr++)
                                             {
                                                 if (CurrProduct.GetPos((int)Pos).MulRegions[channelID][rr].id == defectInfo1.baseRegion)
                                                 {
-                                                    rid = rr;
+                                                    baseIndex = rr;
                                                 }
                                             }
-                                            hRegion1 = hMulRegions[channelID][rid];
+                                            regionBase = hMulRegions[channelID][baseIndex];
                                         }
                                         else
                                         {
-                                            hRegion1 = hR1;
+                                            regionBase = hR;
                                         }
                                         #region 原图/空间转换过的图
                                         if (Imgs[defectInfo1.imgchannel - 1] != null)
@@ -1185,12 +1185,12 @@ namespace NormeDor.Chip
                                             }
                                             if (defectInfo1.connInspect)
                                             {
-                                                HRegion hCon = hR1.Connection();
+                                                HRegion hCon = hR.Connection();
                                                 int hCountCon = hCon.CountObj();
                                                 for (int hConI = 1; hConI <= hCountCon; hConI++)
                                                 {
                                                     HRegion hConS = hCon.SelectObj(hConI);
-                                                    pass = _TDefect.FindBlobDefect(defectInfo1, hConS, hRegion1, curImg, Imgs, out flawInfos, colorSpaceImgsByColor, dieRow, dieCol, waferW, waferH);
+                                                    pass = _TDefect.FindBlobDefect(defectInfo1, hConS, regionBase, curImg, Imgs, out flawInfos, colorSpaceImgsByColor, dieRow, dieCol, waferW, waferH);
                                                     hConS.Dispose();
                                                     if (flawInfos.Found)
                                                     {
@@ -1201,7 +1201,7 @@ namespace NormeDor.Chip
                                             }
                                             else
                                             {
-                                                pass = _TDefect.FindBlobDefect(defectInfo1, hR1, hRegion1, curImg, Imgs, out flawInfos, colorSpaceImgsByColor, dieRow, dieCol, waferW, waferH);
+                                                pass = _TDefect.FindBlobDefect(defectInfo1, hR, regionBase, curImg, Imgs, out flawInfos, colorSpaceImgsByColor, dieRow, dieCol, waferW, waferH);
                                             }
                                         }
                                         #endregion
