@@ -3487,10 +3487,10 @@ namespace NormeDor.Chip
                                 smallInfo.Rect.GenRectangle2(smallInfo.Row + CurrProduct.GetPos((int)Pos).RectOffRow, smallInfo.Column + CurrProduct.GetPos((int)Pos).RectOffCol, 0, CurrProduct.GetPos((int)Pos).WaferWidth / 2, CurrProduct.GetPos((int)Pos).WaferHeight / 2);
                             }
                             string ngClassName = CurrProduct.GetNGClassName(smallInfo.DLInfo.DefectID);
-                            // The crop is cut from the raw image of the defect's channel. tImg and
-                            // dImg are released after the write is queued or done.
-                            HImage tImg = Imgs[imgIndex].ReduceDomain(smallInfo.Rect);
-                            HImage dImg = tImg.CropDomain();
+                            // The crop is cut from the raw image of the defect's channel. reducedImg and
+                            // cropImg are released after the write is queued or done.
+                            HImage reducedImg = Imgs[imgIndex].ReduceDomain(smallInfo.Rect);
+                            HImage cropImg = reducedImg.CropDomain();
 
                             // fileDir is split at the colon into a drive letter and the rest of
                             // the path. For a path like X:/a/b/, disk is "X" and dir is "/a/b/".
@@ -3518,11 +3518,11 @@ namespace NormeDor.Chip
                                 // saveSuccess only means the file was handed off.
                                 if (AppCfg.ImgWriter.IsRunning)
                                 {
-                                    AppCfg.ImgWriter.AddFile(fileDir, fileName, dImg, "jpg");
+                                    AppCfg.ImgWriter.AddFile(fileDir, fileName, cropImg, "jpg");
                                 }
                                 else
                                 {
-                                    dImg.WriteImage("jpg", 0, fileDir + fileName);
+                                    cropImg.WriteImage("jpg", 0, fileDir + fileName);
                                 }
                                 saveSuccess = true;
                             }
@@ -3545,11 +3545,11 @@ namespace NormeDor.Chip
                                         }
                                         if (AppCfg.ImgWriter.IsRunning)
                                         {
-                                            AppCfg.ImgWriter.AddFile(dirPath + dir, fileName, dImg, "jpg");
+                                            AppCfg.ImgWriter.AddFile(dirPath + dir, fileName, cropImg, "jpg");
                                         }
                                         else
                                         {
-                                            dImg.WriteImage("jpg", 0, dirPath + dir + fileName);
+                                            cropImg.WriteImage("jpg", 0, dirPath + dir + fileName);
                                         }
                                         saveSuccess = true;
                                     }
@@ -3558,8 +3558,8 @@ namespace NormeDor.Chip
                             }
 
                             smallInfo.fileName = fileName;
-                            dImg.Dispose();
-                            tImg.Dispose();
+                            cropImg.Dispose();
+                            reducedImg.Dispose();
                             // A failed save is only logged. fileName is still stored on the die.
                             if (!saveSuccess)
                             {
