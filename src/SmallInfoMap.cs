@@ -259,23 +259,23 @@ namespace NormeDor.Chip
                 ReduceRegion = new HRegion();
                 ReduceRegion.GenEmptyRegion();
             }
-            bool flag = false;
+            bool hasModels = false;
             int countModel = 0;
             if(CurrProduct.GetPos((int)Pos).MulShapeModel)
             {
-                flag = hShapesModels != null;
-                if (flag) countModel = hShapesModels.Count;
+                hasModels = hShapesModels != null;
+                if (hasModels) countModel = hShapesModels.Count;
             }
             else
             {
-                flag = hModels != null;
-                if (flag) countModel = hModels.Count;
+                hasModels = hModels != null;
+                if (hasModels) countModel = hModels.Count;
             }
 
             // All inputs must be present: at least one die, a wafer title, a product, at least one
             // image and a non-empty model list of the kind selected by MulShapeModel. Otherwise
             // only an error is logged and ProcDone is left unchanged.
-            if (SmallInfos.Count > 0 && WaferTitle != "" && CurrProduct != null && Imgs != null && Imgs.Count > 0 && flag && countModel > 0)
+            if (SmallInfos.Count > 0 && WaferTitle != "" && CurrProduct != null && Imgs != null && Imgs.Count > 0 && hasModels && countModel > 0)
             {
                 
                 for (int i = 0; i < SmallInfos.Count; i++)
@@ -291,8 +291,8 @@ namespace NormeDor.Chip
                     tc1.Reset();
                     int defectResultIndex = 0;
                     //定位出晶粒的位置
-                    double row_f = smallInfo.Row + CurrProduct.GetPos((int)Pos).RectOffRow;
-                    double col_f = smallInfo.Column + CurrProduct.GetPos((int)Pos).RectOffCol;
+                    double dieRow = smallInfo.Row + CurrProduct.GetPos((int)Pos).RectOffRow;
+                    double dieCol = smallInfo.Column + CurrProduct.GetPos((int)Pos).RectOffCol;
 
                     int waferW = CurrProduct.GetPos((int)Pos).WaferWidth;
                     int waferH = CurrProduct.GetPos((int)Pos).WaferHeight;
@@ -313,7 +313,7 @@ namespace NormeDor.Chip
                     // half-length of 300 and a window 600 px wide before rotation. ShapeTrans then
                     // turns the rotated box into its axis-aligned bounding box, which is what gets
                     // cropped.
-                    matchRegion.GenRectangle2(row_f, col_f, smallInfo.Angle, CurrProduct.GetPos((int)Pos).WaferWidth * CurrProduct.GetPos((int)Pos).ModelZoomSize, CurrProduct.GetPos((int)Pos).WaferHeight * CurrProduct.GetPos((int)Pos).ModelZoomSize);
+                    matchRegion.GenRectangle2(dieRow, dieCol, smallInfo.Angle, CurrProduct.GetPos((int)Pos).WaferWidth * CurrProduct.GetPos((int)Pos).ModelZoomSize, CurrProduct.GetPos((int)Pos).WaferHeight * CurrProduct.GetPos((int)Pos).ModelZoomSize);
                     matchRegion = matchRegion.ShapeTrans("rectangle1");
                     matchRegion.SmallestRectangle1(out HTuple row1, out HTuple column1, out HTuple row2, out HTuple column2);
                     // ReduceDomain clips the domain to the image, so a crop near the top or left
@@ -330,29 +330,27 @@ namespace NormeDor.Chip
                     }
                     // -1000 means the angle is not overridden. It becomes 0 when a useRect2 match
                     // setting exists.
-                    double anglefix = -1000;
-                    MatchInfo matchtemp = null;
-                    int findex = -1;
+                    double angleOverride = -1000;
+                    MatchInfo rect2Match = null;
                     for (int k = 0; k < CurrProduct.GetPos((int)Pos).FineMatchs.Count; k++) 
                     {
                         if (CurrProduct.GetPos((int)Pos).FineMatchs[k].useRect2)
                         {
-                            matchtemp = CurrProduct.GetPos((int)Pos).FineMatchs[k];
-                            findex = k;
+                            rect2Match = CurrProduct.GetPos((int)Pos).FineMatchs[k];
                             break;
                         }
                     }
                     // If any FineMatchs entry has useRect2 set, every channel's recorded angle is
                     // forced to 0 below, whatever the matcher reported. angleFix, the fallback
                     // angle, still keeps the raw matched angle.
-                    if(matchtemp != null)
+                    if(rect2Match != null)
                     {
-                        anglefix = 0;
+                        angleOverride = 0;
                     }
 
                     #region 晶粒匹配
                     double rowFix = 0, colFix = 0, angleFix = 0, modelIdFix = 0;
-                    for (int chanel = 0; chanel < channelCount; chanel++)
+                    for (int channel = 0; channel < channelCount; channel++)
                     {
                         HTuple row = new HTuple();
                         HTuple column = new HTuple();
@@ -361,22 +359,22 @@ namespace NormeDor.Chip
                         HTuple modelID = new HTuple();
                         // FineMatchs and LightModelEnables must have at least channelCount
                         // entries.
-                        MatchInfo matchInfo = CurrProduct.GetPos((int)Pos).FineMatchs[chanel];
-                        if (CurrProduct.GetPos((int)Pos).LightModelEnables[chanel] && Imgs[chanel] != null && matchInfo.enabled)
+                        MatchInfo matchInfo = CurrProduct.GetPos((int)Pos).FineMatchs[channel];
+                        if (CurrProduct.GetPos((int)Pos).LightModelEnables[channel] && Imgs[channel] != null && matchInfo.enabled)
                         {
                             HImage image = null;
                             if (matchInfo.imgspace == ImageSpace.原始)
                             {
                                 // The crop's origin is the top-left corner of the clamped window,
                                 // which is why row1 and column1 are added back.
-                                image = Imgs[chanel].ReduceDomain(matchRegion).CropDomain();
+                                image = Imgs[channel].ReduceDomain(matchRegion).CropDomain();
                             }
                             else
                             {
                                 // ImageSpace values above zero index SpaceImgs from 0, so the
                                 // space with value k is SpaceImgs[channel][k-1]. The same rule
                                 // applies wherever imgSpace is used below.
-                                image = SpaceImgs[chanel][(int)matchInfo.imgspace - 1].ReduceDomain(matchRegion).CropDomain();
+                                image = SpaceImgs[channel][(int)matchInfo.imgspace - 1].ReduceDomain(matchRegion).CropDomain();
                             }
                             
                             if (!matchInfo.useThreshold)
@@ -386,11 +384,11 @@ namespace NormeDor.Chip
                                 // degrees and converted to radians.
                                 if(CurrProduct.GetPos((int)Pos).MulShapeModel)
                                 {
-                                    HOperatorSet.FindShapeModels(image, hShapesModels[chanel], new HTuple(matchInfo.angleStart).TupleRad(), new HTuple(matchInfo.angleEnd).TupleRad(), (double)matchInfo.minScore / 100, 1, matchInfo.overLap, "least_squares_very_high", matchInfo.numLevels, matchInfo.greediness, out row, out column, out angle, out score, out modelID);
+                                    HOperatorSet.FindShapeModels(image, hShapesModels[channel], new HTuple(matchInfo.angleStart).TupleRad(), new HTuple(matchInfo.angleEnd).TupleRad(), matchInfo.minScore / 100, 1, matchInfo.overLap, "least_squares_very_high", matchInfo.numLevels, matchInfo.greediness, out row, out column, out angle, out score, out modelID);
                                 }
                                 else
                                 {
-                                    image.FindShapeModel(hModels[chanel], new HTuple(matchInfo.angleStart).TupleRad(), new HTuple(matchInfo.angleEnd).TupleRad(), (double)matchInfo.minScore / 100, 1, matchInfo.overLap, "least_squares_very_high", matchInfo.numLevels, matchInfo.greediness, out row, out column, out angle, out score);
+                                    image.FindShapeModel(hModels[channel], new HTuple(matchInfo.angleStart).TupleRad(), new HTuple(matchInfo.angleEnd).TupleRad(), matchInfo.minScore / 100, 1, matchInfo.overLap, "least_squares_very_high", matchInfo.numLevels, matchInfo.greediness, out row, out column, out angle, out score);
                                     // A single-model search has no model index, so 0 is recorded.
                                     // Later code indexes the per-model reference lists with this
                                     // value when MulShapeModel is on.
@@ -405,7 +403,7 @@ namespace NormeDor.Chip
                                 HRegion hRegionCloss = hRegionClos.ClosingCircle(3.5);
                                 HRegion hRegionCon = hRegionCloss.Connection();
                                 HRegion hRegionSS = hRegionCon.SelectShapeStd("max_area", 70);
-                                HTuple area = hRegionSS.AreaCenter(out row, out column);
+                                hRegionSS.AreaCenter(out row, out column);
                                 angle = 0;
                                 modelID = 0;
                             }
@@ -419,18 +417,18 @@ namespace NormeDor.Chip
                                 // coordinates, which every later placement assumes.
                                 HTuple hRowT = row + row1[0];
                                 HTuple hColumnT = column + column1[0];
-                                hRows[chanel] = hRowT[0];
-                                hColumns[chanel] = hColumnT[0];
+                                hRows[channel] = hRowT[0];
+                                hColumns[channel] = hColumnT[0];
                                 // hAngle is in radians, as returned by the matcher.
-                                hAngle[chanel] = angle[0];
-                                if(matchtemp != null && anglefix != -1000)
+                                hAngle[channel] = angle[0];
+                                if(rect2Match != null && angleOverride != -1000)
                                 {
-                                    hAngle[chanel] = anglefix;
+                                    hAngle[channel] = angleOverride;
                                 }
                                 // hModelIDs selects which model reference row, column and angle
                                 // the regions are placed from when several shape models are used.
-                                hModelIDs[chanel] = modelID[0];
-                                hMatched[chanel] = 1;
+                                hModelIDs[channel] = modelID[0];
+                                hMatched[channel] = 1;
                                 // A row of 0 counts as "not yet set". The first channel that
                                 // matches with a non-zero row becomes the fallback pose for every
                                 // later channel that is disabled or fails to match. Channels
@@ -445,25 +443,25 @@ namespace NormeDor.Chip
                             }
                             else
                             {
-                                hMatched[chanel] = 0;
+                                hMatched[channel] = 0;
                                 // model_channel is 1-based. If the reference channel fails to
                                 // match, the die is flagged IsRepeat and the channel loop stops.
                                 // ProcSmall then skips the die here and on every later call,
                                 // because of the IsRepeat test at the top of the die loop.
-                                if (chanel == CurrProduct.GetPos((int)Pos).model_channel - 1)
+                                if (channel == CurrProduct.GetPos((int)Pos).model_channel - 1)
                                 {
                                     //没有匹配到，标记为重复值
                                     smallInfo.IsRepeat = true;
                                     break;
                                 }
-                                hRows[chanel] = rowFix;
-                                hColumns[chanel] = colFix;
-                                hAngle[chanel] = angleFix;
-                                if (matchtemp != null && anglefix != -1000)
+                                hRows[channel] = rowFix;
+                                hColumns[channel] = colFix;
+                                hAngle[channel] = angleFix;
+                                if (rect2Match != null && angleOverride != -1000)
                                 {
-                                    hAngle[chanel] = anglefix;
+                                    hAngle[channel] = angleOverride;
                                 }
-                                hModelIDs[chanel] = modelIdFix;
+                                hModelIDs[channel] = modelIdFix;
                             }
 
                             image.Dispose();
@@ -473,28 +471,28 @@ namespace NormeDor.Chip
                         {
                             // Disabled channels, and channels with no image, reuse the fallback
                             // pose and are marked unmatched.
-                            hRows[chanel] = rowFix;
-                            hColumns[chanel] = colFix;
-                            hAngle[chanel] = angleFix;
-                            if (matchtemp != null && anglefix != -1000)
+                            hRows[channel] = rowFix;
+                            hColumns[channel] = colFix;
+                            hAngle[channel] = angleFix;
+                            if (rect2Match != null && angleOverride != -1000)
                             {
-                                hAngle[chanel] = anglefix;
+                                hAngle[channel] = angleOverride;
                             }
-                            hModelIDs[chanel] = modelIdFix;
-                            hMatched[chanel] = 0;
+                            hModelIDs[channel] = modelIdFix;
+                            hMatched[channel] = 0;
                         }
                         // showTest adds one contour entry per channel, with null where nothing is
                         // drawn, so hMatchContours stays indexed by channel.
                         if(AppCfg.Cfg.showTest)
                         {
-                            if(ModelContours[chanel] != null && CurrProduct.GetPos((int)Pos).LightModelEnables[chanel] && (int)hMatched[chanel] == 1)
+                            if(ModelContours[channel] != null && CurrProduct.GetPos((int)Pos).LightModelEnables[channel] && (int)hMatched[channel] == 1)
                             {
-                                HXLDCont onemodel = ModelContours[chanel];
+                                HXLDCont modelContour = ModelContours[channel];
                                 HHomMat2D hHomMat2D1 = new HHomMat2D();
                                 // The stored model contour is moved from the channel's model
                                 // reference pose to the matched pose for display only.
-                                hHomMat2D1.VectorAngleToRigid(CurrProduct.GetPos((int)Pos).ModelRows[chanel], CurrProduct.GetPos((int)Pos).ModelCols[chanel], CurrProduct.GetPos((int)Pos).ModelAngles[chanel], (double)hRows[chanel], (double)hColumns[chanel], (double)hAngle[chanel]);
-                                smallInfo.hMatchContours.Add(onemodel.AffineTransContourXld(hHomMat2D1));
+                                hHomMat2D1.VectorAngleToRigid(CurrProduct.GetPos((int)Pos).ModelRows[channel], CurrProduct.GetPos((int)Pos).ModelCols[channel], CurrProduct.GetPos((int)Pos).ModelAngles[channel], (double)hRows[channel], (double)hColumns[channel], (double)hAngle[channel]);
+                                smallInfo.hMatchContours.Add(modelContour.AffineTransContourXld(hHomMat2D1));
                             }
                             else
                             {
@@ -528,20 +526,20 @@ namespace NormeDor.Chip
                         {
                             HHomMat2D hHomMat2D = new HHomMat2D();
                             // With mul_model_channel off, only channel 0 holds a pose.
-                            int mc = channelCount == 1 ? 0 : channelID;
+                            int poseChannel = channelCount == 1 ? 0 : channelID;
                             // Rotates the channel image about the matched point by minus the match
                             // angle, which makes the die axis-aligned. It is used only for the
                             // images the FFT check reads.
-                            hHomMat2D.VectorAngleToRigid((double)smallInfo.MatchRows[mc], (double)smallInfo.MatchColumns[mc], (double)smallInfo.MatchAngle[mc], (double)smallInfo.MatchRows[mc], (double)smallInfo.MatchColumns[mc], 0);
+                            hHomMat2D.VectorAngleToRigid((double)smallInfo.MatchRows[poseChannel], (double)smallInfo.MatchColumns[poseChannel], (double)smallInfo.MatchAngle[poseChannel], (double)smallInfo.MatchRows[poseChannel], (double)smallInfo.MatchColumns[poseChannel], 0);
                             #region 图像变换
                             Dictionary<int, HImage> reflectImgs = new Dictionary<int, HImage>();
                             // Only image spaces used by an enabled FFT check in this channel are
                             // transformed, because AffineTransImage on a full line-scan image is
                             // costly. Key 0 is the raw channel image and key k is
                             // SpaceImgs[channelID][k-1].
-                            List<int> idlst = GetFFT(CurrProduct.GetPos((int)Pos).MulRegions[channelID]);
+                            List<int> fftSpaces = GetFFT(CurrProduct.GetPos((int)Pos).MulRegions[channelID]);
                              
-                            foreach (int id in idlst)
+                            foreach (int id in fftSpaces)
                             {
                                 HImage curr;
                                 if (id == 0)
@@ -574,8 +572,8 @@ namespace NormeDor.Chip
                             {
                                 // Removal regions from every region of this channel are collected
                                 // here and released at the end of the channel.
-                                HRegion hRegion_Total = new HRegion();
-                                hRegion_Total.GenEmptyRegion();
+                                HRegion removalRegion = new HRegion();
+                                removalRegion.GenEmptyRegion();
                                 for (int regionIndex = 0; regionIndex < CurrProduct.GetPos((int)Pos).MulRegions[channelID].Count; regionIndex++)//前后检区域
                                 {
                                     List<List<PreFlawInfo>> resultFlaws = new List<List<PreFlawInfo>>();
@@ -586,13 +584,13 @@ namespace NormeDor.Chip
                                     // Holds one null slot per region, keeping its index aligned
                                     // with regionIndex.
                                     smallInfo.RegionTransTupleEro[channelID].Add(null);
-                                    RegionInfo hRegionI = CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex];
+                                    RegionInfo regionInfo = CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex];
                                     // A region that is disabled or has no stored shape adds only
                                     // its RegionResult entry and its null slot. It gets no
                                     // preFlaws entry.
-                                    if (hMulRegions[channelID][regionIndex] != null && hRegionI.enabled)
+                                    if (hMulRegions[channelID][regionIndex] != null && regionInfo.enabled)
                                     {
-                                    List<int> transLst = GetTransLst(hRegionI);
+                                    List<int> transLst = GetTransLst(regionInfo);
                                     // GetTransLst always returns one entry per configured channel,
                                     // so an empty list only happens when ChannelCount is 0. The
                                     // continue then skips straight to the next region, and this
@@ -627,13 +625,13 @@ namespace NormeDor.Chip
                                             if (CurrProduct.GetPos((int)Pos).MulShapeModel)
                                             {
                                                 hHomMat2D1.VectorAngleToRigid(CurrProduct.GetPos((int)Pos).MulRegionModelRows[transLst[j]][(int)hModelIDs[j]], CurrProduct.GetPos((int)Pos).MulRegionModelCols[transLst[j]][(int)hModelIDs[j]],
-                                                    CurrProduct.GetPos((int)Pos).MulRegionModelAngles[transLst[j]][(int)hModelIDs[j]], (double)hRows[j] + hRegionI.OffsetRow + RowOffset[channelID], (double)hColumns[j] + hRegionI.OffsetCol + ColOffset[channelID], (double)hAngle[j] + hRegionI.OffsetAngle / 1000 + AngleOffset[channelID]);
+                                                    CurrProduct.GetPos((int)Pos).MulRegionModelAngles[transLst[j]][(int)hModelIDs[j]], (double)hRows[j] + regionInfo.OffsetRow + RowOffset[channelID], (double)hColumns[j] + regionInfo.OffsetCol + ColOffset[channelID], (double)hAngle[j] + regionInfo.OffsetAngle / 1000 + AngleOffset[channelID]);
                                                 hRegionCur = hMulRegions[channelID][regionIndex].AffineTransRegion(hHomMat2D1, "nearest_neighbor");
                                             }
                                             else
                                             {
                                                 hHomMat2D1.VectorAngleToRigid(CurrProduct.GetPos((int)Pos).RegionModelRows[transLst[j]], CurrProduct.GetPos((int)Pos).RegionModelCols[transLst[j]],
-                                                    CurrProduct.GetPos((int)Pos).RegionModelAngles[transLst[j]], (double)hRows[j] + hRegionI.OffsetRow + RowOffset[channelID], (double)hColumns[j] + hRegionI.OffsetCol + ColOffset[channelID], (double)hAngle[j] + hRegionI.OffsetAngle / 1000 + AngleOffset[channelID]);
+                                                    CurrProduct.GetPos((int)Pos).RegionModelAngles[transLst[j]], (double)hRows[j] + regionInfo.OffsetRow + RowOffset[channelID], (double)hColumns[j] + regionInfo.OffsetCol + ColOffset[channelID], (double)hAngle[j] + regionInfo.OffsetAngle / 1000 + AngleOffset[channelID]);
                                                 hRegionCur = hMulRegions[channelID][regionIndex].AffineTransRegion(hHomMat2D1, "nearest_neighbor");
                                             }
 
@@ -643,15 +641,14 @@ namespace NormeDor.Chip
                                             // smallest enclosing rectangle corners. The corners of
                                             // its holes (fill minus region) are stored as the
                                             // second set of points.
-                                            if (hRegionI.AiDetect.enabled && hRegionI.AiDetect.LightID.Contains(j + 1))
+                                            if (regionInfo.AiDetect.enabled && regionInfo.AiDetect.LightID.Contains(j + 1))
                                             {
-                                                HRegion temp = new HRegion();
-                                                temp = hRegionCur.Connection();
-                                                int nums = temp.CountObj();
-                                                List<RegionDetectResult> regionRainDetectResults = new List<RegionDetectResult>();
-                                                for (int num = 0; num < nums; num++)
+                                                HRegion parts = hRegionCur.Connection();
+                                                int partCount = parts.CountObj();
+                                                List<RegionDetectResult> objDetectResults = new List<RegionDetectResult>();
+                                                for (int num = 0; num < partCount; num++)
                                                 {
-                                                    HRegion oneRegion = temp.SelectObj(num + 1);
+                                                    HRegion oneRegion = parts.SelectObj(num + 1);
                                                     //运算出最小外接矩形的角度
                                                     double angle = ImgProcUtil.GetRect2Point(oneRegion, out HTuple row, out HTuple column);
                                                     //填充缺陷内部孔洞
@@ -669,7 +666,7 @@ namespace NormeDor.Chip
                                                     // Classification records go into one flat list per
                                                     // die. Object-detection records are grouped per
                                                     // region and channel, in the list added below.
-                                                    if (hRegionI.AiDetect.Mode == AIMode.图像分类)
+                                                    if (regionInfo.AiDetect.Mode == AIMode.图像分类)
                                                     {
                                                         smallInfo.AiDetects.Add(new RegionDetectResult()
                                                         {
@@ -684,17 +681,17 @@ namespace NormeDor.Chip
                                                             Point8 = new HPoint() { X = columnHole[3].D, Y = rowHole[3].D },
                                                             Angle = angle,
                                                             Angle1 = angle1,
-                                                            ModelID = hRegionI.AiDetect.modelID,
-                                                            ChannelIDs = hRegionI.AiDetect.LightID,
-                                                            ID = hRegionI.id,
-                                                            Name = hRegionI.AiDetect.Name,
-                                                            Type = hRegionI.AiDetect.Type,
-                                                            AiDefects = hRegionI.AiDetect.aiDefects
+                                                            ModelID = regionInfo.AiDetect.modelID,
+                                                            ChannelIDs = regionInfo.AiDetect.LightID,
+                                                            ID = regionInfo.id,
+                                                            Name = regionInfo.AiDetect.Name,
+                                                            Type = regionInfo.AiDetect.Type,
+                                                            AiDefects = regionInfo.AiDetect.aiDefects
                                                         });
                                                     }
-                                                    else if (hRegionI.AiDetect.Mode == AIMode.目标检测)
+                                                    else if (regionInfo.AiDetect.Mode == AIMode.目标检测)
                                                     {
-                                                        regionRainDetectResults.Add(new RegionDetectResult()
+                                                        objDetectResults.Add(new RegionDetectResult()
                                                         {
                                                             Enabled = true,
                                                             Point1 = new HPoint() { X = column[0].D, Y = row[0].D },
@@ -706,12 +703,12 @@ namespace NormeDor.Chip
                                                             Point7 = new HPoint() { X = columnHole[2].D, Y = rowHole[2].D },
                                                             Point8 = new HPoint() { X = columnHole[3].D, Y = rowHole[3].D },
                                                             Angle = angle,
-                                                            ModelID = hRegionI.AiDetect.modelID,
-                                                            ChannelIDs = hRegionI.AiDetect.LightID,
-                                                            ID = hRegionI.id,
-                                                            Name = hRegionI.AiDetect.Name,
-                                                            Type = hRegionI.AiDetect.Type,
-                                                            AiDefects = hRegionI.AiDetect.aiDefects
+                                                            ModelID = regionInfo.AiDetect.modelID,
+                                                            ChannelIDs = regionInfo.AiDetect.LightID,
+                                                            ID = regionInfo.id,
+                                                            Name = regionInfo.AiDetect.Name,
+                                                            Type = regionInfo.AiDetect.Type,
+                                                            AiDefects = regionInfo.AiDetect.aiDefects
                                                         });
                                                     }
                                                 }
@@ -719,16 +716,16 @@ namespace NormeDor.Chip
                                                 // entry. Classification mode discards this list
                                                 // because its records were already added to
                                                 // AiDetects.
-                                                if (hRegionI.AiDetect.Mode == AIMode.目标检测)
-                                                    smallInfo.AiObjDetects.Add(regionRainDetectResults);
+                                                if (regionInfo.AiDetect.Mode == AIMode.目标检测)
+                                                    smallInfo.AiObjDetects.Add(objDetectResults);
                                                 else
-                                                    regionRainDetectResults = null;
-                                                temp.Dispose();
+                                                    objDetectResults = null;
+                                                parts.Dispose();
                                             }
                                             // Deform segmentation needs a deform entry for this
                                             // channel and region. Without one, the affine-placed
                                             // region is kept.
-                                            if (hRegionI.SegType == RegionSegType.形变动态分割 && Deforms.Count > channelID && Deforms[channelID].Count > regionIndex
+                                            if (regionInfo.SegType == RegionSegType.形变动态分割 && Deforms.Count > channelID && Deforms[channelID].Count > regionIndex
                                                 && Deforms[channelID][regionIndex] != null)//形变分割
                                             {
                                                 #region 加载FeatureModel数据
@@ -741,14 +738,14 @@ namespace NormeDor.Chip
                                                     hom.VectorAngleToRigid(Deforms[channelID][regionIndex]
                                                     .Row, Deforms[channelID][regionIndex]
                                                     .Col, Deforms[channelID][regionIndex]
-                                                    .Angle, (double)hRows[mc], (double)hColumns[mc], (double)hAngle[mc]);
+                                                    .Angle, (double)hRows[poseChannel], (double)hColumns[poseChannel], (double)hAngle[poseChannel]);
                                                     HXLDCont xldCurAff = Deforms[channelID][regionIndex]
                                                         .deformedContour.AffineTransContourXld(hom);
                                                     hRegionCur.Dispose();
                                                     hRegionCur = xldCurAff.GenRegionContourXld("filled");
                                                     // IsReverse inspects the area inside the convex hull
                                                     // that the contour does not cover.
-                                                    if (hRegionI.IsReverse)
+                                                    if (regionInfo.IsReverse)
                                                     {
                                                         HRegion convexArea = hRegionCur.ShapeTrans("convex");
                                                         hRegionCur = convexArea.Difference(hRegionCur);
@@ -758,10 +755,10 @@ namespace NormeDor.Chip
                                                     // closing, erosion, then dilation. Each step runs
                                                     // only when its radius is positive. The same order
                                                     // is used by the other dynamic segmentations.
-                                                    if (hRegionI.openvalue > 0) hRegionCur = hRegionCur.OpeningCircle(hRegionI.openvalue);
-                                                    if (hRegionI.closevalue > 0) hRegionCur = hRegionCur.ClosingCircle(hRegionI.closevalue);
-                                                    if (hRegionI.erovalue > 0) hRegionCur = hRegionCur.ErosionCircle(hRegionI.erovalue);
-                                                    if (hRegionI.dilavalue > 0) hRegionCur = hRegionCur.DilationCircle(hRegionI.dilavalue);
+                                                    if (regionInfo.openvalue > 0) hRegionCur = hRegionCur.OpeningCircle(regionInfo.openvalue);
+                                                    if (regionInfo.closevalue > 0) hRegionCur = hRegionCur.ClosingCircle(regionInfo.closevalue);
+                                                    if (regionInfo.erovalue > 0) hRegionCur = hRegionCur.ErosionCircle(regionInfo.erovalue);
+                                                    if (regionInfo.dilavalue > 0) hRegionCur = hRegionCur.DilationCircle(regionInfo.dilavalue);
                                         
                                                     // Union1 merges the results into one region, so
                                                     // later checks see a single object.
@@ -777,54 +774,54 @@ namespace NormeDor.Chip
                                                 }
                                                 #endregion
                                             }
-                                            else if (hRegionI.SegType == RegionSegType.阈值动态分割)
+                                            else if (regionInfo.SegType == RegionSegType.阈值动态分割)
                                             {
                                                 HImage reflectImg;
-                                                if (hRegionI.imgspace == ImageSpace.原始)
+                                                if (regionInfo.imgspace == ImageSpace.原始)
                                                 {
                                                     reflectImg = Imgs[channelID];
                                                 }
                                                 else
                                                 {
-                                                    reflectImg = SpaceImgs[channelID][(int)hRegionI.imgspace - 1];
+                                                    reflectImg = SpaceImgs[channelID][(int)regionInfo.imgspace - 1];
                                                 }
                                                 // Each connected part of the placed region is
                                                 // thresholded on its own. With selectstd on, only
                                                 // the largest blob of each part survives, rather
                                                 // than the largest blob of the whole region.
-                                                HRegion temp = hRegionCur.Connection();
-                                                int nums = temp.CountObj();
-                                                HRegion regionD = new HRegion();
-                                                regionD.GenEmptyRegion();
-                                                for (int num = 1; num <= nums; num++)
+                                                HRegion parts = hRegionCur.Connection();
+                                                int partCount = parts.CountObj();
+                                                HRegion thresholded = new HRegion();
+                                                thresholded.GenEmptyRegion();
+                                                for (int num = 1; num <= partCount; num++)
                                                 {
                                                     // The image is reduced to one part before
                                                     // thresholding, so thresholds only see pixels inside
                                                     // that part.
-                                                    HImage reflectImgR = reflectImg.ReduceDomain(temp.SelectObj(num));
-                                                    HRegion regionR = reflectImgR.Threshold(hRegionI.minthreshold, hRegionI.maxthreshold);
-                                                    if (hRegionI.selectstd) 
+                                                    HImage partImg = reflectImg.ReduceDomain(parts.SelectObj(num));
+                                                    HRegion partRegion = partImg.Threshold(regionInfo.minthreshold, regionInfo.maxthreshold);
+                                                    if (regionInfo.selectstd) 
                                                     {
-                                                        regionR = regionR.Connection();
-                                                        regionR = regionR.SelectShapeStd("max_area", 70);
+                                                        partRegion = partRegion.Connection();
+                                                        partRegion = partRegion.SelectShapeStd("max_area", 70);
                                                     }
-                                                    if (hRegionI.shapetrans) regionR = regionR.ShapeTrans("convex");
-                                                    if (hRegionI.openvalue > 0) regionR = regionR.OpeningCircle(hRegionI.openvalue);
-                                                    if (hRegionI.closevalue > 0) regionR = regionR.ClosingCircle(hRegionI.closevalue);
-                                                    if (hRegionI.erovalue > 0) regionR = regionR.ErosionCircle(hRegionI.erovalue);
-                                                    if (hRegionI.dilavalue > 0) regionR = regionR.DilationCircle(hRegionI.dilavalue);
-                                                    regionD = regionD.Union2(regionR);
-                                                    regionR.Dispose();
+                                                    if (regionInfo.shapetrans) partRegion = partRegion.ShapeTrans("convex");
+                                                    if (regionInfo.openvalue > 0) partRegion = partRegion.OpeningCircle(regionInfo.openvalue);
+                                                    if (regionInfo.closevalue > 0) partRegion = partRegion.ClosingCircle(regionInfo.closevalue);
+                                                    if (regionInfo.erovalue > 0) partRegion = partRegion.ErosionCircle(regionInfo.erovalue);
+                                                    if (regionInfo.dilavalue > 0) partRegion = partRegion.DilationCircle(regionInfo.dilavalue);
+                                                    thresholded = thresholded.Union2(partRegion);
+                                                    partRegion.Dispose();
                                                 }
                                                 // The region is split into parts and merged again,
                                                 // so the result is always a single region object.
-                                                regionD = regionD.Connection().Union1();
+                                                thresholded = thresholded.Connection().Union1();
                                                 hRegionCur.Dispose();
-                                                hRegionCur = regionD;
-                                                temp.Dispose();
-                                                temp = null;
+                                                hRegionCur = thresholded;
+                                                parts.Dispose();
+                                                parts = null;
                                             }
-                                            else if (hRegionI.SegType == RegionSegType.匹配动态分割)
+                                            else if (regionInfo.SegType == RegionSegType.匹配动态分割)
                                             {
                                                 if (MatchRegionModels != null && MatchRegionModels.Count > channelID
                                                     && MatchRegionModels[channelID] != null
@@ -832,44 +829,43 @@ namespace NormeDor.Chip
                                                     && MatchRegionModels[channelID][regionIndex] != null)
                                                 {
                                                     HImage reflectImg;
-                                                    if (hRegionI.imgspace == ImageSpace.原始)
+                                                    if (regionInfo.imgspace == ImageSpace.原始)
                                                     {
                                                         reflectImg = Imgs[channelID];
                                                     }
                                                     else
                                                     {
-                                                        reflectImg = SpaceImgs[channelID][(int)hRegionI.imgspace - 1];
+                                                        reflectImg = SpaceImgs[channelID][(int)regionInfo.imgspace - 1];
                                                     }
                                                     // Each connected part of the stored region has its
                                                     // own shape model. Part conIndex, counted from 1,
                                                     // uses model conIndex-1 and match settings
                                                     // conIndex-1. Parts without a model or settings are
                                                     // skipped.
-                                                    HRegion imgConn = hMulRegions[channelID][regionIndex].Connection();
-                                                    int connSize = imgConn.CountObj();
+                                                    HRegion parts = hMulRegions[channelID][regionIndex].Connection();
+                                                    int partCount = parts.CountObj();
                                                     HRegion matchRst = new HRegion();
                                                     matchRst.GenEmptyRegion();
-                                                    for (int conIndex = 1; conIndex <= connSize; conIndex++)
+                                                    for (int conIndex = 1; conIndex <= partCount; conIndex++)
                                                     {
                                                         if (MatchRegionModels[channelID][regionIndex].Count < conIndex || MatchRegionModels[channelID][regionIndex][conIndex - 1] == null
-                                                            || hRegionI.MatchRegionInfo.Count < conIndex)
+                                                            || regionInfo.MatchRegionInfo.Count < conIndex)
                                                             continue;
                                                         HShapeModel model = MatchRegionModels[channelID][regionIndex][conIndex - 1];
-                                                        HRegion hRegionOne = imgConn.SelectObj(conIndex);
+                                                        HRegion hRegionOne = parts.SelectObj(conIndex);
                                                         // The part is placed with the transform of entry j,
                                                         // then widened by a radius of 6.5 px. This lets the
                                                         // matcher find the part even when it sits a few
                                                         // pixels off its nominal place.
                                                         HRegion hRegionAfOne = hRegionOne.AffineTransRegion(hHomMat2D1, "nearest_neighbor");
-                                                        HRegion dila = hRegionAfOne.DilationCircle(6.5);
-                                                        HImage timg = reflectImg.ReduceDomain(dila);
+                                                        HRegion searchRegion = hRegionAfOne.DilationCircle(6.5);
+                                                        HImage searchImg = reflectImg.ReduceDomain(searchRegion);
 
-                                                        MatchInfo hMatchInfo = hRegionI.MatchRegionInfo[conIndex - 1];
-                                                        HTuple mrow = new HTuple(), mcolumn = new HTuple(), mangle = new HTuple(), mscore = new HTuple();
-                                                        mrow.Dispose(); mcolumn.Dispose(); mangle.Dispose(); mscore.Dispose();
+                                                        MatchInfo hMatchInfo = regionInfo.MatchRegionInfo[conIndex - 1];
+                                                        HTuple mrow, mcolumn, mangle, mscore;
 
-                                                        timg.FindShapeModel(model, new HTuple(hMatchInfo.angleStart).TupleRad(), new HTuple(hMatchInfo.angleEnd).TupleRad(), 
-                                                            (double)hMatchInfo.minScore / 100, 1, hMatchInfo.overLap, "least_squares", hMatchInfo.numLevels, hMatchInfo.greediness, out mrow, out mcolumn, out mangle, out mscore);
+                                                        searchImg.FindShapeModel(model, new HTuple(hMatchInfo.angleStart).TupleRad(), new HTuple(hMatchInfo.angleEnd).TupleRad(), 
+                                                            hMatchInfo.minScore / 100, 1, hMatchInfo.overLap, "least_squares", hMatchInfo.numLevels, hMatchInfo.greediness, out mrow, out mcolumn, out mangle, out mscore);
                                                         if (mrow.TupleLength() > 0)
                                                         {
                                                             HXLDCont hXLDCont = model.GetShapeModelContours(1);
@@ -879,22 +875,22 @@ namespace NormeDor.Chip
                                                             // to the found pose.
                                                             hom.VectorAngleToRigid(0, 0, 0, (double)mrow[0], (double)mcolumn[0], (double)mangle[0]);
                                                             HXLDCont xldCurAff = hXLDCont.AffineTransContourXld(hom);
-                                                            HRegion region1 = xldCurAff.GenRegionContourXld("filled");
-                                                            if (hRegionI.openvalue > 0) region1 = region1.OpeningCircle(hRegionI.openvalue);
-                                                            if (hRegionI.closevalue > 0) region1 = region1.ClosingCircle(hRegionI.closevalue);
-                                                            if (hRegionI.erovalue > 0) region1 = region1.ErosionCircle(hRegionI.erovalue);
-                                                            if (hRegionI.dilavalue > 0) region1 = region1.DilationCircle(hRegionI.dilavalue);
-                                                            matchRst = matchRst.Union2(region1);
+                                                            HRegion partRegion = xldCurAff.GenRegionContourXld("filled");
+                                                            if (regionInfo.openvalue > 0) partRegion = partRegion.OpeningCircle(regionInfo.openvalue);
+                                                            if (regionInfo.closevalue > 0) partRegion = partRegion.ClosingCircle(regionInfo.closevalue);
+                                                            if (regionInfo.erovalue > 0) partRegion = partRegion.ErosionCircle(regionInfo.erovalue);
+                                                            if (regionInfo.dilavalue > 0) partRegion = partRegion.DilationCircle(regionInfo.dilavalue);
+                                                            matchRst = matchRst.Union2(partRegion);
                                                             hXLDCont.Dispose();
                                                             xldCurAff.Dispose();
-                                                            region1.Dispose();
+                                                            partRegion.Dispose();
                                                         }
                                                         else
                                                         {
                                                             AppLog.Error($"工位:{Pos}，通道:{channelID + 1},区域:{regionIndex + 1},连通域:{conIndex}匹配失败，请调整参数或模板!");
                                                         }
                                                         hRegionOne.Dispose();
-                                                        dila.Dispose();
+                                                        searchRegion.Dispose();
                                                         hRegionAfOne.Dispose();
                                                         mrow.Dispose(); mcolumn.Dispose(); mangle.Dispose(); mscore.Dispose();
                                                     }
@@ -905,7 +901,7 @@ namespace NormeDor.Chip
                                                         hRegionCur.Dispose();
                                                         hRegionCur = matchRst;
                                                     }
-                                                    imgConn.Dispose();
+                                                    parts.Dispose();
                                                 }
                                             }
                                             // hRegionCurT takes ownership of the placed region,
@@ -918,16 +914,16 @@ namespace NormeDor.Chip
                                                 // then dilated by their own radii. It is rebuilt at
                                                 // the start of every ProcSmall and stays null when
                                                 // IsReduceSave is off.
-                                                if (hRegionI.isReduce)
+                                                if (regionInfo.isReduce)
                                                 {
                                                     HRegion hCur = hRegionCur.Clone();
-                                                    if (hRegionI.reduceErosion > 0)
+                                                    if (regionInfo.reduceErosion > 0)
                                                     {
-                                                        hCur = hCur.ErosionCircle(hRegionI.reduceErosion);
+                                                        hCur = hCur.ErosionCircle(regionInfo.reduceErosion);
                                                     }
-                                                    if (hRegionI.reduceDilation > 0)
+                                                    if (regionInfo.reduceDilation > 0)
                                                     {
-                                                        hCur = hCur.DilationCircle(hRegionI.reduceDilation);
+                                                        hCur = hCur.DilationCircle(regionInfo.reduceDilation);
                                                     }
 
                                                     ReduceRegion = ReduceRegion.Union2(hCur);
@@ -956,34 +952,34 @@ namespace NormeDor.Chip
                                         // pm picks which channel's placed region this check
                                         // inspects. It must name a channel that GetTransLst
                                         // marked, or hRegionCurT[pm] is null.
-                                        int pn = 0;
+                                        int pm = 0;
                                         if (CurrProduct.GetPos((int)Pos).mul_model_channel)
                                         {
-                                            pn = defectInfo.modelChannel - 1;
+                                            pm = defectInfo.modelChannel - 1;
                                         }
-                                        HRegion hR = hRegionCurT[pn];
-                                        HRegion hRegion = hR;
+                                        HRegion hR = hRegionCurT[pm];
+                                        HRegion regionBase = hR;
 
                                         // baseRegion is a region id, not an index. The last region
-                                        // with that id wins. If none matches, rid stays 0 and the
+                                        // with that id wins. If none matches, baseIndex stays 0 and the
                                         // first region is used. The region passed on is the one
                                         // from hMulRegions in model coordinates, not a copy placed
                                         // on this die.
                                         if (defectInfo.baseRegion > 0)
                                         {
-                                            int rid = 0;
+                                            int baseIndex = 0;
                                             for (int rr = 0; rr < CurrProduct.GetPos((int)Pos).MulRegions[channelID].Count; rr++)
                                             {
                                                 if (CurrProduct.GetPos((int)Pos).MulRegions[channelID][rr].id == defectInfo.baseRegion)
                                                 {
-                                                    rid = rr;
+                                                    baseIndex = rr;
                                                 }
                                             }
-                                            hRegion = hMulRegions[channelID][rid];
+                                            regionBase = hMulRegions[channelID][baseIndex];
                                         }
                                         else
                                         {
-                                            hRegion = hR;
+                                            regionBase = hR;
                                         }
                                         #region 原图/空间转换过的图
                                         // imgchannel is 1-based and selects the image to inspect.
@@ -1023,7 +1019,7 @@ namespace NormeDor.Chip
                                                     HRegion hConS = hCon.SelectObj(hConI);
                                                     // The die centre and die size are passed as well, so
                                                     // the check can relate findings to the die.
-                                                    pass = _TDefect.FindBlobDefect(defectInfo, hConS, hRegion, curImg, Imgs, out flawInfos, colorSpaceImgsByColor, row_f, col_f, waferW, waferH);
+                                                    pass = _TDefect.FindBlobDefect(defectInfo, hConS, regionBase, curImg, Imgs, out flawInfos, colorSpaceImgsByColor, dieRow, dieCol, waferW, waferH);
                                                     hConS.Dispose();
                                                     if (flawInfos.Found)
                                                     {
@@ -1034,7 +1030,7 @@ namespace NormeDor.Chip
                                             }
                                             else
                                             {
-                                                pass = _TDefect.FindBlobDefect(defectInfo, hR, hRegion, curImg, Imgs, out flawInfos, colorSpaceImgsByColor, row_f, col_f, waferW, waferH);
+                                                pass = _TDefect.FindBlobDefect(defectInfo, hR, regionBase, curImg, Imgs, out flawInfos, colorSpaceImgsByColor, dieRow, dieCol, waferW, waferH);
                                             }
                                         }
                                         #endregion
@@ -1078,7 +1074,7 @@ namespace NormeDor.Chip
                                             // wflevel is 1 for a check with contrast 0 and 2 for
                                             // any other contrast. Some checks below use a fixed 1
                                             // or 2 instead.
-                                            int wflevel = defectInfo.contrast == 0 ? 1 : 2;
+                                            int wflevel = defectInfo.contrast == DefectContrast.暗瑕疵 ? 1 : 2;
                                             // AllDefectLevel keeps one entry per NG level. A
                                             // second defect at the same level is not added, so the
                                             // first defect found at that level keeps its ID and
@@ -1151,23 +1147,23 @@ namespace NormeDor.Chip
                                         {
                                             pm = defectInfo1.modelChannel - 1;
                                         }
-                                        HRegion hR1 = hRegionCurT[pm];
-                                        HRegion hRegion1 = hR1;
+                                        HRegion hR = hRegionCurT[pm];
+                                        HRegion regionBase = hR;
                                         if (defectInfo1.baseRegion > 0)
                                         {
-                                            int rid = 0;
+                                            int baseIndex = 0;
                                             for (int rr = 0; rr < CurrProduct.GetPos((int)Pos).MulRegions[channelID].Count; rr++)
                                             {
                                                 if (CurrProduct.GetPos((int)Pos).MulRegions[channelID][rr].id == defectInfo1.baseRegion)
                                                 {
-                                                    rid = rr;
+                                                    baseIndex = rr;
                                                 }
                                             }
-                                            hRegion1 = hMulRegions[channelID][rid];
+                                            regionBase = hMulRegions[channelID][baseIndex];
                                         }
                                         else
                                         {
-                                            hRegion1 = hR1;
+                                            regionBase = hR;
                                         }
                                         #region 原图/空间转换过的图
                                         if (Imgs[defectInfo1.imgchannel - 1] != null)
@@ -1189,12 +1185,12 @@ namespace NormeDor.Chip
                                             }
                                             if (defectInfo1.connInspect)
                                             {
-                                                HRegion hCon = hR1.Connection();
+                                                HRegion hCon = hR.Connection();
                                                 int hCountCon = hCon.CountObj();
                                                 for (int hConI = 1; hConI <= hCountCon; hConI++)
                                                 {
                                                     HRegion hConS = hCon.SelectObj(hConI);
-                                                    pass = _TDefect.FindBlobDefect(defectInfo1, hConS, hRegion1, curImg, Imgs, out flawInfos, colorSpaceImgsByColor, row_f, col_f, waferW, waferH);
+                                                    pass = _TDefect.FindBlobDefect(defectInfo1, hConS, regionBase, curImg, Imgs, out flawInfos, colorSpaceImgsByColor, dieRow, dieCol, waferW, waferH);
                                                     hConS.Dispose();
                                                     if (flawInfos.Found)
                                                     {
@@ -1205,7 +1201,7 @@ namespace NormeDor.Chip
                                             }
                                             else
                                             {
-                                                pass = _TDefect.FindBlobDefect(defectInfo1, hR1, hRegion1, curImg, Imgs, out flawInfos, colorSpaceImgsByColor, row_f, col_f, waferW, waferH);
+                                                pass = _TDefect.FindBlobDefect(defectInfo1, hR, regionBase, curImg, Imgs, out flawInfos, colorSpaceImgsByColor, dieRow, dieCol, waferW, waferH);
                                             }
                                         }
                                         #endregion
@@ -1233,7 +1229,7 @@ namespace NormeDor.Chip
                                             DefectClass defectClass = CurrProduct.GetDefectByID(defectInfo1.defectID);
                                             if (defectClass == null) defectClass = new DefectClass();
                                             if (defectClass != null) levelID = defectClass.NGLevel;
-                                            int wflevel = defectInfo1.contrast == 0 ? 1 : 2;
+                                            int wflevel = defectInfo1.contrast == DefectContrast.暗瑕疵 ? 1 : 2;
                                             bool exists = smallInfo.AllDefectLevel.Exists(d => d.LevelID == levelID);
                                             if (!exists)
                                             {
@@ -1425,7 +1421,7 @@ namespace NormeDor.Chip
                                             DefectClass defectClass = CurrProduct.GetDefectByID(defectInfo3.defectID);
                                             if (defectClass == null) defectClass = new DefectClass();
                                             if (defectClass != null) levelID = defectClass.NGLevel;
-                                            int wflevel = defectInfo3.contrast == 0 ? 1 : 2;
+                                            int wflevel = defectInfo3.contrast == DefectContrast.暗瑕疵 ? 1 : 2;
                                             bool exists = smallInfo.AllDefectLevel.Exists(d => d.LevelID == levelID);
                                             if (!exists)
                                             {
@@ -1578,7 +1574,7 @@ namespace NormeDor.Chip
                                             pm = defectInfo5.modelChannel - 1;
                                         }
                                         HRegion hR = hRegionCurT[pm];
-                                        HRegion hR5 = hR;
+                                        HRegion baseRegion = hR;
                                         if (defectInfo5.funtype > 0)
                                         {
                                             // A baseID of 0 is rewritten to 1 in the shared
@@ -1589,26 +1585,26 @@ namespace NormeDor.Chip
                                             {
                                                 defectInfo5.baseID = 1;
                                             }
-                                            hR5 = hMulRegions[channelID][defectInfo5.baseID - 1];
-                                            HHomMat2D hHomMat2D5 = new HHomMat2D();
+                                            baseRegion = hMulRegions[channelID][defectInfo5.baseID - 1];
+                                            HHomMat2D baseHomMat2D = new HHomMat2D();
                                             // The base region is placed with the whole-die model
                                             // reference (ModelRows and related fields) plus this
                                             // region's offsets. The per-channel RowOffset,
                                             // ColOffset and AngleOffset are not added here.
-                                            hHomMat2D5.VectorAngleToRigid(CurrProduct.GetPos((int)Pos).ModelRows[pm], CurrProduct.GetPos((int)Pos).ModelCols[pm], CurrProduct.GetPos((int)Pos).ModelAngles[pm], (double)hRows[pm] + CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex].OffsetRow, 
+                                            baseHomMat2D.VectorAngleToRigid(CurrProduct.GetPos((int)Pos).ModelRows[pm], CurrProduct.GetPos((int)Pos).ModelCols[pm], CurrProduct.GetPos((int)Pos).ModelAngles[pm], (double)hRows[pm] + CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex].OffsetRow, 
                                                 (double)hColumns[pm] + CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex].OffsetCol, (double)hAngle[pm] + CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex].OffsetAngle / 1000);
-                                            hR5 = hR5.AffineTransRegion(hHomMat2D5, "nearest_neighbor");
+                                            baseRegion = baseRegion.AffineTransRegion(baseHomMat2D, "nearest_neighbor");
                                         }
                                         else
                                         {
-                                            hR5 = hR;
+                                            baseRegion = hR;
                                         }
-                                        bool f1 = false;
-                                        // f1 is passed to FindCBZhuTiao and is true only for die 0
+                                        bool traced = false;
+                                        // traced is passed to FindCBZhuTiao and is true only for die 0
                                         // of row 11.
                                         if(RowIndex == 11 && i == 0)
                                         {
-                                            f1 = true;
+                                            traced = true;
                                         }
                                         #region 原图/空间转换过的图
                                         if (Imgs[defectInfo5.imgchannel - 1] != null)
@@ -1623,11 +1619,11 @@ namespace NormeDor.Chip
                                                 curImg = SpaceImgs[defectInfo5.imgchannel - 1][(int)defectInfo5.imgSpace - 1];
                                             }
 
-                                            pass = _TDefect.FindCBZhuTiao(defectInfo5, f1, hR, hR5, curImg, out flawInfos);
+                                            pass = _TDefect.FindCBZhuTiao(defectInfo5, traced, hR, baseRegion, curImg, out flawInfos);
                                         }
                                         #endregion
                                         // The base region placed above is this die's own copy; hR stays with hRegionCurT.
-                                        if (defectInfo5.funtype > 0) hR5.Dispose();
+                                        if (defectInfo5.funtype > 0) baseRegion.Dispose();
                                         if (AppCfg.Cfg.showTest)
                                         {
                                             hPreFlawInfos5.AddRange(flawInfos.preFlawInfos);
@@ -1646,7 +1642,7 @@ namespace NormeDor.Chip
                                             DefectClass defectClass = CurrProduct.GetDefectByID(defectInfo5.defectID);
                                             if (defectClass == null) defectClass = new DefectClass();
                                             if (defectClass != null) levelID = defectClass.NGLevel;
-                                            int wflevel = defectInfo5.contrast == 0 ? 1 : 2;
+                                            int wflevel = defectInfo5.contrast == DefectContrast.暗瑕疵 ? 1 : 2;
                                             bool exists = smallInfo.AllDefectLevel.Exists(d => d.LevelID == levelID);
                                             if (!exists)
                                             {
@@ -1701,22 +1697,22 @@ namespace NormeDor.Chip
                                             pm = defectInfo6.modelChannel - 1;
                                         }
                                         HRegion hR = hRegionCurT[pm];
-                                        HRegion hR6 = hR;
+                                        HRegion baseRegion = hR;
                                         if (defectInfo6.funtype > 0)
                                         {
                                             if (defectInfo6.baseID == 0)
                                             {
                                                 defectInfo6.baseID = 1;
                                             }
-                                            hR6 = hMulRegions[channelID][defectInfo6.baseID - 1];
-                                            HHomMat2D hHomMat2D6 = new HHomMat2D();
-                                            hHomMat2D6.VectorAngleToRigid(CurrProduct.GetPos((int)Pos).ModelRows[pm], CurrProduct.GetPos((int)Pos).ModelCols[pm], CurrProduct.GetPos((int)Pos).ModelAngles[pm], (double)hRows[pm] + CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex].OffsetRow,
+                                            baseRegion = hMulRegions[channelID][defectInfo6.baseID - 1];
+                                            HHomMat2D baseHomMat2D = new HHomMat2D();
+                                            baseHomMat2D.VectorAngleToRigid(CurrProduct.GetPos((int)Pos).ModelRows[pm], CurrProduct.GetPos((int)Pos).ModelCols[pm], CurrProduct.GetPos((int)Pos).ModelAngles[pm], (double)hRows[pm] + CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex].OffsetRow,
                                                 (double)hColumns[pm] + CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex].OffsetCol, (double)hAngle[pm] + CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex].OffsetAngle / 1000);
-                                            hR6 = hR6.AffineTransRegion(hHomMat2D6, "nearest_neighbor");
+                                            baseRegion = baseRegion.AffineTransRegion(baseHomMat2D, "nearest_neighbor");
                                         }
                                         else
                                         {
-                                            hR6 = hR;
+                                            baseRegion = hR;
                                         }
                                         #region 原图/空间转换过的图
                                         if (Imgs[defectInfo6.imgchannel - 1] != null)
@@ -1734,10 +1730,10 @@ namespace NormeDor.Chip
                                             // Mesa loss receives both the placed region and the
                                             // base region. The base region equals the placed
                                             // region when funtype is 0.
-                                            pass = _TDefect.FindMesaLost(defectInfo6, hR, hR6, curImg, out flawInfos);
+                                            pass = _TDefect.FindMesaLost(defectInfo6, hR, baseRegion, curImg, out flawInfos);
                                         }
                                         #endregion
-                                        if (defectInfo6.funtype > 0) hR6.Dispose();
+                                        if (defectInfo6.funtype > 0) baseRegion.Dispose();
                                         if (AppCfg.Cfg.showTest)
                                         {
                                             hPreFlawInfos6.AddRange(flawInfos.preFlawInfos);
@@ -1935,7 +1931,7 @@ namespace NormeDor.Chip
                                             DefectClass defectClass = CurrProduct.GetDefectByID(defectInfo8.defectID);
                                             if (defectClass == null) defectClass = new DefectClass();
                                             if (defectClass != null) levelID = defectClass.NGLevel;
-                                            int wflevel = defectInfo8.contrast == 0 ? 1 : 2;
+                                            int wflevel = defectInfo8.contrast == DefectContrast.暗瑕疵 ? 1 : 2;
                                             bool exists = smallInfo.AllDefectLevel.Exists(d => d.LevelID == levelID);
                                             if (!exists)
                                             {
@@ -2025,7 +2021,7 @@ namespace NormeDor.Chip
                                             DefectClass defectClass = CurrProduct.GetDefectByID(defectInfo9.defectID);
                                             if (defectClass == null) defectClass = new DefectClass();
                                             if (defectClass != null) levelID = defectClass.NGLevel;
-                                            int wflevel = defectInfo9.contrast == 0 ? 1 : 2;
+                                            int wflevel = defectInfo9.contrast == DefectContrast.暗瑕疵 ? 1 : 2;
                                             bool exists = smallInfo.AllDefectLevel.Exists(d => d.LevelID == levelID);
                                             if (!exists)
                                             {
@@ -2115,7 +2111,7 @@ namespace NormeDor.Chip
                                             DefectClass defectClass = CurrProduct.GetDefectByID(defectInfo10.defectID);
                                             if (defectClass == null) defectClass = new DefectClass();
                                             if (defectClass != null) levelID = defectClass.NGLevel;
-                                            int wflevel = defectInfo10.contrast == 0 ? 1 : 2;
+                                            int wflevel = defectInfo10.contrast == DefectContrast.暗瑕疵 ? 1 : 2;
                                             bool exists = smallInfo.AllDefectLevel.Exists(d => d.LevelID == levelID);
                                             if (!exists)
                                             {
@@ -2209,7 +2205,7 @@ namespace NormeDor.Chip
                                             DefectClass defectClass = CurrProduct.GetDefectByID(defectInfo11.defectID);
                                             if (defectClass == null) defectClass = new DefectClass();
                                             if (defectClass != null) levelID = defectClass.NGLevel;
-                                            int wflevel = defectInfo11.contrast == 0 ? 1 : 2;
+                                            int wflevel = defectInfo11.contrast == DefectContrast.暗瑕疵 ? 1 : 2;
                                             bool exists = smallInfo.AllDefectLevel.Exists(d => d.LevelID == levelID);
                                             if (!exists)
                                             {
@@ -2267,30 +2263,30 @@ namespace NormeDor.Chip
                                             pm = defectInfo12.modelChannel - 1;
                                         }
                                         HRegion hR = hRegionCurT[pm];
-                                        HRegion hR12 = hR;
+                                        HRegion threRegion = hR;
                                         if (defectInfo12.threfunid > 0)
                                         {
-                                            int trd = 0;
+                                            int threIndex = 0;
                                             for (int rr = 0; rr < CurrProduct.GetPos((int)Pos).MulRegions[channelID].Count; rr++)
                                             {
                                                 if (CurrProduct.GetPos((int)Pos).MulRegions[channelID][rr].id == defectInfo12.threfunid)
                                                 {
-                                                    trd = rr;
+                                                    threIndex = rr;
                                                 }
                                             }
-                                            hR12 = hMulRegions[channelID][trd];
-                                            HHomMat2D hHomMat2D12 = new HHomMat2D();
+                                            threRegion = hMulRegions[channelID][threIndex];
+                                            HHomMat2D threHomMat2D = new HHomMat2D();
                                             // threfunid is looked up by region id, like
                                             // baseRegion, and falls back to the first region when
                                             // no id matches. The placement uses the same whole-die
                                             // model reference as the CBZhuTiao base region.
-                                            hHomMat2D12.VectorAngleToRigid(CurrProduct.GetPos((int)Pos).ModelRows[pm], CurrProduct.GetPos((int)Pos).ModelCols[pm], CurrProduct.GetPos((int)Pos).ModelAngles[pm], (double)hRows[pm] + CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex].OffsetRow,
+                                            threHomMat2D.VectorAngleToRigid(CurrProduct.GetPos((int)Pos).ModelRows[pm], CurrProduct.GetPos((int)Pos).ModelCols[pm], CurrProduct.GetPos((int)Pos).ModelAngles[pm], (double)hRows[pm] + CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex].OffsetRow,
                                                 (double)hColumns[pm] + CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex].OffsetCol, (double)hAngle[pm] + CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex].OffsetAngle / 1000);
-                                            hR12 = hR12.AffineTransRegion(hHomMat2D12, "nearest_neighbor");
+                                            threRegion = threRegion.AffineTransRegion(threHomMat2D, "nearest_neighbor");
                                         }
                                         else
                                         {
-                                            hR12 = hR;
+                                            threRegion = hR;
                                         }
                                         #region 原图/空间转换过的图
                                         if (Imgs[defectInfo12.imgchannel - 1] != null)
@@ -2307,10 +2303,10 @@ namespace NormeDor.Chip
                                             // Dark split receives the placed region and the
                                             // threshold reference region. Both are the same region
                                             // when threfunid is 0.
-                                            pass = _TDefect.FindDarkSplit(defectInfo12, hR, hR12, curImg, out flawInfos);
+                                            pass = _TDefect.FindDarkSplit(defectInfo12, hR, threRegion, curImg, out flawInfos);
                                         }
                                         #endregion
-                                        if (defectInfo12.threfunid > 0) hR12.Dispose();
+                                        if (defectInfo12.threfunid > 0) threRegion.Dispose();
                                         if (AppCfg.Cfg.showTest)
                                         {
                                             hPreFlawInfos12.AddRange(flawInfos.preFlawInfos);
@@ -2329,7 +2325,7 @@ namespace NormeDor.Chip
                                             DefectClass defectClass = CurrProduct.GetDefectByID(defectInfo12.defectID);
                                             if (defectClass == null) defectClass = new DefectClass();
                                             if (defectClass != null) levelID = defectClass.NGLevel;
-                                            int wflevel = defectInfo12.contrast == 0 ? 1 : 2;
+                                            int wflevel = defectInfo12.contrast == DefectContrast.暗瑕疵 ? 1 : 2;
                                             bool exists = smallInfo.AllDefectLevel.Exists(d => d.LevelID == levelID);
                                             if (!exists)
                                             {
@@ -2409,7 +2405,7 @@ namespace NormeDor.Chip
                                         transInfo.MatchRow = (double)hRows[pm] + CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex].OffsetRow + RowOffset[channelID];
                                         transInfo.MatchCol = (double)hColumns[pm] + CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex].OffsetCol + ColOffset[channelID];
                                         transInfo.MatchAngle = (double)hAngle[pm] + CurrProduct.GetPos((int)Pos).MulRegions[channelID][regionIndex].OffsetAngle / 1000 + AngleOffset[channelID];
-                                        HRegion hRc = hMulRegions[channelID][regionIndex].Clone();
+                                        HRegion modelRegion = hMulRegions[channelID][regionIndex].Clone();
 
                                         #region 原图/空间转换过的图
                                         if (Imgs[defectInfo13.imgchannel - 1] != null)
@@ -2426,7 +2422,7 @@ namespace NormeDor.Chip
 
                                             // hRegionCir is returned by FindChipError. It is the
                                             // only source for the removal-area union below.
-                                            pass = _TDefect.FindChipError(defectInfo13, transInfo, hRc, curImg, ChipModel, out flawInfos, out hRegionCir);
+                                            pass = _TDefect.FindChipError(defectInfo13, transInfo, modelRegion, curImg, ChipModel, out flawInfos, out hRegionCir);
                                         }
                                         #endregion
                                         if (AppCfg.Cfg.showTest)
@@ -2550,7 +2546,7 @@ namespace NormeDor.Chip
                                             DefectClass defectClass = CurrProduct.GetDefectByID(defectInfo14.defectID);
                                             if (defectClass == null) defectClass = new DefectClass();
                                             if (defectClass != null) levelID = defectClass.NGLevel;
-                                            int wflevel = defectInfo14.contrast == 0 ? 1 : 2;
+                                            int wflevel = defectInfo14.contrast == DefectContrast.暗瑕疵 ? 1 : 2;
                                             
                                             bool exists = smallInfo.AllDefectLevel.Exists(d => d.LevelID == levelID);
                                             if (!exists)
@@ -2671,7 +2667,7 @@ namespace NormeDor.Chip
 
                                         // The measure check gets the unplaced region and places it
                                         // itself from transInfo.
-                                        HRegion hR12 = hMulRegions[channelID][regionIndex].Clone();
+                                        HRegion modelRegion = hMulRegions[channelID][regionIndex].Clone();
                                         #region 原图/空间转换过的图
                                         if (Imgs[defectInfo16.imgchannel - 1] != null)
                                         {
@@ -2691,7 +2687,7 @@ namespace NormeDor.Chip
                                             HImage image2 = defectInfo16.ImageSpace2 == ImageSpace.原始 ? Imgs[defectInfo16.imgchannel - 1] : SpaceImgs[defectInfo16.imgchannel - 1][(int)defectInfo16.ImageSpace2 - 1];
                                             if (defectInfo16.connInspect)
                                             {
-                                                HRegion hConS = hR12.Connection();
+                                                HRegion hConS = modelRegion.Connection();
                                                 int hCountCon = hConS.CountObj();
                                                 for (int hConI = 1; hConI <= hCountCon; hConI++)
                                                 {
@@ -2719,7 +2715,7 @@ namespace NormeDor.Chip
                                             }
                                             else
                                             {
-                                                pass = _TDefect.FindMeasureDefect(transInfo, defectInfo16, hR12, curImg, image1, image2, out flawInfos);
+                                                pass = _TDefect.FindMeasureDefect(transInfo, defectInfo16, modelRegion, curImg, image1, image2, out flawInfos);
                                                 smallInfo.MeaDatas.Add(flawInfos.meaData);
                                                 if (AppCfg.Cfg.showTest)
                                                 {
@@ -2779,7 +2775,7 @@ namespace NormeDor.Chip
                                             if (AppCfg.Cfg.showTest)
                                                 smallInfo.RegionResult[channelID][regionIndex].Add(true);
                                         }
-                                        hR12.Dispose();
+                                        modelRegion.Dispose();
                                     }
                                     else
                                     {
@@ -2806,16 +2802,16 @@ namespace NormeDor.Chip
                                         #region 原图/空间转换过的图
                                         if (Imgs[defectInfo17.imgchannel - 1] != null)
                                         {
-                                            int tp1 = (int)defectInfo17.matchInfo1.imgspace;
-                                            int tp2 = (int)defectInfo17.matchInfo2.imgspace;
+                                            int space1 = (int)defectInfo17.matchInfo1.imgspace;
+                                            int space2 = (int)defectInfo17.matchInfo2.imgspace;
                                             HImage hImg1, hImg2;
                                             // The two images come from the image spaces set in the
                                             // offset check's two match settings, with space 0
                                             // meaning the raw image.
-                                            if (tp1 == 0) hImg1 = Imgs[defectInfo17.imgchannel - 1];
-                                            else hImg1 = SpaceImgs[defectInfo17.imgchannel - 1][tp1 - 1];
-                                            if (tp2 == 0) hImg2 = Imgs[defectInfo17.imgchannel - 1];
-                                            else hImg2 = SpaceImgs[defectInfo17.imgchannel - 1][tp2 - 1];
+                                            if (space1 == 0) hImg1 = Imgs[defectInfo17.imgchannel - 1];
+                                            else hImg1 = SpaceImgs[defectInfo17.imgchannel - 1][space1 - 1];
+                                            if (space2 == 0) hImg2 = Imgs[defectInfo17.imgchannel - 1];
+                                            else hImg2 = SpaceImgs[defectInfo17.imgchannel - 1][space2 - 1];
                                             TransInfo transInfo = new TransInfo();
                                             if (CurrProduct.GetPos((int)Pos).MulShapeModel)
                                             {
@@ -2845,13 +2841,13 @@ namespace NormeDor.Chip
                                             for (int hConI = 1; hConI <= hConS.CountObj(); hConI++)
                                             {
                                                 HRegion hConSelect = hConS.SelectObj(hConI);
-                                                HRegion hRegiontemp = hConSelect.AffineTransRegion(hom1, "nearest_neighbor");
+                                                HRegion placedPart = hConSelect.AffineTransRegion(hom1, "nearest_neighbor");
                                                 // Each connected part is checked against the model
                                                 // set of this channel and region, with the 1-based
                                                 // part number. The loop stops at the first part for
                                                 // which the check returns true.
-                                                pass = _TDefect.FindOffsetDefect(defectInfo17, hRegiontemp, hImg1, hImg2, OffsetModels[channelID][regionIndex], hConI, out flawInfos);
-                                                hRegiontemp.Dispose();
+                                                pass = _TDefect.FindOffsetDefect(defectInfo17, placedPart, hImg1, hImg2, OffsetModels[channelID][regionIndex], hConI, out flawInfos);
+                                                placedPart.Dispose();
                                                 hConSelect.Dispose();
                                                 if (pass)
                                                 {
@@ -3434,7 +3430,7 @@ namespace NormeDor.Chip
                                     {
                                         if (hRegionCir != null)
                                         {
-                                            hRegion_Total = hRegion_Total.Union2(hRegionCir);
+                                            removalRegion = removalRegion.Union2(hRegionCir);
                                         }
                                     }
 
@@ -3451,8 +3447,8 @@ namespace NormeDor.Chip
                                     RegionTime[channelID][regionIndex] += tc2.GetTime();
                                     preFlaws.Add(regionIndex, resultFlaws);
                                 }
-                                hRegion_Total.Dispose();
-                                hRegion_Total = null;
+                                removalRegion.Dispose();
+                                removalRegion = null;
                             }
                             // PreFlaws receives one dictionary per channel, keyed by region index.
                             // Regions that stopped early or were skipped are missing from it.
@@ -3479,7 +3475,7 @@ namespace NormeDor.Chip
                         {
                             // DLInfo.ChannelID is 1-based, so the crop is cut from that channel's
                             // raw image.
-                            int ImgIndex = smallInfo.DLInfo.ChannelID - 1;
+                            int imgIndex = smallInfo.DLInfo.ChannelID - 1;
                             if (smallInfo.Rect == null)
                             {
                                 smallInfo.Rect = new HRegion();
@@ -3491,10 +3487,10 @@ namespace NormeDor.Chip
                                 smallInfo.Rect.GenRectangle2(smallInfo.Row + CurrProduct.GetPos((int)Pos).RectOffRow, smallInfo.Column + CurrProduct.GetPos((int)Pos).RectOffCol, 0, CurrProduct.GetPos((int)Pos).WaferWidth / 2, CurrProduct.GetPos((int)Pos).WaferHeight / 2);
                             }
                             string ngClassName = CurrProduct.GetNGClassName(smallInfo.DLInfo.DefectID);
-                            // The crop is cut from the raw image of the defect's channel. tImg and
-                            // dImg are released after the write is queued or done.
-                            HImage tImg = Imgs[ImgIndex].ReduceDomain(smallInfo.Rect);
-                            HImage dImg = tImg.CropDomain();
+                            // The crop is cut from the raw image of the defect's channel. reducedImg and
+                            // cropImg are released after the write is queued or done.
+                            HImage reducedImg = Imgs[imgIndex].ReduceDomain(smallInfo.Rect);
+                            HImage cropImg = reducedImg.CropDomain();
 
                             // fileDir is split at the colon into a drive letter and the rest of
                             // the path. For a path like X:/a/b/, disk is "X" and dir is "/a/b/".
@@ -3522,11 +3518,11 @@ namespace NormeDor.Chip
                                 // saveSuccess only means the file was handed off.
                                 if (AppCfg.ImgWriter.IsRunning)
                                 {
-                                    AppCfg.ImgWriter.AddFile(fileDir, fileName, dImg, "jpg");
+                                    AppCfg.ImgWriter.AddFile(fileDir, fileName, cropImg, "jpg");
                                 }
                                 else
                                 {
-                                    dImg.WriteImage("jpg", 0, fileDir + fileName);
+                                    cropImg.WriteImage("jpg", 0, fileDir + fileName);
                                 }
                                 saveSuccess = true;
                             }
@@ -3549,11 +3545,11 @@ namespace NormeDor.Chip
                                         }
                                         if (AppCfg.ImgWriter.IsRunning)
                                         {
-                                            AppCfg.ImgWriter.AddFile(dirPath + dir, fileName, dImg, "jpg");
+                                            AppCfg.ImgWriter.AddFile(dirPath + dir, fileName, cropImg, "jpg");
                                         }
                                         else
                                         {
-                                            dImg.WriteImage("jpg", 0, dirPath + dir + fileName);
+                                            cropImg.WriteImage("jpg", 0, dirPath + dir + fileName);
                                         }
                                         saveSuccess = true;
                                     }
@@ -3562,8 +3558,8 @@ namespace NormeDor.Chip
                             }
 
                             smallInfo.fileName = fileName;
-                            dImg.Dispose();
-                            tImg.Dispose();
+                            cropImg.Dispose();
+                            reducedImg.Dispose();
                             // A failed save is only logged. fileName is still stored on the die.
                             if (!saveSuccess)
                             {
@@ -3804,17 +3800,17 @@ namespace NormeDor.Chip
 
                 // Looks for any marked channel to decide whether the fallback to channel 0 is
                 // needed.
-                bool detect = false;
+                bool anyMarked = false;
                 for (int i = 0; i < CurrProduct.GetPos((int)Pos).ChannelCount; i++)
                 {
                     if (ret[i] != -1)
                     {
-                        detect = true;
+                        anyMarked = true;
                     }
                 }
                 // When no check names a channel, for example when only disabled checks exist,
                 // channel 0 is still marked so the region is placed at least once.
-                if (!detect)
+                if (!anyMarked)
                 {
                     ret[0] = 0;
                 }
