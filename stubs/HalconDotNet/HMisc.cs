@@ -7,7 +7,7 @@ namespace HalconDotNet
     {
         /// <summary>
         /// Minimum and maximum distance from the segment B (rowB1, columnB1)-(rowB2, columnB2) to the infinite line
-        /// through A (rowA1, columnA1)-(rowA2, columnA2), as the callers use it (DefectTool.4.cs, GlobalDefectTool.cs):
+        /// through A (rowA1, columnA1)-(rowA2, columnA2), as the callers use it (DefectTool.Measure.cs, GlobalDefectTool.cs):
         /// the distances of B's end points to line A; the minimum is 0 when B crosses the line.
         /// </summary>
         public static void DistanceSl(double rowA1, double columnA1, double rowA2, double columnA2,
