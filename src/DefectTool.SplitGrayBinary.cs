@@ -15,24 +15,23 @@ namespace NormeDor.Chip
             bool result = true;
             try
             {
-                double min, max;
-                // The min and max out values receive deviations, not extremes, and the result
-                // never reads them.
-                double value = roi.Intensity(imgSpace, out min);
-                double value2 = roiTrans.Intensity(imgSpace, out max);
+                double roiDeviation, transDeviation;
+                // The result never reads the deviations.
+                double roiGray = roi.Intensity(imgSpace, out roiDeviation);
+                double transGray = roiTrans.Intensity(imgSpace, out transDeviation);
                 switch (spaceLogic.logicType)
                 {
                     case LogicType.暗:
-                        if (value > value2 - spaceLogic.logicvalue)
+                        if (roiGray > transGray - spaceLogic.logicvalue)
                         {
                             result = false;
                         }
                         break;
                     case LogicType.亮:
-                        if (value < value2 + spaceLogic.logicvalue) result = false;
+                        if (roiGray < transGray + spaceLogic.logicvalue) result = false;
                         break;
                     case LogicType.相等:
-                        if (value < value2 - spaceLogic.logicvalue || value > value2 + spaceLogic.logicvalue) result = false;
+                        if (roiGray < transGray - spaceLogic.logicvalue || roiGray > transGray + spaceLogic.logicvalue) result = false;
                         break;
                 }
             }
@@ -52,83 +51,83 @@ namespace NormeDor.Chip
             defectData = new DefectData();
             try
             {
-                HRegion defectRegion = regionTrans.Connection();
-                int n = defectRegion.CountObj();
-                int m = 0;
+                HRegion rois = regionTrans.Connection();
+                int n = rois.CountObj();
+                int brokenCount = 0;
                 HRegion totalRegion = new HRegion();
                 totalRegion.GenEmptyRegion();
                 image.GetImageSize(out int width, out int height);
                 for (int i = 1; i <= n; i++)
                 {
-                    HRegion roi = defectRegion.SelectObj(i);
+                    HRegion roi = rois.SelectObj(i);
                     roi.SmallestRectangle2(out double _, out double _, out double _, out double roiLength1, out double _);
                     double intensity = roi.Intensity(image, out double _);
                     HRegion roi2 = roi.DilationCircle(10.0);
-                    HRegion region = roi2.Difference(roi);
+                    HRegion ring = roi2.Difference(roi);
                     HImage ho_ReducedImage = image.ReduceDomain(roi2);
-                    region.GetRegionPoints(out HTuple rows, out HTuple columns);
+                    ring.GetRegionPoints(out HTuple rows, out HTuple columns);
                     // The ring is the dilated ROI minus the ROI; its bounding box is checked
                     // against the image so GetGrayval/SetGrayval only touch pixels inside it.
-                    int num = rows.TupleMax()[0].I;
-                    int num2 = columns.TupleMax()[0].I;
-                    HTuple hTuple = new HTuple();
-                    bool flag = false;
-                    int num3 = rows.TupleMin()[0].I;
-                    int num4 = columns.TupleMin()[0].I;
+                    int maxRow = rows.TupleMax()[0].I;
+                    int maxCol = columns.TupleMax()[0].I;
+                    HTuple ringGray = new HTuple();
+                    bool ringFlattened = false;
+                    int minRow = rows.TupleMin()[0].I;
+                    int minCol = columns.TupleMin()[0].I;
                     // Only when the whole ring lies inside the image are its pixels overwritten
                     // with the ROI mean, which flattens the border so VarThreshold on the ROI does
                     // not respond to the edge contrast with the surroundings.
-                    if (num < height && num2 < width && num3 >= 0 && num4 >= 0)
+                    if (maxRow < height && maxCol < width && minRow >= 0 && minCol >= 0)
                     {
-                        flag = true;
+                        ringFlattened = true;
                         // The original ring gray values are kept so they can be written back after
                         // thresholding, on both the normal path and the zero-candidate break.
-                        hTuple = image.GetGrayval(rows, columns);
+                        ringGray = image.GetGrayval(rows, columns);
                         int tupleLength = rows.TupleLength();
                         HTuple hv_Val = HTuple.TupleGenConst(tupleLength, intensity);
                         ho_ReducedImage.SetGrayval(rows, columns, hv_Val);
                     }
-                    HImage ho_ImageMean = ho_ReducedImage.ReduceDomain(roi);
-                    string defValue = "light";
+                    HImage ho_ImageRoi = ho_ReducedImage.ReduceDomain(roi);
+                    string lightDark = "light";
                     if (defect.contrast == DefectContrast.暗瑕疵)
                     {
-                        defValue = "dark";
+                        lightDark = "dark";
                     }
                     // Local mean and deviation use a 25x25 mask with a 0.2 stddev scale;
                     // defect.threshold is the absolute offset, and the polarity follows
                     // defect.contrast.
-                    HRegion ho_RegionDynThresh = ho_ImageMean.VarThreshold(25, 25, 0.2, defect.threshold, defValue);
+                    HRegion ho_RegionDynThresh = ho_ImageRoi.VarThreshold(25, 25, 0.2, defect.threshold, lightDark);
                     if (defect.dilaWidth > 0)
                     {
                         HRegion dilaRegion = ho_RegionDynThresh.DilationCircle((double)defect.dilaWidth);
                         ho_RegionDynThresh.Dispose();
                         ho_RegionDynThresh = dilaRegion;
                     }
-                    HRegion obj = ho_RegionDynThresh.Connection();
+                    HRegion connected = ho_RegionDynThresh.Connection();
                     ho_RegionDynThresh.Dispose();
-                    ho_RegionDynThresh = obj;
+                    ho_RegionDynThresh = connected;
                     // The area, width and height filters each take a lower bound from the settings
                     // and an upper bound of 99999, so each works as a minimum-size filter.
-                    HRegion obj2 = ho_RegionDynThresh.SelectShape("area", "and", (double)defect.area, 99999.0);
+                    HRegion byArea = ho_RegionDynThresh.SelectShape("area", "and", (double)defect.area, 99999.0);
                     ho_RegionDynThresh.Dispose();
-                    ho_RegionDynThresh = obj2;
-                    HRegion obj3 = ho_RegionDynThresh.SelectShape("width", "and", (double)defect.width, 99999.0);
+                    ho_RegionDynThresh = byArea;
+                    HRegion byWidth = ho_RegionDynThresh.SelectShape("width", "and", (double)defect.width, 99999.0);
                     ho_RegionDynThresh.Dispose();
-                    ho_RegionDynThresh = obj3;
-                    HRegion obj4 = ho_RegionDynThresh.SelectShape("height", "and", (double)defect.height, 99999.0);
+                    ho_RegionDynThresh = byWidth;
+                    HRegion byHeight = ho_RegionDynThresh.SelectShape("height", "and", (double)defect.height, 99999.0);
                     ho_RegionDynThresh.Dispose();
-                    ho_RegionDynThresh = obj4;
-                    int tupleMax = ho_RegionDynThresh.CountObj();
+                    ho_RegionDynThresh = byHeight;
+                    int segmentCount = ho_RegionDynThresh.CountObj();
                     // More than one surviving segment means the part is broken inside this ROI,
-                    // and it counts once toward m however many pieces there are.
-                    if (tupleMax > 1)
+                    // and it counts once toward brokenCount however many pieces there are.
+                    if (segmentCount > 1)
                     {
-                        m++;
+                        brokenCount++;
                         HRegion total = totalRegion.ConcatObj(ho_RegionDynThresh); totalRegion.Dispose(); totalRegion = total;
                         defectData.funtype = "断开数";
                         if (AppCfg.Cfg.showTest)
                         {
-                            for (int j = 1; j <= tupleMax; j++)
+                            for (int j = 1; j <= segmentCount; j++)
                             {
                                 HRegion region2 = ho_RegionDynThresh.SelectObj(j);
                                 FlawInfo flawInfo = new FlawInfo();
@@ -140,25 +139,25 @@ namespace NormeDor.Chip
                             }
                         }
                     }
-                    else if (tupleMax == 1)
+                    else if (segmentCount == 1)
                     {
                         ho_RegionDynThresh.SmallestRectangle2(out double row, out double column, out double phi, out double length, out double length2);
                         // Segment length as a percentage of the ROI's long axis; for example a
                         // half-length of 30 against roiLength1 of 60 gives 50, which is flagged
                         // when defect.percent is higher.
-                        double num5 = length * 2.0 / (roiLength1 * 2.0) * 100.0;
-                        if (num5 < (double)defect.percent)
+                        double lengthPercent = length * 2.0 / (roiLength1 * 2.0) * 100.0;
+                        if (lengthPercent < (double)defect.percent)
                         {
-                            m++;
+                            brokenCount++;
                             HRegion total = totalRegion.ConcatObj(ho_RegionDynThresh); totalRegion.Dispose(); totalRegion = total;
-                            defectData.area = num5;
+                            defectData.area = lengthPercent;
                             defectData.funtype = "百分比";
                             defectData.DefectRegion = totalRegion.Union1();
                             FlawInfo flawInfo2 = new FlawInfo();
                             flawInfo2.desc = "百分比";
                             flawInfo2.CalFeatures(ho_RegionDynThresh);
                             flawInfo2.imgChannel = defect.imgchannel;
-                            flawInfo2.area_rate = (int)num5;
+                            flawInfo2.area_rate = (int)lengthPercent;
                             defectData.flawInfos.Add(flawInfo2);
                         }
                     }
@@ -168,31 +167,31 @@ namespace NormeDor.Chip
                         if (AppCfg.Cfg.showTest) defectData.TransRegion = regionTrans.Clone();
                         defectData.Found = true;
                         defectData.funtype = "灰度差";
-                        if (flag) ho_ReducedImage.SetGrayval(rows, columns, hTuple);
+                        if (ringFlattened) ho_ReducedImage.SetGrayval(rows, columns, ringGray);
                         // The break skips the per-iteration disposal below, so this iteration's
                         // objects are released here.
-                        roi.Dispose(); roi2.Dispose(); region.Dispose();
-                        ho_ReducedImage.Dispose(); ho_ImageMean.Dispose(); ho_RegionDynThresh.Dispose();
+                        roi.Dispose(); roi2.Dispose(); ring.Dispose();
+                        ho_ReducedImage.Dispose(); ho_ImageRoi.Dispose(); ho_RegionDynThresh.Dispose();
                         break;
                     }
-                    if (flag) ho_ReducedImage.SetGrayval(rows, columns, hTuple);
+                    if (ringFlattened) ho_ReducedImage.SetGrayval(rows, columns, ringGray);
 
                     roi.Dispose();
                     roi = null;
                     roi2.Dispose();
                     roi2 = null;
-                    region.Dispose();
-                    region = null;
+                    ring.Dispose();
+                    ring = null;
                     ho_ReducedImage.Dispose();
                     ho_ReducedImage = null;
-                    ho_ImageMean.Dispose();
-                    ho_ImageMean = null;
+                    ho_ImageRoi.Dispose();
+                    ho_ImageRoi = null;
                     ho_RegionDynThresh.Dispose();
                     ho_RegionDynThresh = null;
                 }
-                // The split count has to exceed the limit, so m equal to defect.splitCount still
+                // The split count has to exceed the limit, so brokenCount equal to defect.splitCount still
                 // passes; here result is false even though Found is set.
-                if (m > defect.splitCount)
+                if (brokenCount > defect.splitCount)
                 {
                     result = false;
                     if (AppCfg.Cfg.showTest)
@@ -202,8 +201,8 @@ namespace NormeDor.Chip
                     }
                     defectData.Found = true;
                 }
-                defectRegion.Dispose();
-                defectRegion = null;
+                rois.Dispose();
+                rois = null;
                 totalRegion.Dispose();
                 totalRegion = null;
             }
@@ -260,34 +259,34 @@ namespace NormeDor.Chip
                 double stdev = 0.0;
                 intensity = ho_ReducedImage.Intensity(regionTrans, out stdev);
                 HTuple hv_Threshold;
-                string defValue = defect.contrast == DefectContrast.暗瑕疵 ? "dark" : "light";
+                string lightDark = defect.contrast == DefectContrast.暗瑕疵 ? "dark" : "light";
                 // The smooth_histo threshold is chosen automatically from the histogram of the
                 // reduced image and returned in hv_Threshold for the contrast check below.
-                HRegion ho_RegionDynThresh = ho_ReducedImage.BinaryThreshold("smooth_histo", defValue, out hv_Threshold);
+                HRegion ho_RegionDynThresh = ho_ReducedImage.BinaryThreshold("smooth_histo", lightDark, out hv_Threshold);
                 HRegion obj = ho_RegionDynThresh.Connection(); ho_RegionDynThresh.Dispose(); ho_RegionDynThresh = obj;
                 if (defect.openValue > 0) { obj = ho_RegionDynThresh.OpeningCircle(defect.openValue); ho_RegionDynThresh.Dispose(); ho_RegionDynThresh = obj; }
                 obj = ho_RegionDynThresh.Connection(); ho_RegionDynThresh.Dispose(); ho_RegionDynThresh = obj;
                 // Blobs larger than half of regionTrans are dropped, so a threshold that covers
                 // most of the region does not count as a spot.
                 obj = ho_RegionDynThresh.SelectShape("area", "and", (double)defect.area, (double)regionTrans.Area / 2.0); ho_RegionDynThresh.Dispose(); ho_RegionDynThresh = obj;
-                int tupleMax = ho_RegionDynThresh.CountObj();
-                if (tupleMax > 0)
+                int spotCount = ho_RegionDynThresh.CountObj();
+                if (spotCount > 0)
                 {
                     bool found = false;
                     // A spot counts only when the automatic threshold lies on the defect side of
                     // the region mean and differs from it by more than usethreshold; for example a
                     // mean of 120, a threshold of 90 and usethreshold 20 count as a dark defect.
-                    double v = System.Math.Abs(hv_Threshold[0].D - intensity);
+                    double thresholdGap = System.Math.Abs(hv_Threshold[0].D - intensity);
                     if (defect.contrast == DefectContrast.暗瑕疵)
                     {
-                        if (hv_Threshold[0].D < intensity && v > defect.usethreshold)
+                        if (hv_Threshold[0].D < intensity && thresholdGap > defect.usethreshold)
                         {
                             found = true;
                         }
                     }
                     else if (defect.contrast == DefectContrast.亮瑕疵)
                     {
-                        if (hv_Threshold[0].D > intensity && v > defect.usethreshold)
+                        if (hv_Threshold[0].D > intensity && thresholdGap > defect.usethreshold)
                         {
                             found = true;
                         }
@@ -306,7 +305,7 @@ namespace NormeDor.Chip
                                 FlawInfo flawInfo = new FlawInfo();
                                 flawInfo.desc = "Bin值";
                                 HRegion region = ho_RegionDynThresh.SelectObj(i);
-                                flawInfo.grayvalue = v;
+                                flawInfo.grayvalue = thresholdGap;
                                 flawInfo.CalFeatures(region);
                                 flawInfo.imgChannel = defect.imgchannel;
                                 // Area of each spot as a whole-number percent of regionTrans,
