@@ -99,7 +99,7 @@ namespace NormeDor.Chip
                     HRegion ho_RegionDynThresh = ho_ImageRoi.VarThreshold(25, 25, 0.2, defect.threshold, lightDark);
                     if (defect.dilaWidth > 0)
                     {
-                        HRegion dilaRegion = ho_RegionDynThresh.DilationCircle((double)defect.dilaWidth);
+                        HRegion dilaRegion = ho_RegionDynThresh.DilationCircle(defect.dilaWidth);
                         ho_RegionDynThresh.Dispose();
                         ho_RegionDynThresh = dilaRegion;
                     }
@@ -108,13 +108,13 @@ namespace NormeDor.Chip
                     ho_RegionDynThresh = connected;
                     // The area, width and height filters each take a lower bound from the settings
                     // and an upper bound of 99999, so each works as a minimum-size filter.
-                    HRegion byArea = ho_RegionDynThresh.SelectShape("area", "and", (double)defect.area, 99999.0);
+                    HRegion byArea = ho_RegionDynThresh.SelectShape("area", "and", defect.area, 99999.0);
                     ho_RegionDynThresh.Dispose();
                     ho_RegionDynThresh = byArea;
-                    HRegion byWidth = ho_RegionDynThresh.SelectShape("width", "and", (double)defect.width, 99999.0);
+                    HRegion byWidth = ho_RegionDynThresh.SelectShape("width", "and", defect.width, 99999.0);
                     ho_RegionDynThresh.Dispose();
                     ho_RegionDynThresh = byWidth;
-                    HRegion byHeight = ho_RegionDynThresh.SelectShape("height", "and", (double)defect.height, 99999.0);
+                    HRegion byHeight = ho_RegionDynThresh.SelectShape("height", "and", defect.height, 99999.0);
                     ho_RegionDynThresh.Dispose();
                     ho_RegionDynThresh = byHeight;
                     int segmentCount = ho_RegionDynThresh.CountObj();
@@ -146,7 +146,7 @@ namespace NormeDor.Chip
                         // half-length of 30 against roiLength1 of 60 gives 50, which is flagged
                         // when defect.percent is higher.
                         double lengthPercent = length * 2.0 / (roiLength1 * 2.0) * 100.0;
-                        if (lengthPercent < (double)defect.percent)
+                        if (lengthPercent < defect.percent)
                         {
                             brokenCount++;
                             HRegion total = totalRegion.ConcatObj(ho_RegionDynThresh); totalRegion.Dispose(); totalRegion = total;
@@ -268,7 +268,7 @@ namespace NormeDor.Chip
                 obj = ho_RegionDynThresh.Connection(); ho_RegionDynThresh.Dispose(); ho_RegionDynThresh = obj;
                 // Blobs larger than half of regionTrans are dropped, so a threshold that covers
                 // most of the region does not count as a spot.
-                obj = ho_RegionDynThresh.SelectShape("area", "and", (double)defect.area, (double)regionTrans.Area / 2.0); ho_RegionDynThresh.Dispose(); ho_RegionDynThresh = obj;
+                obj = ho_RegionDynThresh.SelectShape("area", "and", defect.area, (double)regionTrans.Area / 2.0); ho_RegionDynThresh.Dispose(); ho_RegionDynThresh = obj;
                 int spotCount = ho_RegionDynThresh.CountObj();
                 if (spotCount > 0)
                 {
@@ -293,12 +293,12 @@ namespace NormeDor.Chip
                     }
                     if (found)
                     {
-                        HTuple ho_Area = (HTuple)ho_RegionDynThresh.RegionFeatures("area");
+                        HTuple ho_Area = ho_RegionDynThresh.RegionFeatures("area");
                         defectData.funtype = "Bin值";
                         result = true;
                         if (AppCfg.Cfg.showTest)
                         {
-                            defectData.area = (double)ho_Area.TupleMax();
+                            defectData.area = ho_Area.TupleMax();
                             defectData.DefectRegion = ho_RegionDynThresh.Union1();
                             for (int i = 1; i <= ho_RegionDynThresh.CountObj(); i++)
                             {
