@@ -239,16 +239,16 @@ namespace NormeDor.Chip
                                         // Only the absolute difference of the two spacings
                                         // matters, so the pair order does not change the sign. For
                                         // example, spacings of 120.4 and 117.0 give 3.4.
-                                        double distan1 = Math.Abs(avgValue1 - avgValue2);
+                                        double spacingDiff = Math.Abs(avgValue1 - avgValue2);
 
                                         // Linear calibration followed by rounding to 2 decimals,
                                         // so the limits compare against the rounded value. For
-                                        // example, distan1 = 3.456 with KValue = 1.2 and BValue =
+                                        // example, spacingDiff = 3.456 with KValue = 1.2 and BValue =
                                         // 0.1 gives 4.2472, which rounds to 4.25.
-                                        double value = Math.Round((distan1 * defect.KValue + defect.BValue), 2);
+                                        double value = Math.Round((spacingDiff * defect.KValue + defect.BValue), 2);
                                         // RowOff holds the raw pixel difference and RowOffReal
                                         // holds the calibrated value, whatever the edge direction.
-                                        defectData.locationResult.RowOff = Math.Round(distan1, 2);
+                                        defectData.locationResult.RowOff = Math.Round(spacingDiff, 2);
                                         defectData.locationResult.RowOffReal = value;
 
                                         // The limits are exclusive: a value equal to ValueDown or
@@ -428,14 +428,12 @@ namespace NormeDor.Chip
             {
                 int imageWidth, imageHeight;
                 imgSpace.GetImageSize(out imageWidth, out imageHeight);
-                int x, y, wid, hei;
+                int row1, col1, row2, col2;
                 HMeasure measure = new HMeasure();
                 HRegion region = new HRegion();
                 HTuple RowLine = new HTuple(), ColLine = new HTuple();
                 HTuple Amplitude = new HTuple(), Distance = new HTuple(), AllRows1 = new HTuple(), AllCols1 = new HTuple();
-                // HALCON returns the corner rows and columns (row1, col1, row2, col2) into x, y,
-                // wid and hei in that order. The expressions below work with them as corners.
-                regionInspect.SmallestRectangle1(out x, out y, out wid, out hei);
+                regionInspect.SmallestRectangle1(out row1, out col1, out row2, out col2);
                 double length1 = 0, angle = 0;
                 if (EdgeDir == EdgeDir.水平)
                 {
@@ -443,16 +441,16 @@ namespace NormeDor.Chip
                     // rectangles are turned by -π/2 to measure along rows. length1 is half the row
                     // extent, so each profile spans the whole region height. Integer division
                     // truncates the middle, for example rows 101 and 200 give 150.
-                    region.GenRegionLine((x + wid) / 2, y, (x + wid) / 2, hei);
-                    length1 = (wid - x) / 2;
+                    region.GenRegionLine((row1 + row2) / 2, col1, (row1 + row2) / 2, col2);
+                    length1 = (row2 - row1) / 2;
                     angle = -Math.PI / 2;
                 }
                 else
                 {
                     // For the other direction, the sampling line runs down the middle column, with
                     // rectangles at angle 0 spanning half the column extent.
-                    region.GenRegionLine(x, (y + hei) / 2, wid, (y + hei) / 2);
-                    length1 = (hei - y) / 2;
+                    region.GenRegionLine(row1, (col1 + col2) / 2, row2, (col1 + col2) / 2);
+                    length1 = (col2 - col1) / 2;
                 }
                 region.GetRegionPoints(out RowLine, out ColLine);
                 var rows = RowLine.LArr;
