@@ -42,17 +42,12 @@ namespace NormeDor.Chip
                     // becomes 1 to 4. That order decides which edges are paired, so changing dir
                     // or the sort mode changes the result.
                     var sortedRegion = regionInspectCon.SortRegion("first_point", "true", dir);
-                    var dilation = new HRegion();
 
-                    HTuple RowBegin = new HTuple(), ColBegin = new HTuple();
-                    double angle = defect.EdgeDir == EdgeDir.水平 ? -Math.PI / 2 : 0;
                     HTuple OutRows11 = new HTuple(), OutCols11 = new HTuple();
                     HTuple OutRows21 = new HTuple(), OutCols21 = new HTuple();
                     HTuple OutRows31 = new HTuple(), OutCols31 = new HTuple();
                     HTuple OutRows41 = new HTuple(), OutCols41 = new HTuple();
                     HXLDCont xld1 = new HXLDCont(), xld2 = new HXLDCont(), xld3 = new HXLDCont(), xld4 = new HXLDCont();
-
-                    HTuple rows1 = new HTuple(), cols1 = new HTuple(), rows2 = new HTuple(), cols2 = new HTuple();
 
                     {
                         //预处理区域
@@ -374,13 +369,11 @@ namespace NormeDor.Chip
                     }
                     regionInspectCon.Dispose();
                     sortedRegion?.Dispose();
-                    dilation?.Dispose();
                     OutRows11?.Dispose(); OutCols11?.Dispose();
                     OutRows21?.Dispose(); OutCols21?.Dispose();
                     OutRows31?.Dispose(); OutCols31?.Dispose();
                     OutRows41?.Dispose(); OutCols41?.Dispose();
                     xld1?.Dispose(); xld2?.Dispose(); xld3?.Dispose(); xld4?.Dispose();
-                    rows1.Dispose(); cols1.Dispose(); rows2.Dispose(); cols2.Dispose();
                 }
                 else
                 {
