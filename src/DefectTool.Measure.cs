@@ -105,7 +105,7 @@ namespace NormeDor.Chip
                     if (num == count)
                     {
                         image.GetImageSize(out int width, out int height);
-                        double extend1 = -1, extend2 = -1;
+                        double blobRow = -1, blobCol = -1;
                         if (count == 1)
                         {
                             HImage imgReduce = image.ReduceDomain(region_trans);
@@ -121,15 +121,15 @@ namespace NormeDor.Chip
                             // 2.5..2000 px.
                             regionThre = regionThre.SelectShape("rect2_len2", "and", 2.50, 150);
                             regionThre = regionThre.SelectShape("rect2_len1", "and", 2.50, 2000);
-                            HTuple num2 = regionThre.CountObj();
-                            if (num2 > 0)
+                            HTuple blobCount = regionThre.CountObj();
+                            if (blobCount > 0)
                             {
                                 // SmallestRectangle2 returns row, column, phi and the two
-                                // half-lengths in that order. So extend1 is the centre row of the
-                                // dark blob and extend2 its centre column. Both stay -1 when no
+                                // half-lengths in that order. So blobRow is the centre row of the
+                                // dark blob and blobCol its centre column. Both stay -1 when no
                                 // blob passes the shape filter, and the checks below use "> 0" to
                                 // detect that.
-                                regionThre.SmallestRectangle2(out extend1, out extend2, out _, out _, out _);
+                                regionThre.SmallestRectangle2(out blobRow, out blobCol, out _, out _, out _);
                             }
                         }
 
@@ -138,22 +138,22 @@ namespace NormeDor.Chip
                             // Sorted by first row, so object 1 is the upper region and, with two
                             // regions, object 2 is the lower one.
                             region_trans = region_trans.SortRegion("first_point", "true", "row");
-                            HXLDCont xld1 = null; HTuple x = new HTuple();
-                            HTuple x2 = new HTuple();
+                            HXLDCont xld1 = null; HTuple edgeRows1 = new HTuple();
+                            HTuple edgeCols1 = new HTuple();
 
                             // SmallestRectangle1 returns top row, left column, bottom row and
                             // right column. The scan line runs across the full width at the middle
                             // row.
-                            region_trans.SelectObj(1).SmallestRectangle1(out int x3, out int x4, out int row2, out int x5);
+                            region_trans.SelectObj(1).SmallestRectangle1(out int row1, out int col1, out int row2, out int col2);
                             HRegion region = new HRegion();
-                            region.GenRegionLine((x3 + row2) / 2, x4, (x3 + row2) / 2, x5);
+                            region.GenRegionLine((row1 + row2) / 2, col1, (row1 + row2) / 2, col2);
 
-                            if (extend1 > 0 && extend2 > 0)
+                            if (blobRow > 0 && blobCol > 0)
                             {
                                 // When a dark blob was found, the scan line moves to halfway
                                 // between the region's top row and the blob's centre row. The
                                 // upper edge is then searched only in the upper half.
-                                region.GenRegionLine((x3 + extend1) / 2, x4, (x3 + extend1) / 2, x5);
+                                region.GenRegionLine((row1 + blobRow) / 2, col1, (row1 + blobRow) / 2, col2);
                             }
                             region.GetRegionPoints(out HTuple points, out HTuple points2);
 
@@ -187,17 +187,17 @@ namespace NormeDor.Chip
                             for (int i = 0; i < points.TupleLength(); i += 5)
                             {
                                 HMeasure hMeasure = new HMeasure();
-                                double width2 = (row2 - x3) / 2;
-                                if (extend1 > 0 && extend2 > 0)
+                                double measureLength1 = (row2 - row1) / 2;
+                                if (blobRow > 0 && blobCol > 0)
                                 {
                                     // Half of the span from the top row to the blob centre,
                                     // matching the shortened search band. GenMeasureRectangle2
                                     // takes half-lengths.
-                                    width2 = (extend1 - x3) / 2;
+                                    measureLength1 = (blobRow - row1) / 2;
                                 }
                                 // RoiWidth is the half-width across the profile. Pixels in that
                                 // band are averaged, which suppresses noise.
-                                hMeasure.GenMeasureRectangle2(points[i], points2[i], angle, width2, defect.RoiWidth, width, height, "nearest_neighbor");
+                                hMeasure.GenMeasureRectangle2(points[i], points2[i], angle, measureLength1, defect.RoiWidth, width, height, "nearest_neighbor");
                                 // Sigma 1.5 smooths the profile before edge detection. The
                                 // vertical branch uses 1.
                                 hMeasure.MeasurePos(imgSpace1, 1.5, defect.EdgeThre, select, selectType, out HTuple dx, out HTuple dy, out HTuple amplitude, out HTuple distance);
@@ -206,8 +206,8 @@ namespace NormeDor.Chip
                                     // Only rectangles that found an edge add a point, so the
                                     // tuples stay dense with no gaps. Assigning past the end grows
                                     // the HTuple.
-                                    x[index2] = dx[0];
-                                    x2[index2] = dy[0];
+                                    edgeRows1[index2] = dx[0];
+                                    edgeCols1[index2] = dy[0];
                                     index2++;
                                 }
 
@@ -223,17 +223,17 @@ namespace NormeDor.Chip
 
                             // A line fit needs at least three points. With fewer, xld1 stays null
                             // and no distance is computed.
-                            if (x.TupleLength() > 2)
+                            if (edgeRows1.TupleLength() > 2)
                             {
                                 xld1 = new HXLDCont();
-                                xld1.GenContourPolygonXld(x, x2);
+                                xld1.GenContourPolygonXld(edgeRows1, edgeCols1);
                                 if (AppCfg.Cfg.showTest)
                                 {
                                     // Debug view only. Region centre minus 20 px positions the
                                     // label near the edge points.
                                     HRegion region2 = new HRegion();
                                     region2.GenEmptyRegion();
-                                    region2.GenRegionPolygon(x, x2);
+                                    region2.GenRegionPolygon(edgeRows1, edgeCols1);
                                     defectData.meaData.Row = region2.Row - 20;
                                     defectData.meaData.Col = region2.Column - 20;
                                     defectData.meaData.hObjects.Add((HObject)region2.Clone());
@@ -247,8 +247,8 @@ namespace NormeDor.Chip
                             }
 
                             HXLDCont xld2 = null;
-                            HTuple x5b = new HTuple();
-                            HTuple x5a = new HTuple();
+                            HTuple edgeRows2 = new HTuple();
+                            HTuple edgeCols2 = new HTuple();
 
                             int index = 2;
                             if (defect.SingleRegion == true)
@@ -257,16 +257,16 @@ namespace NormeDor.Chip
                             }
                             // With a single region, the same region is scanned again for the
                             // second edge.
-                            region_trans.SelectObj(index).SmallestRectangle1(out int x3b, out int x4b, out int row2b, out int x5c);
+                            region_trans.SelectObj(index).SmallestRectangle1(out int row1b, out int col1b, out int row2b, out int col2b);
                             HRegion region2b = new HRegion();
-                            region2b.GenRegionLine((x3b + row2b) / 2, x4b, (x3b + row2b) / 2, x5c);
+                            region2b.GenRegionLine((row1b + row2b) / 2, col1b, (row1b + row2b) / 2, col2b);
 
-                            if (extend1 > 0 && extend2 > 0)
+                            if (blobRow > 0 && blobCol > 0)
                             {
                                 // For the second edge, the scan line sits halfway between the
                                 // blob's centre row and the region's bottom row, so the lower edge
                                 // is searched only in the lower half.
-                                region2b.GenRegionLine((row2b + extend1) / 2, x4b, (row2b + extend1) / 2, x5c);
+                                region2b.GenRegionLine((row2b + blobRow) / 2, col1b, (row2b + blobRow) / 2, col2b);
                             }
                             region2b.GetRegionPoints(out HTuple points3, out HTuple points4);
 
@@ -289,23 +289,23 @@ namespace NormeDor.Chip
                             }
                             else { selectType2 = "last"; }
 
-                            double width3 = (row2b - x3b) / 2;
-                            if (extend1 > 0 && extend2 > 0)
+                            double measureLength2 = (row2b - row1b) / 2;
+                            if (blobRow > 0 && blobCol > 0)
                             {
                                 // Half of the span from the blob centre to the bottom row. This
                                 // mirrors the upper edge.
-                                width3 = (row2b - extend1) / 2;
+                                measureLength2 = (row2b - blobRow) / 2;
                             }
                             int index3 = 0;
                             for (int i = 0; i < points3.TupleLength(); i += 5)
                             {
                                 HMeasure hMeasure2 = new HMeasure();
-                                hMeasure2.GenMeasureRectangle2(points3[i], points4[i], angle2, width3, defect.RoiWidth, width, height, "nearest_neighbor");
+                                hMeasure2.GenMeasureRectangle2(points3[i], points4[i], angle2, measureLength2, defect.RoiWidth, width, height, "nearest_neighbor");
                                 hMeasure2.MeasurePos(imgSpace2, 1.5, defect.EdgeThre, select2, selectType2, out HTuple dx, out HTuple dy, out HTuple amplitude, out HTuple distance);
                                 if (dx.TupleLength() > 0)
                                 {
-                                    x5b[index3] = dx[0];
-                                    x5a[index3] = dy[0];
+                                    edgeRows2[index3] = dx[0];
+                                    edgeCols2[index3] = dy[0];
                                     index3++;
                                 }
 
@@ -319,15 +319,15 @@ namespace NormeDor.Chip
                                 distance = null;
                             }
 
-                            if (x5b.TupleLength() > 2)
+                            if (edgeRows2.TupleLength() > 2)
                             {
                                 xld2 = new HXLDCont();
-                                xld2.GenContourPolygonXld(x5b, x5a);
+                                xld2.GenContourPolygonXld(edgeRows2, edgeCols2);
                                 if (AppCfg.Cfg.showTest)
                                 {
                                     HRegion region3 = new HRegion();
                                     region3.GenEmptyRegion();
-                                    region3.GenRegionPolygon(x5b, x5a);
+                                    region3.GenRegionPolygon(edgeRows2, edgeCols2);
 
                                     defectData.meaData.hObjects.Add((HObject)region3.Clone());
                                     PreFlawInfo flaw = new PreFlawInfo();
@@ -346,22 +346,22 @@ namespace NormeDor.Chip
                             double PixMin = 0, PixMax = 0;
                             if (xld1 != null && xld2 != null)
                             {
-                                xld1.FitLineContourXld("tukey", -1, 0, 5, 2, out double x6a, out double x6,
-                                    out double x7a, out double x7b, out _, out _, out _);
-                                xld2.FitLineContourXld("tukey", -1, 0, 5, 2, out double x8a, out double x8b,
-                                        out double x8c, out double x9a, out _, out _, out _);
+                                xld1.FitLineContourXld("tukey", -1, 0, 5, 2, out double rowBegin1, out double colBegin1,
+                                    out double rowEnd1, out double colEnd1, out _, out _, out _);
+                                xld2.FitLineContourXld("tukey", -1, 0, 5, 2, out double rowBegin2, out double colBegin2,
+                                        out double rowEnd2, out double colEnd2, out _, out _, out _);
 
                                 // Gives the smallest and largest distance between the second
                                 // fitted segment and the infinite line through the first. The two
                                 // differ when the edges are not exactly parallel.
-                                HMisc.DistanceSl(x6a, x6, x7a, x7b, x8a, x8b, x8c, x9a, out PixMin, out PixMax);
+                                HMisc.DistanceSl(rowBegin1, colBegin1, rowEnd1, colEnd1, rowBegin2, colBegin2, rowEnd2, colEnd2, out PixMin, out PixMax);
                                 if (AppCfg.Cfg.showTest)
                                 {
                                     HRegion hRegion01 = new HRegion();
-                                    hRegion01.GenRegionPoints(x, x2);
+                                    hRegion01.GenRegionPoints(edgeRows1, edgeCols1);
 
                                     HRegion hRegion02 = new HRegion();
-                                    hRegion02.GenRegionPoints(x5b, x5a);
+                                    hRegion02.GenRegionPoints(edgeRows2, edgeCols2);
 
                                     HRegion hRegion001 = hRegion01.Union2(hRegion02);
 
@@ -403,16 +403,16 @@ namespace NormeDor.Chip
                         else if (defect.EdgeDir == EdgeDir.垂直)
                         {
                             HXLDCont xld1 = null;
-                            HTuple x = new HTuple();
-                            HTuple x2 = new HTuple();
+                            HTuple edgeRows1 = new HTuple();
+                            HTuple edgeCols1 = new HTuple();
                             // Sorted by first column, so object 1 is the left region.
                             region_trans = region_trans.SortRegion("first_point", "true", "column");
                             region_trans.SelectObj(1).SmallestRectangle1(
-                                out int x3, out int x4, out int x5b, out int col2);
+                                out int row1, out int col1, out int row2, out int col2);
                             HRegion region = new HRegion();
                             // A vertical scan line through the middle column, spanning the full
                             // height of the region.
-                            region.GenRegionLine(x3, (x4 + col2) / 2, x5b, (x4 + col2) / 2);
+                            region.GenRegionLine(row1, (col1 + col2) / 2, row2, (col1 + col2) / 2);
 
                             region.GetRegionPoints(out HTuple points, out HTuple points2);
 
@@ -444,12 +444,12 @@ namespace NormeDor.Chip
                                 HMeasure hMeasure = new HMeasure();
                                 // The half-length along the profile is half the region's width, so
                                 // each rectangle covers the whole width.
-                                hMeasure.GenMeasureRectangle2(points[i], points2[i], angle, (col2 - x4) / 2, defect.RoiWidth, width, height, "nearest_neighbor");
+                                hMeasure.GenMeasureRectangle2(points[i], points2[i], angle, (col2 - col1) / 2, defect.RoiWidth, width, height, "nearest_neighbor");
                                 hMeasure.MeasurePos(imgSpace1, 1, defect.EdgeThre, select, selectType, out HTuple dx, out HTuple dy, out HTuple amplitude, out HTuple distance);
                                 if (dx.TupleLength() > 0)
                                 {
-                                    x[index2] = dx[0];
-                                    x2[index2] = dy[0];
+                                    edgeRows1[index2] = dx[0];
+                                    edgeCols1[index2] = dy[0];
                                     index2++;
                                 }
 
@@ -463,15 +463,15 @@ namespace NormeDor.Chip
                                 distance = null;
                             }
 
-                            if (x.TupleLength() > 2)
+                            if (edgeRows1.TupleLength() > 2)
                             {
                                 xld1 = new HXLDCont();
-                                xld1.GenContourPolygonXld(x, x2);
+                                xld1.GenContourPolygonXld(edgeRows1, edgeCols1);
                                 if (AppCfg.Cfg.showTest)
                                 {
                                     HRegion region2 = new HRegion();
                                     region2.GenEmptyRegion();
-                                    region2.GenRegionPolygon(x, x2);
+                                    region2.GenRegionPolygon(edgeRows1, edgeCols1);
                                     defectData.meaData.Row = region2.Row - 20;
                                     defectData.meaData.Col = region2.Column - 20;
                                     defectData.meaData.hObjects.Add((HObject)region2.Clone());
@@ -485,8 +485,8 @@ namespace NormeDor.Chip
                             }
 
                             HXLDCont xld2 = null;
-                            HTuple x5a = new HTuple();
-                            HTuple x5 = new HTuple();
+                            HTuple edgeCols2 = new HTuple();
+                            HTuple edgeRows2 = new HTuple();
 
                             int index = 2;
                             if (defect.SingleRegion == true)
@@ -494,9 +494,9 @@ namespace NormeDor.Chip
                                 index = 1;
                             }
                             region_trans.SelectObj(index).SmallestRectangle1(
-                                out int x3b, out int x4b, out int row2b, out int x5c);
+                                out int row1b, out int col1b, out int row2b, out int col2b);
                             HRegion region2b = new HRegion();
-                            region2b.GenRegionLine(x3b, (x4b + x5c) / 2, row2b, (x4b + x5c) / 2);
+                            region2b.GenRegionLine(row1b, (col1b + col2b) / 2, row2b, (col1b + col2b) / 2);
 
                             region2b.GetRegionPoints(out HTuple points3, out HTuple points4);
 
@@ -525,12 +525,12 @@ namespace NormeDor.Chip
                             for (int i = 0; i < points3.TupleLength(); i += 5)
                             {
                                 HMeasure hMeasure2 = new HMeasure();
-                                hMeasure2.GenMeasureRectangle2(points3[i], points4[i], angle2, (x5c - x4b) / 2, defect.RoiWidth, width, height, "nearest_neighbor");
+                                hMeasure2.GenMeasureRectangle2(points3[i], points4[i], angle2, (col2b - col1b) / 2, defect.RoiWidth, width, height, "nearest_neighbor");
                                 hMeasure2.MeasurePos(imgSpace2, 1, defect.EdgeThre, select2, selectType2, out HTuple dx, out HTuple dy, out HTuple amplitude, out HTuple distance);
                                 if (dx.TupleLength() > 0)
                                 {
-                                    x5[index3] = dx[0];
-                                    x5a[index3] = dy[0];
+                                    edgeRows2[index3] = dx[0];
+                                    edgeCols2[index3] = dy[0];
                                     index3++;
                                 }
 
@@ -544,15 +544,15 @@ namespace NormeDor.Chip
                                 distance = null;
                             }
 
-                            if (x5.TupleLength() > 2)
+                            if (edgeRows2.TupleLength() > 2)
                             {
                                 xld2 = new HXLDCont();
-                                xld2.GenContourPolygonXld(x5, x5a);
+                                xld2.GenContourPolygonXld(edgeRows2, edgeCols2);
                                 if (AppCfg.Cfg.showTest)
                                 {
                                     HRegion region3 = new HRegion();
                                     region3.GenEmptyRegion();
-                                    region3.GenRegionPolygon(x5, x5a);
+                                    region3.GenRegionPolygon(edgeRows2, edgeCols2);
                                     defectData.meaData.hObjects.Add((HObject)region3.Clone());
                                     PreFlawInfo flaw = new PreFlawInfo();
                                     flaw.desc = "静态";
@@ -567,19 +567,19 @@ namespace NormeDor.Chip
                             double PixMin = 0, PixMax = 0;
                             if (xld1 != null && xld2 != null)
                             {
-                                xld1.FitLineContourXld("tukey", -1, 0, 5, 2, out double x6a, out double x6,
-                                    out double x7a, out double x7b, out _, out _, out _);
-                                xld2.FitLineContourXld("tukey", -1, 0, 5, 2, out double x8a, out double x8b,
-                                        out double x8c, out double x9a, out _, out _, out _);
+                                xld1.FitLineContourXld("tukey", -1, 0, 5, 2, out double rowBegin1, out double colBegin1,
+                                    out double rowEnd1, out double colEnd1, out _, out _, out _);
+                                xld2.FitLineContourXld("tukey", -1, 0, 5, 2, out double rowBegin2, out double colBegin2,
+                                        out double rowEnd2, out double colEnd2, out _, out _, out _);
 
-                                HMisc.DistanceSl(x6a, x6, x7a, x7b, x8a, x8b, x8c, x9a, out PixMin, out PixMax);
+                                HMisc.DistanceSl(rowBegin1, colBegin1, rowEnd1, colEnd1, rowBegin2, colBegin2, rowEnd2, colEnd2, out PixMin, out PixMax);
                                 if (AppCfg.Cfg.showTest)
                                 {
                                     HRegion hRegion01 = new HRegion();
-                                    hRegion01.GenRegionPoints(x, x2);
+                                    hRegion01.GenRegionPoints(edgeRows1, edgeCols1);
 
                                     HRegion hRegion02 = new HRegion();
-                                    hRegion02.GenRegionPoints(x5, x5a);
+                                    hRegion02.GenRegionPoints(edgeRows2, edgeCols2);
 
                                     HRegion hRegion001 = hRegion01.Union2(hRegion02);
 
@@ -722,19 +722,19 @@ namespace NormeDor.Chip
 
                         HXLDCont xld1 = null;
                         region_trans = region_trans.SortRegion("first_point", "true", "row");
-                        HTuple x = new HTuple();
-                        HTuple x2 = new HTuple();
+                        HTuple edgeRows1 = new HTuple();
+                        HTuple edgeCols1 = new HTuple();
 
                         // The centre, orientation and two half-lengths of the region's smallest
                         // enclosing rotated rectangle.
-                        region_trans.SelectObj(1).SmallestRectangle2(out double rrow1, out double rcol1, out double phi1, out double length2a, out double length2b);
+                        region_trans.SelectObj(1).SmallestRectangle2(out double rrow1, out double rcol1, out double phi1, out double length1First, out double length2First);
                         // The end points lie along the major axis at centre ± length1·(−sin phi,
                         // cos phi). Row grows downward, which is why sin is subtracted for the
                         // head.
-                        double line1head1 = rrow1 - length2a * new HTuple(phi1).TupleSin();
-                        double line1head2 = rcol1 + length2a * new HTuple(phi1).TupleCos();
-                        double line1tail1 = rrow1 + length2a * new HTuple(phi1).TupleSin();
-                        double line1tail2 = rcol1 - length2a * new HTuple(phi1).TupleCos();
+                        double line1head1 = rrow1 - length1First * new HTuple(phi1).TupleSin();
+                        double line1head2 = rcol1 + length1First * new HTuple(phi1).TupleCos();
+                        double line1tail1 = rrow1 + length1First * new HTuple(phi1).TupleSin();
+                        double line1tail2 = rcol1 - length1First * new HTuple(phi1).TupleCos();
 
                         HRegion region = new HRegion();
 
@@ -785,12 +785,12 @@ namespace NormeDor.Chip
                             // The half-length along the profile is the rectangle's short
                             // half-length, so the search spans the region's thickness. EdgeWidth1
                             // is the half-width across the profile.
-                            hMeasure.GenMeasureRectangle2(points[i], points2[i], angle1, length2b, defect.EdgeWidth1, width, height, "nearest_neighbor");
+                            hMeasure.GenMeasureRectangle2(points[i], points2[i], angle1, length2First, defect.EdgeWidth1, width, height, "nearest_neighbor");
                             hMeasure.MeasurePos(image, 1, defect.EdgeThre, select, selectType, out HTuple dx, out HTuple dy, out HTuple amplitude, out HTuple distance);
                             if (dx.TupleLength() > 0)
                             {
-                                x[index2] = dx[0];
-                                x2[index2] = dy[0];
+                                edgeRows1[index2] = dx[0];
+                                edgeCols1[index2] = dy[0];
                                 index2++;
                             }
 
@@ -804,15 +804,15 @@ namespace NormeDor.Chip
                             distance = null;
                         }
 
-                        if (x.TupleLength() > 2)
+                        if (edgeRows1.TupleLength() > 2)
                         {
                             xld1 = new HXLDCont();
-                            xld1.GenContourPolygonXld(x, x2);
+                            xld1.GenContourPolygonXld(edgeRows1, edgeCols1);
                             if (AppCfg.Cfg.showTest)
                             {
                                 HRegion region1b = new HRegion();
                                 region1b.GenEmptyRegion();
-                                region1b.GenRegionPolygon(x, x2);
+                                region1b.GenRegionPolygon(edgeRows1, edgeCols1);
                                 defectData.meaData.Row = region1b.Row - 20;
                                 defectData.meaData.Col = region1b.Column - 20;
                                 defectData.meaData.hObjects.Add((HObject)region1b.Clone());
@@ -833,14 +833,14 @@ namespace NormeDor.Chip
                         }
 
                         HXLDCont xld2 = null;
-                        HTuple x5 = new HTuple();
-                        HTuple x5a = new HTuple();
-                        region_trans.SelectObj(2).SmallestRectangle2(out double rrow2, out double rcol2, out double phi2, out double length2Second,
-                            out double length2b2);
-                        double line2head1 = rrow2 - length2Second * new HTuple(phi2).TupleSin();
-                        double line2head2 = rcol2 + length2Second * new HTuple(phi2).TupleCos();
-                        double line2tail1 = rrow2 + length2Second * new HTuple(phi2).TupleSin();
-                        double line2tail2 = rcol2 - length2Second * new HTuple(phi2).TupleCos();
+                        HTuple edgeRows2 = new HTuple();
+                        HTuple edgeCols2 = new HTuple();
+                        region_trans.SelectObj(2).SmallestRectangle2(out double rrow2, out double rcol2, out double phi2, out double length1Second,
+                            out double length2Second);
+                        double line2head1 = rrow2 - length1Second * new HTuple(phi2).TupleSin();
+                        double line2head2 = rcol2 + length1Second * new HTuple(phi2).TupleCos();
+                        double line2tail1 = rrow2 + length1Second * new HTuple(phi2).TupleSin();
+                        double line2tail2 = rcol2 - length1Second * new HTuple(phi2).TupleCos();
 
                         HRegion region2 = new HRegion();
                         region2.GenRegionLine(line2head1, line2head2, line2tail1, line2tail2);
@@ -882,12 +882,12 @@ namespace NormeDor.Chip
                         for (int i = 0; i < points3.TupleLength(); i += 5)
                         {
                             HMeasure hMeasure2 = new HMeasure();
-                            hMeasure2.GenMeasureRectangle2(points3[i], points4[i], angle2, length2b2, defect.EdgeWidth2, width, height, "nearest_neighbor");
+                            hMeasure2.GenMeasureRectangle2(points3[i], points4[i], angle2, length2Second, defect.EdgeWidth2, width, height, "nearest_neighbor");
                             hMeasure2.MeasurePos(image, 1, defect.EdgeThre, select2, selectType2, out HTuple dx, out HTuple dy, out HTuple amplitude, out HTuple distance);
                             if (dx.TupleLength() > 0)
                             {
-                                x5[index3] = dx[0];
-                                x5a[index3] = dy[0];
+                                edgeRows2[index3] = dx[0];
+                                edgeCols2[index3] = dy[0];
                                 index3++;
                             }
 
@@ -901,15 +901,15 @@ namespace NormeDor.Chip
                             distance = null;
                         }
 
-                        if (x5.TupleLength() > 2)
+                        if (edgeRows2.TupleLength() > 2)
                         {
                             xld2 = new HXLDCont();
-                            xld2.GenContourPolygonXld(x5, x5a);
+                            xld2.GenContourPolygonXld(edgeRows2, edgeCols2);
                             if (AppCfg.Cfg.showTest)
                             {
                                 HRegion region3 = new HRegion();
                                 region3.GenEmptyRegion();
-                                region3.GenRegionPolygon(x5, x5a);
+                                region3.GenRegionPolygon(edgeRows2, edgeCols2);
                                 defectData.meaData.hObjects.Add((HObject)region3.Clone());
                                 PreFlawInfo flaw = new PreFlawInfo();
                                 flaw.desc = "静态";
@@ -929,16 +929,16 @@ namespace NormeDor.Chip
 
                         if (xld1 != null && xld2 != null)
                         {
-                            xld1.FitLineContourXld("tukey", -1, 0, 5, 2, out double x6a, out double x6,
-                                out double x7a, out double x7c, out _, out _, out _);
-                            xld2.FitLineContourXld("tukey", -1, 0, 5, 2, out double x8a, out double x8c,
-                                    out double x8b, out double x9a, out _, out _, out _);
+                            xld1.FitLineContourXld("tukey", -1, 0, 5, 2, out double rowBegin1, out double colBegin1,
+                                out double rowEnd1, out double colEnd1, out _, out _, out _);
+                            xld2.FitLineContourXld("tukey", -1, 0, 5, 2, out double rowBegin2, out double colBegin2,
+                                    out double rowEnd2, out double colEnd2, out _, out _, out _);
 
                             // AngleLl returns radians in (-pi, pi]. The lines below fold the angle
                             // into [-90, 90] degrees because a fitted line has no direction. For
                             // example, 178° becomes -2° and -175° becomes 5°.
-                            double parallelLines = HMisc.AngleLl(x6a, x6, x7a, x7c, x8a, x8c, x8b, x9a);
-                            defectData.PixelValue = new HTuple(parallelLines).TupleDeg();
+                            double lineAngle = HMisc.AngleLl(rowBegin1, colBegin1, rowEnd1, colEnd1, rowBegin2, colBegin2, rowEnd2, colEnd2);
+                            defectData.PixelValue = new HTuple(lineAngle).TupleDeg();
                             if (defectData.PixelValue > 90)
                             {
                                 defectData.PixelValue -= 180;
@@ -957,10 +957,10 @@ namespace NormeDor.Chip
                                 if (AppCfg.Cfg.showTest)
                                 {
                                     HRegion hRegion01 = new HRegion();
-                                    hRegion01.GenRegionPoints(x, x2);
+                                    hRegion01.GenRegionPoints(edgeRows1, edgeCols1);
 
                                     HRegion hRegion02 = new HRegion();
-                                    hRegion02.GenRegionPoints(x5, x5a);
+                                    hRegion02.GenRegionPoints(edgeRows2, edgeCols2);
 
                                     HRegion hRegion001 = hRegion01.Union2(hRegion02);
 
