@@ -876,115 +876,115 @@ namespace NormeDor.Chip
                             for (int j = 1; j <= regionNum; j++)
                             {
                                 var rone1 = rfResult.SelectObj(j);
-                                bool flag1 = true;
+                                bool keep = true;
 
                                 // Channel checks 1 to 4 compare the blob's mean gray value in
                                 // images[k-1] with the mean of the whole regionTrans in that same
                                 // image. The channel named by imgchannel is skipped, as is any
                                 // channel missing from images.
-                                if (defect.logicType1 != LogicType.无条件 && defect.imgchannel != 1 && flag1 && images.Count >= 1)
+                                if (defect.logicType1 != LogicType.无条件 && defect.imgchannel != 1 && keep && images.Count >= 1)
                                 {
-                                    var jiaodi = rone1.Intensity(images[0], out double deviation);
-                                    var r1 = regionTrans.Intensity(images[0], out double deviation1);
+                                    var blobGray = rone1.Intensity(images[0], out double deviation);
+                                    var areaGray = regionTrans.Intensity(images[0], out double deviation1);
                                     switch (defect.logicType1)
                                     {
                                         // 暗 needs the blob to be darker than the area by at least
                                         // logicvalue. For example, an area mean of 120 and a
                                         // logicvalue of 20 needs a blob mean of 100 or less.
                                         case LogicType.暗:
-                                            if (jiaodi > r1 - defect.logicvalue1)
+                                            if (blobGray > areaGray - defect.logicvalue1)
                                             {
-                                                flag1 = false;
+                                                keep = false;
                                             }
                                             break;
                                         // 亮 needs the blob to be brighter by at least logicvalue.
                                         // For example, 120 + 20 needs a blob mean of 140 or more.
                                         case LogicType.亮:
-                                            if (jiaodi < r1 + defect.logicvalue1)
-                                                flag1 = false;
+                                            if (blobGray < areaGray + defect.logicvalue1)
+                                                keep = false;
                                             break;
                                         // 相等 needs the blob mean to lie within plus or minus
                                         // logicvalue of the area mean, both ends included.
                                         case LogicType.相等:
-                                            if (jiaodi < r1 - defect.logicvalue1 || jiaodi > r1 + defect.logicvalue1)
-                                                flag1 = false;
+                                            if (blobGray < areaGray - defect.logicvalue1 || blobGray > areaGray + defect.logicvalue1)
+                                                keep = false;
                                             break;
                                     }
                                 }
 
-                                // Each later channel check runs only while flag1 is still true, so
+                                // Each later channel check runs only while keep is still true, so
                                 // the first failing channel decides the result.
-                                if (defect.logicType2 != LogicType.无条件 && defect.imgchannel != 2 && flag1 && images.Count >= 2)
+                                if (defect.logicType2 != LogicType.无条件 && defect.imgchannel != 2 && keep && images.Count >= 2)
                                 {
-                                    var jiaodi = rone1.Intensity(images[1], out double deviation);
-                                    var r1 = regionTrans.Intensity(images[1], out double deviation1);
+                                    var blobGray = rone1.Intensity(images[1], out double deviation);
+                                    var areaGray = regionTrans.Intensity(images[1], out double deviation1);
                                     switch (defect.logicType2)
                                     {
                                         case LogicType.暗:
-                                            if (jiaodi > r1 - defect.logicvalue2)
+                                            if (blobGray > areaGray - defect.logicvalue2)
                                             {
-                                                flag1 = false;
+                                                keep = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (jiaodi < r1 + defect.logicvalue2)
-                                                flag1 = false;
+                                            if (blobGray < areaGray + defect.logicvalue2)
+                                                keep = false;
                                             break;
                                         case LogicType.相等:
-                                            if (jiaodi < r1 - defect.logicvalue2 || jiaodi > r1 + defect.logicvalue2)
-                                                flag1 = false;
+                                            if (blobGray < areaGray - defect.logicvalue2 || blobGray > areaGray + defect.logicvalue2)
+                                                keep = false;
                                             break;
                                     }
                                 }
 
-                                if (defect.logicType3 != LogicType.无条件 && defect.imgchannel != 3 && flag1 && images.Count >= 3)
+                                if (defect.logicType3 != LogicType.无条件 && defect.imgchannel != 3 && keep && images.Count >= 3)
                                 {
-                                    var jiaodi = rone1.Intensity(images[2], out double deviation);
-                                    var r1 = regionTrans.Intensity(images[2], out double deviation1);
+                                    var blobGray = rone1.Intensity(images[2], out double deviation);
+                                    var areaGray = regionTrans.Intensity(images[2], out double deviation1);
                                     switch (defect.logicType3)
                                     {
                                         case LogicType.暗:
-                                            if (jiaodi > r1 - defect.logicvalue3)
+                                            if (blobGray > areaGray - defect.logicvalue3)
                                             {
-                                                flag1 = false;
+                                                keep = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (jiaodi < r1 + defect.logicvalue3)
-                                                flag1 = false;
+                                            if (blobGray < areaGray + defect.logicvalue3)
+                                                keep = false;
                                             break;
                                         case LogicType.相等:
-                                            if (jiaodi < r1 - defect.logicvalue3 || jiaodi > r1 + defect.logicvalue3)
-                                                flag1 = false;
+                                            if (blobGray < areaGray - defect.logicvalue3 || blobGray > areaGray + defect.logicvalue3)
+                                                keep = false;
                                             break;
                                     }
                                 }
 
-                                if (defect.logicType4 != LogicType.无条件 && defect.imgchannel != 4 && flag1 && images.Count >= 4)
+                                if (defect.logicType4 != LogicType.无条件 && defect.imgchannel != 4 && keep && images.Count >= 4)
                                 {
-                                    var jiaodi = rone1.Intensity(images[3], out double deviation);
-                                    var r1 = regionTrans.Intensity(images[3], out double deviation1);
+                                    var blobGray = rone1.Intensity(images[3], out double deviation);
+                                    var areaGray = regionTrans.Intensity(images[3], out double deviation1);
                                     switch (defect.logicType4)
                                     {
                                         case LogicType.暗:
-                                            if (jiaodi > r1 - defect.logicvalue4)
+                                            if (blobGray > areaGray - defect.logicvalue4)
                                             {
-                                                flag1 = false;
+                                                keep = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (jiaodi < r1 + defect.logicvalue4)
-                                                flag1 = false;
+                                            if (blobGray < areaGray + defect.logicvalue4)
+                                                keep = false;
                                             break;
                                         case LogicType.相等:
-                                            if (jiaodi < r1 - defect.logicvalue4 || jiaodi > r1 + defect.logicvalue4)
-                                                flag1 = false;
+                                            if (blobGray < areaGray - defect.logicvalue4 || blobGray > areaGray + defect.logicvalue4)
+                                                keep = false;
                                             break;
                                     }
                                 }
 
-                                // The colour space checks override flag1. Each active entry sets
-                                // flag1 to its own result, and the first true result ends the
+                                // The colour space checks override keep. Each active entry sets
+                                // keep to its own result, and the first true result ends the
                                 // loop. With any active entry, the blob is therefore kept if at
                                 // least one space check passes, even if a channel check above
                                 // failed.
@@ -995,15 +995,15 @@ namespace NormeDor.Chip
                                     // short.
                                     if (defect.SpaceLogics[z].logicType != LogicType.无条件 && spaceImages != null && spaceImages.Count >= (int)defect.SpaceLogics[z].imageSpace)
                                     {
-                                        flag1 = IsSpaceDefect(rone1, regionTrans, defect.SpaceLogics[z], spaceImages[(int)defect.SpaceLogics[z].imageSpace - 1]);
-                                        if (flag1)
+                                        keep = IsSpaceDefect(rone1, regionTrans, defect.SpaceLogics[z], spaceImages[(int)defect.SpaceLogics[z].imageSpace - 1]);
+                                        if (keep)
                                         {
                                             break;
                                         }
                                     }
                                 }
 
-                                if (flag1)
+                                if (keep)
                                 {
                                     rrc1 = rrc1.TupleConcat(j);
                                 }
@@ -1218,98 +1218,98 @@ namespace NormeDor.Chip
                             for (int j = 1; j <= regionNum; j++)
                             {
                                 var rone1 = rfResult.SelectObj(j);
-                                bool flag1 = true;
+                                bool keep = true;
 
                                 // The same channel and space checks as the area path are applied
                                 // to the merged region as a whole.
-                                if (defect.logicType1 != LogicType.无条件 && defect.imgchannel != 1 && flag1 && images.Count >= 1)
+                                if (defect.logicType1 != LogicType.无条件 && defect.imgchannel != 1 && keep && images.Count >= 1)
                                 {
-                                    var jiaodi = rone1.Intensity(images[0], out double deviation);
-                                    var r1 = regionTrans.Intensity(images[0], out double deviation1);
+                                    var blobGray = rone1.Intensity(images[0], out double deviation);
+                                    var areaGray = regionTrans.Intensity(images[0], out double deviation1);
                                     switch (defect.logicType1)
                                     {
                                         case LogicType.暗:
-                                            if (jiaodi > r1 - defect.logicvalue1)
+                                            if (blobGray > areaGray - defect.logicvalue1)
                                             {
-                                                flag1 = false;
+                                                keep = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (jiaodi < r1 + defect.logicvalue1)
-                                                flag1 = false;
+                                            if (blobGray < areaGray + defect.logicvalue1)
+                                                keep = false;
                                             break;
                                         case LogicType.相等:
-                                            if (jiaodi < r1 - defect.logicvalue1 || jiaodi > r1 + defect.logicvalue1)
-                                                flag1 = false;
+                                            if (blobGray < areaGray - defect.logicvalue1 || blobGray > areaGray + defect.logicvalue1)
+                                                keep = false;
                                             break;
                                     }
                                 }
 
-                                if (defect.logicType2 != LogicType.无条件 && defect.imgchannel != 2 && flag1 && images.Count >= 2)
+                                if (defect.logicType2 != LogicType.无条件 && defect.imgchannel != 2 && keep && images.Count >= 2)
                                 {
-                                    var jiaodi = rone1.Intensity(images[1], out double deviation);
-                                    var r1 = regionTrans.Intensity(images[1], out double deviation1);
+                                    var blobGray = rone1.Intensity(images[1], out double deviation);
+                                    var areaGray = regionTrans.Intensity(images[1], out double deviation1);
                                     switch (defect.logicType2)
                                     {
                                         case LogicType.暗:
-                                            if (jiaodi > r1 - defect.logicvalue2)
+                                            if (blobGray > areaGray - defect.logicvalue2)
                                             {
-                                                flag1 = false;
+                                                keep = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (jiaodi < r1 + defect.logicvalue2)
-                                                flag1 = false;
+                                            if (blobGray < areaGray + defect.logicvalue2)
+                                                keep = false;
                                             break;
                                         case LogicType.相等:
-                                            if (jiaodi < r1 - defect.logicvalue2 || jiaodi > r1 + defect.logicvalue2)
-                                                flag1 = false;
+                                            if (blobGray < areaGray - defect.logicvalue2 || blobGray > areaGray + defect.logicvalue2)
+                                                keep = false;
                                             break;
                                     }
                                 }
 
-                                if (defect.logicType3 != LogicType.无条件 && defect.imgchannel != 3 && flag1 && images.Count >= 3)
+                                if (defect.logicType3 != LogicType.无条件 && defect.imgchannel != 3 && keep && images.Count >= 3)
                                 {
-                                    var jiaodi = rone1.Intensity(images[2], out double deviation);
-                                    var r1 = regionTrans.Intensity(images[2], out double deviation1);
+                                    var blobGray = rone1.Intensity(images[2], out double deviation);
+                                    var areaGray = regionTrans.Intensity(images[2], out double deviation1);
                                     switch (defect.logicType3)
                                     {
                                         case LogicType.暗:
-                                            if (jiaodi > r1 - defect.logicvalue3)
+                                            if (blobGray > areaGray - defect.logicvalue3)
                                             {
-                                                flag1 = false;
+                                                keep = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (jiaodi < r1 + defect.logicvalue3)
-                                                flag1 = false;
+                                            if (blobGray < areaGray + defect.logicvalue3)
+                                                keep = false;
                                             break;
                                         case LogicType.相等:
-                                            if (jiaodi < r1 - defect.logicvalue3 || jiaodi > r1 + defect.logicvalue3)
-                                                flag1 = false;
+                                            if (blobGray < areaGray - defect.logicvalue3 || blobGray > areaGray + defect.logicvalue3)
+                                                keep = false;
                                             break;
                                     }
                                 }
 
-                                if (defect.logicType4 != LogicType.无条件 && defect.imgchannel != 4 && flag1 && images.Count >= 4)
+                                if (defect.logicType4 != LogicType.无条件 && defect.imgchannel != 4 && keep && images.Count >= 4)
                                 {
-                                    var jiaodi = rone1.Intensity(images[3], out double deviation);
-                                    var r1 = regionTrans.Intensity(images[3], out double deviation1);
+                                    var blobGray = rone1.Intensity(images[3], out double deviation);
+                                    var areaGray = regionTrans.Intensity(images[3], out double deviation1);
                                     switch (defect.logicType4)
                                     {
                                         case LogicType.暗:
-                                            if (jiaodi > r1 - defect.logicvalue4)
+                                            if (blobGray > areaGray - defect.logicvalue4)
                                             {
-                                                flag1 = false;
+                                                keep = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (jiaodi < r1 + defect.logicvalue4)
-                                                flag1 = false;
+                                            if (blobGray < areaGray + defect.logicvalue4)
+                                                keep = false;
                                             break;
                                         case LogicType.相等:
-                                            if (jiaodi < r1 - defect.logicvalue4 || jiaodi > r1 + defect.logicvalue4)
-                                                flag1 = false;
+                                            if (blobGray < areaGray - defect.logicvalue4 || blobGray > areaGray + defect.logicvalue4)
+                                                keep = false;
                                             break;
                                     }
                                 }
@@ -1318,15 +1318,15 @@ namespace NormeDor.Chip
                                 {
                                     if (defect.SpaceLogics[z].logicType != LogicType.无条件 && spaceImages != null && spaceImages.Count >= (int)defect.SpaceLogics[z].imageSpace)
                                     {
-                                        flag1 = IsSpaceDefect(rone1, regionTrans, defect.SpaceLogics[z], spaceImages[(int)defect.SpaceLogics[z].imageSpace - 1]);
-                                        if (flag1)
+                                        keep = IsSpaceDefect(rone1, regionTrans, defect.SpaceLogics[z], spaceImages[(int)defect.SpaceLogics[z].imageSpace - 1]);
+                                        if (keep)
                                         {
                                             break;
                                         }
                                     }
                                 }
 
-                                if (flag1)
+                                if (keep)
                                 {
                                     rrc1 = rrc1.TupleConcat(j);
                                 }
@@ -1618,96 +1618,96 @@ namespace NormeDor.Chip
                             for (int j = 1; j <= regionNum; j++)
                             {
                                 var rone1 = rfResult.SelectObj(j);
-                                bool flag1 = true;
+                                bool keep = true;
 
-                                if (defect.logicType1 != LogicType.无条件 && defect.imgchannel != 1 && flag1 && images.Count >= 1)
+                                if (defect.logicType1 != LogicType.无条件 && defect.imgchannel != 1 && keep && images.Count >= 1)
                                 {
-                                    var jiaodi = rone1.Intensity(images[0], out double deviation);
-                                    var r1 = regionTrans.Intensity(images[0], out double deviation1);
+                                    var blobGray = rone1.Intensity(images[0], out double deviation);
+                                    var areaGray = regionTrans.Intensity(images[0], out double deviation1);
                                     switch (defect.logicType1)
                                     {
                                         case LogicType.暗:
-                                            if (jiaodi > r1 - defect.logicvalue1)
+                                            if (blobGray > areaGray - defect.logicvalue1)
                                             {
-                                                flag1 = false;
+                                                keep = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (jiaodi < r1 + defect.logicvalue1)
-                                                flag1 = false;
+                                            if (blobGray < areaGray + defect.logicvalue1)
+                                                keep = false;
                                             break;
                                         case LogicType.相等:
-                                            if (jiaodi < r1 - defect.logicvalue1 || jiaodi > r1 + defect.logicvalue1)
-                                                flag1 = false;
+                                            if (blobGray < areaGray - defect.logicvalue1 || blobGray > areaGray + defect.logicvalue1)
+                                                keep = false;
                                             break;
                                     }
                                 }
 
-                                if (defect.logicType2 != LogicType.无条件 && defect.imgchannel != 2 && flag1 && images.Count >= 2)
+                                if (defect.logicType2 != LogicType.无条件 && defect.imgchannel != 2 && keep && images.Count >= 2)
                                 {
-                                    var jiaodi = rone1.Intensity(images[1], out double deviation);
-                                    var r1 = regionTrans.Intensity(images[1], out double deviation1);
+                                    var blobGray = rone1.Intensity(images[1], out double deviation);
+                                    var areaGray = regionTrans.Intensity(images[1], out double deviation1);
                                     switch (defect.logicType2)
                                     {
                                         case LogicType.暗:
-                                            if (jiaodi > r1 - defect.logicvalue2)
+                                            if (blobGray > areaGray - defect.logicvalue2)
                                             {
-                                                flag1 = false;
+                                                keep = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (jiaodi < r1 + defect.logicvalue2)
-                                                flag1 = false;
+                                            if (blobGray < areaGray + defect.logicvalue2)
+                                                keep = false;
                                             break;
                                         case LogicType.相等:
-                                            if (jiaodi < r1 - defect.logicvalue2 || jiaodi > r1 + defect.logicvalue2)
-                                                flag1 = false;
+                                            if (blobGray < areaGray - defect.logicvalue2 || blobGray > areaGray + defect.logicvalue2)
+                                                keep = false;
                                             break;
                                     }
                                 }
 
-                                if (defect.logicType3 != LogicType.无条件 && defect.imgchannel != 3 && flag1 && images.Count >= 3)
+                                if (defect.logicType3 != LogicType.无条件 && defect.imgchannel != 3 && keep && images.Count >= 3)
                                 {
-                                    var jiaodi = rone1.Intensity(images[2], out double deviation);
-                                    var r1 = regionTrans.Intensity(images[2], out double deviation1);
+                                    var blobGray = rone1.Intensity(images[2], out double deviation);
+                                    var areaGray = regionTrans.Intensity(images[2], out double deviation1);
                                     switch (defect.logicType3)
                                     {
                                         case LogicType.暗:
-                                            if (jiaodi > r1 - defect.logicvalue3)
+                                            if (blobGray > areaGray - defect.logicvalue3)
                                             {
-                                                flag1 = false;
+                                                keep = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (jiaodi < r1 + defect.logicvalue3)
-                                                flag1 = false;
+                                            if (blobGray < areaGray + defect.logicvalue3)
+                                                keep = false;
                                             break;
                                         case LogicType.相等:
-                                            if (jiaodi < r1 - defect.logicvalue3 || jiaodi > r1 + defect.logicvalue3)
-                                                flag1 = false;
+                                            if (blobGray < areaGray - defect.logicvalue3 || blobGray > areaGray + defect.logicvalue3)
+                                                keep = false;
                                             break;
                                     }
                                 }
 
-                                if (defect.logicType4 != LogicType.无条件 && defect.imgchannel != 4 && flag1 && images.Count >= 4)
+                                if (defect.logicType4 != LogicType.无条件 && defect.imgchannel != 4 && keep && images.Count >= 4)
                                 {
-                                    var jiaodi = rone1.Intensity(images[3], out double deviation);
-                                    var r1 = regionTrans.Intensity(images[3], out double deviation1);
+                                    var blobGray = rone1.Intensity(images[3], out double deviation);
+                                    var areaGray = regionTrans.Intensity(images[3], out double deviation1);
                                     switch (defect.logicType4)
                                     {
                                         case LogicType.暗:
-                                            if (jiaodi > r1 - defect.logicvalue4)
+                                            if (blobGray > areaGray - defect.logicvalue4)
                                             {
-                                                flag1 = false;
+                                                keep = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (jiaodi < r1 + defect.logicvalue4)
-                                                flag1 = false;
+                                            if (blobGray < areaGray + defect.logicvalue4)
+                                                keep = false;
                                             break;
                                         case LogicType.相等:
-                                            if (jiaodi < r1 - defect.logicvalue4 || jiaodi > r1 + defect.logicvalue4)
-                                                flag1 = false;
+                                            if (blobGray < areaGray - defect.logicvalue4 || blobGray > areaGray + defect.logicvalue4)
+                                                keep = false;
                                             break;
                                     }
                                 }
@@ -1716,15 +1716,15 @@ namespace NormeDor.Chip
                                 {
                                     if (defect.SpaceLogics[z].logicType != LogicType.无条件 && spaceImages != null && spaceImages.Count >= (int)defect.SpaceLogics[z].imageSpace)
                                     {
-                                        flag1 = IsSpaceDefect(rone1, regionTrans, defect.SpaceLogics[z], spaceImages[(int)defect.SpaceLogics[z].imageSpace - 1]);
-                                        if (flag1)
+                                        keep = IsSpaceDefect(rone1, regionTrans, defect.SpaceLogics[z], spaceImages[(int)defect.SpaceLogics[z].imageSpace - 1]);
+                                        if (keep)
                                         {
                                             break;
                                         }
                                     }
                                 }
 
-                                if (flag1)
+                                if (keep)
                                 {
                                     rrc1 = rrc1.TupleConcat(j);
                                 }
