@@ -677,7 +677,6 @@ namespace NormeDor.Chip
                                     area[12] = "dist_deviation";
                                     area[13] = "rect2_phi";
                                     var feature = rone.RegionFeatures(area);
-                                    double jiaoditemp = (double)rone.Area.TupleMax();
                                     var circularity = (double)feature[1];
                                     var width = (double)feature[2];
                                     var height = (double)feature[3];
@@ -820,7 +819,6 @@ namespace NormeDor.Chip
                                     area[12] = "dist_deviation";
                                     area[13] = "rect2_phi";
                                     var feature = rone.RegionFeatures(area);
-                                    double jiaoditemp = (double)rone.Area.TupleMax();
                                     var circularity = (double)feature[1];
                                     var width = (double)feature[2];
                                     var height = (double)feature[3];
@@ -1464,7 +1462,6 @@ namespace NormeDor.Chip
                                     area[11] = "area_holes";
                                     area[12] = "dist_deviation";
                                     var feature = rone.RegionFeatures(area);
-                                    double jiaoditemp = (double)rone.Area.TupleMax();
                                     var circularity = (double)feature[1];
                                     var width = (double)feature[2];
                                     var height = (double)feature[3];
@@ -1572,7 +1569,6 @@ namespace NormeDor.Chip
                                     area[11] = "area_holes";
                                     area[12] = "dist_deviation";
                                     var feature = rone.RegionFeatures(area);
-                                    double jiaoditemp = (double)rone.Area.TupleMax();
                                     var circularity = (double)feature[1];
                                     var width = (double)feature[2];
                                     var height = (double)feature[3];
@@ -2079,7 +2075,6 @@ namespace NormeDor.Chip
                                     area[11] = "area_holes";
                                     area[12] = "dist_deviation";
                                     var feature = rone.RegionFeatures(area);
-                                    double jiaoditemp = (double)rone.Area.TupleMax();
                                     var circularity = (double)feature[1];
                                     var width = (double)feature[2];
                                     var height = (double)feature[3];
@@ -2190,7 +2185,6 @@ namespace NormeDor.Chip
                                     area[11] = "area_holes";
                                     area[12] = "dist_deviation";
                                     var feature = rone.RegionFeatures(area);
-                                    double jiaoditemp = (double)rone.Area.TupleMax();
                                     var circularity = (double)feature[1];
                                     var width = (double)feature[2];
                                     var height = (double)feature[3];
