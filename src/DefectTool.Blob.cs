@@ -1864,52 +1864,52 @@ namespace NormeDor.Chip
                         case FunType.Standard:
                             // The ring is 10 pixels wide: the area dilated by 10, minus the area
                             // itself.
-                            var mtempregion = regionTrans.DilationCircle(10);
-                            var mtempregion2 = mtempregion.Difference(regionTrans);
-                            var jiaodi1 = regionTrans.Intensity(image, out double deviation3);
-                            var image_bu = image.ReduceDomain(mtempregion);
-                            mtempregion2.GetRegionPoints(out HTuple row_all, out HTuple colum_all);
-                            var gary = new HTuple();
-                            bool huanyuanbuxingcaozuo = false;
+                            var dilated = regionTrans.DilationCircle(10);
+                            var ring = dilated.Difference(regionTrans);
+                            var fillGray = regionTrans.Intensity(image, out double deviation3);
+                            var imageFilled = image.ReduceDomain(dilated);
+                            ring.GetRegionPoints(out HTuple row_all, out HTuple colum_all);
+                            var ringGray = new HTuple();
+                            bool ringFilled = false;
                             // The ring is written only when every ring point lies inside the
                             // image, because writing outside the bounds would fail.
                             if (row_all.TupleLength() >= 0 && row_all.TupleMax() < iHeight && colum_all.TupleMax() < iWidth && row_all.TupleMin() >= 0 && colum_all.TupleMin() >= 0)
                             {
                                 // The gray values of the ring are saved first, so they can be
                                 // written back after the variance threshold.
-                                gary = (HTuple)image.GetGrayval(row_all, colum_all);//备份原来的灰度值,主要是以免影响后续算法。提取strut图像时，要对ROI进行return操作,故改变了图像的定义域
-                                int huanyuana = row_all.TupleLength();
-                                var genConst = HTuple.TupleGenConst(huanyuana, jiaodi1);
+                                ringGray = (HTuple)image.GetGrayval(row_all, colum_all);//备份原来的灰度值,主要是以免影响后续算法。提取strut图像时，要对ROI进行return操作,故改变了图像的定义域
+                                int ringCount = row_all.TupleLength();
+                                var genConst = HTuple.TupleGenConst(ringCount, fillGray);
                                 // SetGrayval writes into the pixel buffer, which may be shared
                                 // with image. That is why the saved values are restored below.
-                                image_bu.SetGrayval(row_all, colum_all, genConst);
-                                huanyuanbuxingcaozuo = true;
+                                imageFilled.SetGrayval(row_all, colum_all, genConst);
+                                ringFilled = true;
                             }
-                            var imgsf = image_bu.ReduceDomain(regionTrans);
+                            var imageFilledArea = imageFilled.ReduceDomain(regionTrans);
                             // VarThreshold with a standard-deviation scale of 0.8 and an absolute
                             // threshold of threfun. The window is matrixwidth by matrixheight.
-                            region1 = imgsf.VarThreshold((defect.matrixwidth), (defect.matrixheight), 0.8, defect.threfun, contrast);
-                            if (huanyuanbuxingcaozuo)
-                                image_bu.SetGrayval(row_all, colum_all, gary);
-                            mtempregion.Dispose();
-                            mtempregion = null;
-                            mtempregion2.Dispose();
-                            mtempregion2 = null;
-                            image_bu.Dispose();
-                            image_bu = null;
-                            imgsf.Dispose();
-                            imgsf = null;
+                            region1 = imageFilledArea.VarThreshold((defect.matrixwidth), (defect.matrixheight), 0.8, defect.threfun, contrast);
+                            if (ringFilled)
+                                imageFilled.SetGrayval(row_all, colum_all, ringGray);
+                            dilated.Dispose();
+                            dilated = null;
+                            ring.Dispose();
+                            ring = null;
+                            imageFilled.Dispose();
+                            imageFilled = null;
+                            imageFilledArea.Dispose();
+                            imageFilledArea = null;
                             break;
                         // Average uses a single global limit: the area mean minus threfun for dark
                         // flaws, or plus threfun for light flaws.
                         case FunType.Average:
-                            var jiaodi = regionTrans.Intensity(image, out double deviation);
-                            var jiaodiimg = image.ReduceDomain(regionTrans);
+                            var meanGray = regionTrans.Intensity(image, out double deviation);
+                            var imageArea = image.ReduceDomain(regionTrans);
                             double min = 0, max = 255;
                             if (defect.contrast == DefectContrast.暗瑕疵)
                             {
                                 min = 0;
-                                max = jiaodi - defect.threfun;
+                                max = meanGray - defect.threfun;
                                 // The upper limit is kept at 1 or more, so the band [0, max] stays
                                 // valid when threfun is larger than the mean.
                                 if (max <= 0)
@@ -1918,14 +1918,14 @@ namespace NormeDor.Chip
                             else
                             {
                                 max = 255;
-                                min = jiaodi + defect.threfun;
+                                min = meanGray + defect.threfun;
                                 // The lower limit is capped at 255, so the band [min, 255] never
                                 // becomes empty, as long as min is not above 255.
                                 if (min >= 255)
                                     min = 255;
                             }
-                            region1 = jiaodiimg.Threshold(min, max);
-                            jiaodiimg.Dispose();
+                            region1 = imageArea.Threshold(min, max);
+                            imageArea.Dispose();
                             break;
                     }
                     // The same closing-then-opening order as the static branch, using the same
@@ -2296,10 +2296,10 @@ namespace NormeDor.Chip
                     {
                         var area2 = (double)(defect.areafunScale / 100 * regionBase.Area);
                         var ffResult = region1.SelectShape("area", "and", defect.areafunScalearea, 9999999);
-                        var twduunion = ffResult.Union1();
+                        var merged = ffResult.Union1();
                         rfResult.Dispose();
-                        rfResult = twduunion.SelectShape("area", "and", area2, 9999999);
-                        twduunion.Dispose();
+                        rfResult = merged.SelectShape("area", "and", area2, 9999999);
+                        merged.Dispose();
 
                         num = rfResult.CountObj();
                         if (num > 0)
@@ -2361,11 +2361,11 @@ namespace NormeDor.Chip
                     if (defect.areafunAdd > 0)
                     {
                         var ffResult = region1.SelectShape("area", "and", defect.areafunAddarea, 9999999);
-                        var tewefwref = ffResult.Union1();
+                        var merged = ffResult.Union1();
                         ffResult.Dispose();
                         rfResult.Dispose();
-                        rfResult = tewefwref.SelectShape("area", "and", defect.areafunAdd, 9999999);
-                        tewefwref.Dispose();
+                        rfResult = merged.SelectShape("area", "and", defect.areafunAdd, 9999999);
+                        merged.Dispose();
 
                         num = rfResult.CountObj();
                         if (num > 0)
