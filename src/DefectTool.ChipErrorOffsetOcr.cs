@@ -143,10 +143,10 @@ namespace NormeDor.Chip
             row = 0;
             column = 0;
             angle = 0;
-            HImage timg = image.ReduceDomain(part);
+            HImage partImage = image.ReduceDomain(part);
             // As in the region match of SmallInfoMap: degrees to radians, angleEnd as the extent,
             // minScore as a percentage.
-            timg.FindShapeModel(model, new HTuple(matchInfo.angleStart).TupleRad(), new HTuple(matchInfo.angleEnd).TupleRad(),
+            partImage.FindShapeModel(model, new HTuple(matchInfo.angleStart).TupleRad(), new HTuple(matchInfo.angleEnd).TupleRad(),
                 (double)matchInfo.minScore / 100, 1, matchInfo.overLap, "least_squares", matchInfo.numLevels, matchInfo.greediness,
                 out HTuple mrow, out HTuple mcolumn, out HTuple mangle, out HTuple mscore);
             bool found = mrow.TupleLength() > 0;
@@ -156,7 +156,7 @@ namespace NormeDor.Chip
                 column = mcolumn[0].D;
                 angle = mangle[0].D;
             }
-            timg.Dispose();
+            partImage.Dispose();
             mrow.Dispose(); mcolumn.Dispose(); mangle.Dispose(); mscore.Dispose();
             return found;
         }

@@ -206,13 +206,13 @@ namespace NormeDor.Chip
                     }
                     HRegion regionConn = regionVar.Connection();
                     HRegion regionSel = regionConn.SelectShape("area", "and", Math.Max(1.0, defect.area), 9999999.0);
-                    int m = regionSel.CountObj();
-                    if (m > 0)
+                    int blobCount = regionSel.CountObj();
+                    if (blobCount > 0)
                     {
                         HRegion concat = count == 0 ? regionSel.Clone() : kept.ConcatObj(regionSel);
                         kept.Dispose();
                         kept = concat;
-                        count += m;
+                        count += blobCount;
                     }
                     roi.Dispose();
                     regionVar.Dispose();
