@@ -109,7 +109,7 @@ namespace NormeDor.Chip
                     int count = regionSel.CountObj();
                     if (count > 0)
                     {
-                        defectData.area = (double)regionSel.Area.TupleMax();
+                        defectData.area = regionSel.Area.TupleMax();
                         ReportKept(defectData, regionSel, outline, "缺损", defect.imgchannel);
                     }
                     // The expected outline goes back to the caller for its removal area.
@@ -147,7 +147,7 @@ namespace NormeDor.Chip
             // As in the region match of SmallInfoMap: degrees to radians, angleEnd as the extent,
             // minScore as a percentage.
             partImage.FindShapeModel(model, new HTuple(matchInfo.angleStart).TupleRad(), new HTuple(matchInfo.angleEnd).TupleRad(),
-                (double)matchInfo.minScore / 100, 1, matchInfo.overLap, "least_squares", matchInfo.numLevels, matchInfo.greediness,
+                matchInfo.minScore / 100, 1, matchInfo.overLap, "least_squares", matchInfo.numLevels, matchInfo.greediness,
                 out HTuple mrow, out HTuple mcolumn, out HTuple mangle, out HTuple mscore);
             bool found = mrow.TupleLength() > 0;
             if (found)

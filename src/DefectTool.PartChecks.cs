@@ -38,7 +38,7 @@ namespace NormeDor.Chip
         /// </summary>
         private int AreaRate(HRegion region, HRegion regionTrans)
         {
-            double total = (double)regionTrans.Area;
+            double total = regionTrans.Area;
             if (total <= 0) return 0;
             return (int)((double)region.Area / total * 100);
         }
@@ -156,7 +156,7 @@ namespace NormeDor.Chip
                 int count = regionSel.CountObj();
                 if (count > 0)
                 {
-                    defectData.area = (double)regionSel.Area.TupleMax();
+                    defectData.area = regionSel.Area.TupleMax();
                     ReportKept(defectData, regionSel, regionTrans, "多金", defect.imgchannel);
                 }
                 regionSel.Dispose();
@@ -221,7 +221,7 @@ namespace NormeDor.Chip
                 }
                 if (count > 0)
                 {
-                    defectData.area = (double)kept.Area.TupleMax();
+                    defectData.area = kept.Area.TupleMax();
                     ReportKept(defectData, kept, regionTrans, "凸起", defect.imgchannel);
                 }
                 parts.Dispose();
@@ -275,7 +275,7 @@ namespace NormeDor.Chip
                 int count = regionSel.CountObj();
                 if (count > 0)
                 {
-                    defectData.area = (double)regionSel.Area.TupleMax();
+                    defectData.area = regionSel.Area.TupleMax();
                     ReportKept(defectData, regionSel, regionTrans, "竖条", defect.imgchannel);
                 }
                 regionSel.Dispose();
@@ -335,7 +335,7 @@ namespace NormeDor.Chip
                     filled.Dispose();
                     regionThre.Dispose();
                 }
-                double regionArea = (double)regionTrans.Area;
+                double regionArea = regionTrans.Area;
                 double percent = regionArea > 0 ? (double)mesa.Area / regionArea * 100 : 0;
                 defectData.area = Math.Round(percent, 2);
                 if (percent < defect.percent)
@@ -505,7 +505,7 @@ namespace NormeDor.Chip
                 int count = regionSel.CountObj();
                 if (count > 0)
                 {
-                    defectData.area = (double)regionSel.Area.TupleMax();
+                    defectData.area = regionSel.Area.TupleMax();
                     ReportKept(defectData, regionSel, regionTrans, "PV残留", defect.imgchannel);
                 }
                 regionSel.Dispose();
