@@ -612,12 +612,12 @@ namespace NormeDor.Chip
                         }
                     }
 
-                    baseRegion.SmallestRectangle2(out double rectBaseRow, out double ectBaseCol, out double rectBaseAngle, out double length1Base, out double length2Base);
+                    baseRegion.SmallestRectangle2(out double rectBaseRow, out double rectBaseCol, out double rectBaseAngle, out double length1Base, out double length2Base);
 
                     // Offsets are absolute, so the direction of the shift is lost. The angle is
                     // measured on its own, not against the pocket's angle.
                     var rowOff = Math.Round(Math.Abs(rectRow - rectBaseRow), 1);
-                    var colOff = Math.Round(Math.Abs(rectCol - ectBaseCol), 1);
+                    var colOff = Math.Round(Math.Abs(rectCol - rectBaseCol), 1);
                     var angleNew = Math.Round(new HTuple(rectAngle).TupleDeg()[0].D, 1);
                     if (angleNew > 45)
                     {
