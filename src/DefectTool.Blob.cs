@@ -1110,7 +1110,7 @@ namespace NormeDor.Chip
                             {
                                 // In debug mode, area is the largest single blob area, not the
                                 // sum.
-                                defectData.area = (double)area.TupleMax();
+                                defectData.area = area.TupleMax();
                                 defectData.DefectRegion = rfResult.Union1();
                             }
 
@@ -2229,7 +2229,7 @@ namespace NormeDor.Chip
                                 var row2 = rfResult.RegionFeatures("area");
                                 if (AppCfg.Cfg.showTest)
                                 {
-                                    defectData.area = (double)row2.TupleMax();
+                                    defectData.area = row2.TupleMax();
                                     defectData.DefectRegion = rfResult.Union1();
                                 }
 
