@@ -677,7 +677,6 @@ namespace NormeDor.Chip
                                     area[12] = "dist_deviation";
                                     area[13] = "rect2_phi";
                                     var feature = rone.RegionFeatures(area);
-                                    double jiaoditemp = (double)rone.Area.TupleMax();
                                     var circularity = (double)feature[1];
                                     var width = (double)feature[2];
                                     var height = (double)feature[3];
@@ -820,7 +819,6 @@ namespace NormeDor.Chip
                                     area[12] = "dist_deviation";
                                     area[13] = "rect2_phi";
                                     var feature = rone.RegionFeatures(area);
-                                    double jiaoditemp = (double)rone.Area.TupleMax();
                                     var circularity = (double)feature[1];
                                     var width = (double)feature[2];
                                     var height = (double)feature[3];
@@ -876,115 +874,115 @@ namespace NormeDor.Chip
                             for (int j = 1; j <= regionNum; j++)
                             {
                                 var rone1 = rfResult.SelectObj(j);
-                                bool flag1 = true;
+                                bool keep = true;
 
                                 // Channel checks 1 to 4 compare the blob's mean gray value in
                                 // images[k-1] with the mean of the whole regionTrans in that same
                                 // image. The channel named by imgchannel is skipped, as is any
                                 // channel missing from images.
-                                if (defect.logicType1 != LogicType.无条件 && defect.imgchannel != 1 && flag1 && images.Count >= 1)
+                                if (defect.logicType1 != LogicType.无条件 && defect.imgchannel != 1 && keep && images.Count >= 1)
                                 {
-                                    var jiaodi = rone1.Intensity(images[0], out double deviation);
-                                    var r1 = regionTrans.Intensity(images[0], out double deviation1);
+                                    var blobGray = rone1.Intensity(images[0], out double deviation);
+                                    var areaGray = regionTrans.Intensity(images[0], out double deviation1);
                                     switch (defect.logicType1)
                                     {
                                         // 暗 needs the blob to be darker than the area by at least
                                         // logicvalue. For example, an area mean of 120 and a
                                         // logicvalue of 20 needs a blob mean of 100 or less.
                                         case LogicType.暗:
-                                            if (jiaodi > r1 - defect.logicvalue1)
+                                            if (blobGray > areaGray - defect.logicvalue1)
                                             {
-                                                flag1 = false;
+                                                keep = false;
                                             }
                                             break;
                                         // 亮 needs the blob to be brighter by at least logicvalue.
                                         // For example, 120 + 20 needs a blob mean of 140 or more.
                                         case LogicType.亮:
-                                            if (jiaodi < r1 + defect.logicvalue1)
-                                                flag1 = false;
+                                            if (blobGray < areaGray + defect.logicvalue1)
+                                                keep = false;
                                             break;
                                         // 相等 needs the blob mean to lie within plus or minus
                                         // logicvalue of the area mean, both ends included.
                                         case LogicType.相等:
-                                            if (jiaodi < r1 - defect.logicvalue1 || jiaodi > r1 + defect.logicvalue1)
-                                                flag1 = false;
+                                            if (blobGray < areaGray - defect.logicvalue1 || blobGray > areaGray + defect.logicvalue1)
+                                                keep = false;
                                             break;
                                     }
                                 }
 
-                                // Each later channel check runs only while flag1 is still true, so
+                                // Each later channel check runs only while keep is still true, so
                                 // the first failing channel decides the result.
-                                if (defect.logicType2 != LogicType.无条件 && defect.imgchannel != 2 && flag1 && images.Count >= 2)
+                                if (defect.logicType2 != LogicType.无条件 && defect.imgchannel != 2 && keep && images.Count >= 2)
                                 {
-                                    var jiaodi = rone1.Intensity(images[1], out double deviation);
-                                    var r1 = regionTrans.Intensity(images[1], out double deviation1);
+                                    var blobGray = rone1.Intensity(images[1], out double deviation);
+                                    var areaGray = regionTrans.Intensity(images[1], out double deviation1);
                                     switch (defect.logicType2)
                                     {
                                         case LogicType.暗:
-                                            if (jiaodi > r1 - defect.logicvalue2)
+                                            if (blobGray > areaGray - defect.logicvalue2)
                                             {
-                                                flag1 = false;
+                                                keep = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (jiaodi < r1 + defect.logicvalue2)
-                                                flag1 = false;
+                                            if (blobGray < areaGray + defect.logicvalue2)
+                                                keep = false;
                                             break;
                                         case LogicType.相等:
-                                            if (jiaodi < r1 - defect.logicvalue2 || jiaodi > r1 + defect.logicvalue2)
-                                                flag1 = false;
+                                            if (blobGray < areaGray - defect.logicvalue2 || blobGray > areaGray + defect.logicvalue2)
+                                                keep = false;
                                             break;
                                     }
                                 }
 
-                                if (defect.logicType3 != LogicType.无条件 && defect.imgchannel != 3 && flag1 && images.Count >= 3)
+                                if (defect.logicType3 != LogicType.无条件 && defect.imgchannel != 3 && keep && images.Count >= 3)
                                 {
-                                    var jiaodi = rone1.Intensity(images[2], out double deviation);
-                                    var r1 = regionTrans.Intensity(images[2], out double deviation1);
+                                    var blobGray = rone1.Intensity(images[2], out double deviation);
+                                    var areaGray = regionTrans.Intensity(images[2], out double deviation1);
                                     switch (defect.logicType3)
                                     {
                                         case LogicType.暗:
-                                            if (jiaodi > r1 - defect.logicvalue3)
+                                            if (blobGray > areaGray - defect.logicvalue3)
                                             {
-                                                flag1 = false;
+                                                keep = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (jiaodi < r1 + defect.logicvalue3)
-                                                flag1 = false;
+                                            if (blobGray < areaGray + defect.logicvalue3)
+                                                keep = false;
                                             break;
                                         case LogicType.相等:
-                                            if (jiaodi < r1 - defect.logicvalue3 || jiaodi > r1 + defect.logicvalue3)
-                                                flag1 = false;
+                                            if (blobGray < areaGray - defect.logicvalue3 || blobGray > areaGray + defect.logicvalue3)
+                                                keep = false;
                                             break;
                                     }
                                 }
 
-                                if (defect.logicType4 != LogicType.无条件 && defect.imgchannel != 4 && flag1 && images.Count >= 4)
+                                if (defect.logicType4 != LogicType.无条件 && defect.imgchannel != 4 && keep && images.Count >= 4)
                                 {
-                                    var jiaodi = rone1.Intensity(images[3], out double deviation);
-                                    var r1 = regionTrans.Intensity(images[3], out double deviation1);
+                                    var blobGray = rone1.Intensity(images[3], out double deviation);
+                                    var areaGray = regionTrans.Intensity(images[3], out double deviation1);
                                     switch (defect.logicType4)
                                     {
                                         case LogicType.暗:
-                                            if (jiaodi > r1 - defect.logicvalue4)
+                                            if (blobGray > areaGray - defect.logicvalue4)
                                             {
-                                                flag1 = false;
+                                                keep = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (jiaodi < r1 + defect.logicvalue4)
-                                                flag1 = false;
+                                            if (blobGray < areaGray + defect.logicvalue4)
+                                                keep = false;
                                             break;
                                         case LogicType.相等:
-                                            if (jiaodi < r1 - defect.logicvalue4 || jiaodi > r1 + defect.logicvalue4)
-                                                flag1 = false;
+                                            if (blobGray < areaGray - defect.logicvalue4 || blobGray > areaGray + defect.logicvalue4)
+                                                keep = false;
                                             break;
                                     }
                                 }
 
-                                // The colour space checks override flag1. Each active entry sets
-                                // flag1 to its own result, and the first true result ends the
+                                // The colour space checks override keep. Each active entry sets
+                                // keep to its own result, and the first true result ends the
                                 // loop. With any active entry, the blob is therefore kept if at
                                 // least one space check passes, even if a channel check above
                                 // failed.
@@ -995,15 +993,15 @@ namespace NormeDor.Chip
                                     // short.
                                     if (defect.SpaceLogics[z].logicType != LogicType.无条件 && spaceImages != null && spaceImages.Count >= (int)defect.SpaceLogics[z].imageSpace)
                                     {
-                                        flag1 = IsSpaceDefect(rone1, regionTrans, defect.SpaceLogics[z], spaceImages[(int)defect.SpaceLogics[z].imageSpace - 1]);
-                                        if (flag1)
+                                        keep = IsSpaceDefect(rone1, regionTrans, defect.SpaceLogics[z], spaceImages[(int)defect.SpaceLogics[z].imageSpace - 1]);
+                                        if (keep)
                                         {
                                             break;
                                         }
                                     }
                                 }
 
-                                if (flag1)
+                                if (keep)
                                 {
                                     rrc1 = rrc1.TupleConcat(j);
                                 }
@@ -1112,7 +1110,7 @@ namespace NormeDor.Chip
                             {
                                 // In debug mode, area is the largest single blob area, not the
                                 // sum.
-                                defectData.area = (double)area.TupleMax();
+                                defectData.area = area.TupleMax();
                                 defectData.DefectRegion = rfResult.Union1();
                             }
 
@@ -1218,98 +1216,98 @@ namespace NormeDor.Chip
                             for (int j = 1; j <= regionNum; j++)
                             {
                                 var rone1 = rfResult.SelectObj(j);
-                                bool flag1 = true;
+                                bool keep = true;
 
                                 // The same channel and space checks as the area path are applied
                                 // to the merged region as a whole.
-                                if (defect.logicType1 != LogicType.无条件 && defect.imgchannel != 1 && flag1 && images.Count >= 1)
+                                if (defect.logicType1 != LogicType.无条件 && defect.imgchannel != 1 && keep && images.Count >= 1)
                                 {
-                                    var jiaodi = rone1.Intensity(images[0], out double deviation);
-                                    var r1 = regionTrans.Intensity(images[0], out double deviation1);
+                                    var blobGray = rone1.Intensity(images[0], out double deviation);
+                                    var areaGray = regionTrans.Intensity(images[0], out double deviation1);
                                     switch (defect.logicType1)
                                     {
                                         case LogicType.暗:
-                                            if (jiaodi > r1 - defect.logicvalue1)
+                                            if (blobGray > areaGray - defect.logicvalue1)
                                             {
-                                                flag1 = false;
+                                                keep = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (jiaodi < r1 + defect.logicvalue1)
-                                                flag1 = false;
+                                            if (blobGray < areaGray + defect.logicvalue1)
+                                                keep = false;
                                             break;
                                         case LogicType.相等:
-                                            if (jiaodi < r1 - defect.logicvalue1 || jiaodi > r1 + defect.logicvalue1)
-                                                flag1 = false;
+                                            if (blobGray < areaGray - defect.logicvalue1 || blobGray > areaGray + defect.logicvalue1)
+                                                keep = false;
                                             break;
                                     }
                                 }
 
-                                if (defect.logicType2 != LogicType.无条件 && defect.imgchannel != 2 && flag1 && images.Count >= 2)
+                                if (defect.logicType2 != LogicType.无条件 && defect.imgchannel != 2 && keep && images.Count >= 2)
                                 {
-                                    var jiaodi = rone1.Intensity(images[1], out double deviation);
-                                    var r1 = regionTrans.Intensity(images[1], out double deviation1);
+                                    var blobGray = rone1.Intensity(images[1], out double deviation);
+                                    var areaGray = regionTrans.Intensity(images[1], out double deviation1);
                                     switch (defect.logicType2)
                                     {
                                         case LogicType.暗:
-                                            if (jiaodi > r1 - defect.logicvalue2)
+                                            if (blobGray > areaGray - defect.logicvalue2)
                                             {
-                                                flag1 = false;
+                                                keep = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (jiaodi < r1 + defect.logicvalue2)
-                                                flag1 = false;
+                                            if (blobGray < areaGray + defect.logicvalue2)
+                                                keep = false;
                                             break;
                                         case LogicType.相等:
-                                            if (jiaodi < r1 - defect.logicvalue2 || jiaodi > r1 + defect.logicvalue2)
-                                                flag1 = false;
+                                            if (blobGray < areaGray - defect.logicvalue2 || blobGray > areaGray + defect.logicvalue2)
+                                                keep = false;
                                             break;
                                     }
                                 }
 
-                                if (defect.logicType3 != LogicType.无条件 && defect.imgchannel != 3 && flag1 && images.Count >= 3)
+                                if (defect.logicType3 != LogicType.无条件 && defect.imgchannel != 3 && keep && images.Count >= 3)
                                 {
-                                    var jiaodi = rone1.Intensity(images[2], out double deviation);
-                                    var r1 = regionTrans.Intensity(images[2], out double deviation1);
+                                    var blobGray = rone1.Intensity(images[2], out double deviation);
+                                    var areaGray = regionTrans.Intensity(images[2], out double deviation1);
                                     switch (defect.logicType3)
                                     {
                                         case LogicType.暗:
-                                            if (jiaodi > r1 - defect.logicvalue3)
+                                            if (blobGray > areaGray - defect.logicvalue3)
                                             {
-                                                flag1 = false;
+                                                keep = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (jiaodi < r1 + defect.logicvalue3)
-                                                flag1 = false;
+                                            if (blobGray < areaGray + defect.logicvalue3)
+                                                keep = false;
                                             break;
                                         case LogicType.相等:
-                                            if (jiaodi < r1 - defect.logicvalue3 || jiaodi > r1 + defect.logicvalue3)
-                                                flag1 = false;
+                                            if (blobGray < areaGray - defect.logicvalue3 || blobGray > areaGray + defect.logicvalue3)
+                                                keep = false;
                                             break;
                                     }
                                 }
 
-                                if (defect.logicType4 != LogicType.无条件 && defect.imgchannel != 4 && flag1 && images.Count >= 4)
+                                if (defect.logicType4 != LogicType.无条件 && defect.imgchannel != 4 && keep && images.Count >= 4)
                                 {
-                                    var jiaodi = rone1.Intensity(images[3], out double deviation);
-                                    var r1 = regionTrans.Intensity(images[3], out double deviation1);
+                                    var blobGray = rone1.Intensity(images[3], out double deviation);
+                                    var areaGray = regionTrans.Intensity(images[3], out double deviation1);
                                     switch (defect.logicType4)
                                     {
                                         case LogicType.暗:
-                                            if (jiaodi > r1 - defect.logicvalue4)
+                                            if (blobGray > areaGray - defect.logicvalue4)
                                             {
-                                                flag1 = false;
+                                                keep = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (jiaodi < r1 + defect.logicvalue4)
-                                                flag1 = false;
+                                            if (blobGray < areaGray + defect.logicvalue4)
+                                                keep = false;
                                             break;
                                         case LogicType.相等:
-                                            if (jiaodi < r1 - defect.logicvalue4 || jiaodi > r1 + defect.logicvalue4)
-                                                flag1 = false;
+                                            if (blobGray < areaGray - defect.logicvalue4 || blobGray > areaGray + defect.logicvalue4)
+                                                keep = false;
                                             break;
                                     }
                                 }
@@ -1318,15 +1316,15 @@ namespace NormeDor.Chip
                                 {
                                     if (defect.SpaceLogics[z].logicType != LogicType.无条件 && spaceImages != null && spaceImages.Count >= (int)defect.SpaceLogics[z].imageSpace)
                                     {
-                                        flag1 = IsSpaceDefect(rone1, regionTrans, defect.SpaceLogics[z], spaceImages[(int)defect.SpaceLogics[z].imageSpace - 1]);
-                                        if (flag1)
+                                        keep = IsSpaceDefect(rone1, regionTrans, defect.SpaceLogics[z], spaceImages[(int)defect.SpaceLogics[z].imageSpace - 1]);
+                                        if (keep)
                                         {
                                             break;
                                         }
                                     }
                                 }
 
-                                if (flag1)
+                                if (keep)
                                 {
                                     rrc1 = rrc1.TupleConcat(j);
                                 }
@@ -1464,7 +1462,6 @@ namespace NormeDor.Chip
                                     area[11] = "area_holes";
                                     area[12] = "dist_deviation";
                                     var feature = rone.RegionFeatures(area);
-                                    double jiaoditemp = (double)rone.Area.TupleMax();
                                     var circularity = (double)feature[1];
                                     var width = (double)feature[2];
                                     var height = (double)feature[3];
@@ -1572,7 +1569,6 @@ namespace NormeDor.Chip
                                     area[11] = "area_holes";
                                     area[12] = "dist_deviation";
                                     var feature = rone.RegionFeatures(area);
-                                    double jiaoditemp = (double)rone.Area.TupleMax();
                                     var circularity = (double)feature[1];
                                     var width = (double)feature[2];
                                     var height = (double)feature[3];
@@ -1618,96 +1614,96 @@ namespace NormeDor.Chip
                             for (int j = 1; j <= regionNum; j++)
                             {
                                 var rone1 = rfResult.SelectObj(j);
-                                bool flag1 = true;
+                                bool keep = true;
 
-                                if (defect.logicType1 != LogicType.无条件 && defect.imgchannel != 1 && flag1 && images.Count >= 1)
+                                if (defect.logicType1 != LogicType.无条件 && defect.imgchannel != 1 && keep && images.Count >= 1)
                                 {
-                                    var jiaodi = rone1.Intensity(images[0], out double deviation);
-                                    var r1 = regionTrans.Intensity(images[0], out double deviation1);
+                                    var blobGray = rone1.Intensity(images[0], out double deviation);
+                                    var areaGray = regionTrans.Intensity(images[0], out double deviation1);
                                     switch (defect.logicType1)
                                     {
                                         case LogicType.暗:
-                                            if (jiaodi > r1 - defect.logicvalue1)
+                                            if (blobGray > areaGray - defect.logicvalue1)
                                             {
-                                                flag1 = false;
+                                                keep = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (jiaodi < r1 + defect.logicvalue1)
-                                                flag1 = false;
+                                            if (blobGray < areaGray + defect.logicvalue1)
+                                                keep = false;
                                             break;
                                         case LogicType.相等:
-                                            if (jiaodi < r1 - defect.logicvalue1 || jiaodi > r1 + defect.logicvalue1)
-                                                flag1 = false;
+                                            if (blobGray < areaGray - defect.logicvalue1 || blobGray > areaGray + defect.logicvalue1)
+                                                keep = false;
                                             break;
                                     }
                                 }
 
-                                if (defect.logicType2 != LogicType.无条件 && defect.imgchannel != 2 && flag1 && images.Count >= 2)
+                                if (defect.logicType2 != LogicType.无条件 && defect.imgchannel != 2 && keep && images.Count >= 2)
                                 {
-                                    var jiaodi = rone1.Intensity(images[1], out double deviation);
-                                    var r1 = regionTrans.Intensity(images[1], out double deviation1);
+                                    var blobGray = rone1.Intensity(images[1], out double deviation);
+                                    var areaGray = regionTrans.Intensity(images[1], out double deviation1);
                                     switch (defect.logicType2)
                                     {
                                         case LogicType.暗:
-                                            if (jiaodi > r1 - defect.logicvalue2)
+                                            if (blobGray > areaGray - defect.logicvalue2)
                                             {
-                                                flag1 = false;
+                                                keep = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (jiaodi < r1 + defect.logicvalue2)
-                                                flag1 = false;
+                                            if (blobGray < areaGray + defect.logicvalue2)
+                                                keep = false;
                                             break;
                                         case LogicType.相等:
-                                            if (jiaodi < r1 - defect.logicvalue2 || jiaodi > r1 + defect.logicvalue2)
-                                                flag1 = false;
+                                            if (blobGray < areaGray - defect.logicvalue2 || blobGray > areaGray + defect.logicvalue2)
+                                                keep = false;
                                             break;
                                     }
                                 }
 
-                                if (defect.logicType3 != LogicType.无条件 && defect.imgchannel != 3 && flag1 && images.Count >= 3)
+                                if (defect.logicType3 != LogicType.无条件 && defect.imgchannel != 3 && keep && images.Count >= 3)
                                 {
-                                    var jiaodi = rone1.Intensity(images[2], out double deviation);
-                                    var r1 = regionTrans.Intensity(images[2], out double deviation1);
+                                    var blobGray = rone1.Intensity(images[2], out double deviation);
+                                    var areaGray = regionTrans.Intensity(images[2], out double deviation1);
                                     switch (defect.logicType3)
                                     {
                                         case LogicType.暗:
-                                            if (jiaodi > r1 - defect.logicvalue3)
+                                            if (blobGray > areaGray - defect.logicvalue3)
                                             {
-                                                flag1 = false;
+                                                keep = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (jiaodi < r1 + defect.logicvalue3)
-                                                flag1 = false;
+                                            if (blobGray < areaGray + defect.logicvalue3)
+                                                keep = false;
                                             break;
                                         case LogicType.相等:
-                                            if (jiaodi < r1 - defect.logicvalue3 || jiaodi > r1 + defect.logicvalue3)
-                                                flag1 = false;
+                                            if (blobGray < areaGray - defect.logicvalue3 || blobGray > areaGray + defect.logicvalue3)
+                                                keep = false;
                                             break;
                                     }
                                 }
 
-                                if (defect.logicType4 != LogicType.无条件 && defect.imgchannel != 4 && flag1 && images.Count >= 4)
+                                if (defect.logicType4 != LogicType.无条件 && defect.imgchannel != 4 && keep && images.Count >= 4)
                                 {
-                                    var jiaodi = rone1.Intensity(images[3], out double deviation);
-                                    var r1 = regionTrans.Intensity(images[3], out double deviation1);
+                                    var blobGray = rone1.Intensity(images[3], out double deviation);
+                                    var areaGray = regionTrans.Intensity(images[3], out double deviation1);
                                     switch (defect.logicType4)
                                     {
                                         case LogicType.暗:
-                                            if (jiaodi > r1 - defect.logicvalue4)
+                                            if (blobGray > areaGray - defect.logicvalue4)
                                             {
-                                                flag1 = false;
+                                                keep = false;
                                             }
                                             break;
                                         case LogicType.亮:
-                                            if (jiaodi < r1 + defect.logicvalue4)
-                                                flag1 = false;
+                                            if (blobGray < areaGray + defect.logicvalue4)
+                                                keep = false;
                                             break;
                                         case LogicType.相等:
-                                            if (jiaodi < r1 - defect.logicvalue4 || jiaodi > r1 + defect.logicvalue4)
-                                                flag1 = false;
+                                            if (blobGray < areaGray - defect.logicvalue4 || blobGray > areaGray + defect.logicvalue4)
+                                                keep = false;
                                             break;
                                     }
                                 }
@@ -1716,15 +1712,15 @@ namespace NormeDor.Chip
                                 {
                                     if (defect.SpaceLogics[z].logicType != LogicType.无条件 && spaceImages != null && spaceImages.Count >= (int)defect.SpaceLogics[z].imageSpace)
                                     {
-                                        flag1 = IsSpaceDefect(rone1, regionTrans, defect.SpaceLogics[z], spaceImages[(int)defect.SpaceLogics[z].imageSpace - 1]);
-                                        if (flag1)
+                                        keep = IsSpaceDefect(rone1, regionTrans, defect.SpaceLogics[z], spaceImages[(int)defect.SpaceLogics[z].imageSpace - 1]);
+                                        if (keep)
                                         {
                                             break;
                                         }
                                     }
                                 }
 
-                                if (flag1)
+                                if (keep)
                                 {
                                     rrc1 = rrc1.TupleConcat(j);
                                 }
@@ -1868,52 +1864,52 @@ namespace NormeDor.Chip
                         case FunType.Standard:
                             // The ring is 10 pixels wide: the area dilated by 10, minus the area
                             // itself.
-                            var mtempregion = regionTrans.DilationCircle(10);
-                            var mtempregion2 = mtempregion.Difference(regionTrans);
-                            var jiaodi1 = regionTrans.Intensity(image, out double deviation3);
-                            var image_bu = image.ReduceDomain(mtempregion);
-                            mtempregion2.GetRegionPoints(out HTuple row_all, out HTuple colum_all);
-                            var gary = new HTuple();
-                            bool huanyuanbuxingcaozuo = false;
+                            var dilated = regionTrans.DilationCircle(10);
+                            var ring = dilated.Difference(regionTrans);
+                            var fillGray = regionTrans.Intensity(image, out double deviation3);
+                            var imageFilled = image.ReduceDomain(dilated);
+                            ring.GetRegionPoints(out HTuple row_all, out HTuple colum_all);
+                            var ringGray = new HTuple();
+                            bool ringFilled = false;
                             // The ring is written only when every ring point lies inside the
                             // image, because writing outside the bounds would fail.
                             if (row_all.TupleLength() >= 0 && row_all.TupleMax() < iHeight && colum_all.TupleMax() < iWidth && row_all.TupleMin() >= 0 && colum_all.TupleMin() >= 0)
                             {
                                 // The gray values of the ring are saved first, so they can be
                                 // written back after the variance threshold.
-                                gary = (HTuple)image.GetGrayval(row_all, colum_all);//备份原来的灰度值,主要是以免影响后续算法。提取strut图像时，要对ROI进行return操作,故改变了图像的定义域
-                                int huanyuana = row_all.TupleLength();
-                                var genConst = HTuple.TupleGenConst(huanyuana, jiaodi1);
+                                ringGray = (HTuple)image.GetGrayval(row_all, colum_all);//备份原来的灰度值,主要是以免影响后续算法。提取strut图像时，要对ROI进行return操作,故改变了图像的定义域
+                                int ringCount = row_all.TupleLength();
+                                var genConst = HTuple.TupleGenConst(ringCount, fillGray);
                                 // SetGrayval writes into the pixel buffer, which may be shared
                                 // with image. That is why the saved values are restored below.
-                                image_bu.SetGrayval(row_all, colum_all, genConst);
-                                huanyuanbuxingcaozuo = true;
+                                imageFilled.SetGrayval(row_all, colum_all, genConst);
+                                ringFilled = true;
                             }
-                            var imgsf = image_bu.ReduceDomain(regionTrans);
+                            var imageFilledArea = imageFilled.ReduceDomain(regionTrans);
                             // VarThreshold with a standard-deviation scale of 0.8 and an absolute
                             // threshold of threfun. The window is matrixwidth by matrixheight.
-                            region1 = imgsf.VarThreshold((defect.matrixwidth), (defect.matrixheight), 0.8, defect.threfun, contrast);
-                            if (huanyuanbuxingcaozuo)
-                                image_bu.SetGrayval(row_all, colum_all, gary);
-                            mtempregion.Dispose();
-                            mtempregion = null;
-                            mtempregion2.Dispose();
-                            mtempregion2 = null;
-                            image_bu.Dispose();
-                            image_bu = null;
-                            imgsf.Dispose();
-                            imgsf = null;
+                            region1 = imageFilledArea.VarThreshold((defect.matrixwidth), (defect.matrixheight), 0.8, defect.threfun, contrast);
+                            if (ringFilled)
+                                imageFilled.SetGrayval(row_all, colum_all, ringGray);
+                            dilated.Dispose();
+                            dilated = null;
+                            ring.Dispose();
+                            ring = null;
+                            imageFilled.Dispose();
+                            imageFilled = null;
+                            imageFilledArea.Dispose();
+                            imageFilledArea = null;
                             break;
                         // Average uses a single global limit: the area mean minus threfun for dark
                         // flaws, or plus threfun for light flaws.
                         case FunType.Average:
-                            var jiaodi = regionTrans.Intensity(image, out double deviation);
-                            var jiaodiimg = image.ReduceDomain(regionTrans);
+                            var meanGray = regionTrans.Intensity(image, out double deviation);
+                            var imageArea = image.ReduceDomain(regionTrans);
                             double min = 0, max = 255;
                             if (defect.contrast == DefectContrast.暗瑕疵)
                             {
                                 min = 0;
-                                max = jiaodi - defect.threfun;
+                                max = meanGray - defect.threfun;
                                 // The upper limit is kept at 1 or more, so the band [0, max] stays
                                 // valid when threfun is larger than the mean.
                                 if (max <= 0)
@@ -1922,14 +1918,14 @@ namespace NormeDor.Chip
                             else
                             {
                                 max = 255;
-                                min = jiaodi + defect.threfun;
+                                min = meanGray + defect.threfun;
                                 // The lower limit is capped at 255, so the band [min, 255] never
                                 // becomes empty, as long as min is not above 255.
                                 if (min >= 255)
                                     min = 255;
                             }
-                            region1 = jiaodiimg.Threshold(min, max);
-                            jiaodiimg.Dispose();
+                            region1 = imageArea.Threshold(min, max);
+                            imageArea.Dispose();
                             break;
                     }
                     // The same closing-then-opening order as the static branch, using the same
@@ -2079,7 +2075,6 @@ namespace NormeDor.Chip
                                     area[11] = "area_holes";
                                     area[12] = "dist_deviation";
                                     var feature = rone.RegionFeatures(area);
-                                    double jiaoditemp = (double)rone.Area.TupleMax();
                                     var circularity = (double)feature[1];
                                     var width = (double)feature[2];
                                     var height = (double)feature[3];
@@ -2190,7 +2185,6 @@ namespace NormeDor.Chip
                                     area[11] = "area_holes";
                                     area[12] = "dist_deviation";
                                     var feature = rone.RegionFeatures(area);
-                                    double jiaoditemp = (double)rone.Area.TupleMax();
                                     var circularity = (double)feature[1];
                                     var width = (double)feature[2];
                                     var height = (double)feature[3];
@@ -2235,7 +2229,7 @@ namespace NormeDor.Chip
                                 var row2 = rfResult.RegionFeatures("area");
                                 if (AppCfg.Cfg.showTest)
                                 {
-                                    defectData.area = (double)row2.TupleMax();
+                                    defectData.area = row2.TupleMax();
                                     defectData.DefectRegion = rfResult.Union1();
                                 }
 
@@ -2302,10 +2296,10 @@ namespace NormeDor.Chip
                     {
                         var area2 = (double)(defect.areafunScale / 100 * regionBase.Area);
                         var ffResult = region1.SelectShape("area", "and", defect.areafunScalearea, 9999999);
-                        var twduunion = ffResult.Union1();
+                        var merged = ffResult.Union1();
                         rfResult.Dispose();
-                        rfResult = twduunion.SelectShape("area", "and", area2, 9999999);
-                        twduunion.Dispose();
+                        rfResult = merged.SelectShape("area", "and", area2, 9999999);
+                        merged.Dispose();
 
                         num = rfResult.CountObj();
                         if (num > 0)
@@ -2367,11 +2361,11 @@ namespace NormeDor.Chip
                     if (defect.areafunAdd > 0)
                     {
                         var ffResult = region1.SelectShape("area", "and", defect.areafunAddarea, 9999999);
-                        var tewefwref = ffResult.Union1();
+                        var merged = ffResult.Union1();
                         ffResult.Dispose();
                         rfResult.Dispose();
-                        rfResult = tewefwref.SelectShape("area", "and", defect.areafunAdd, 9999999);
-                        tewefwref.Dispose();
+                        rfResult = merged.SelectShape("area", "and", defect.areafunAdd, 9999999);
+                        merged.Dispose();
 
                         num = rfResult.CountObj();
                         if (num > 0)
