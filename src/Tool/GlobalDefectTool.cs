@@ -666,17 +666,17 @@ public class GlobalDefectTool
                     regIncline.Union1().SmallestCircle(out double row, out double column, out double radius);
                     HTuple firstEdgeRows = new HTuple();
                     HTuple firstEdgeCols = new HTuple();
-                    HTuple secoindEdgeRows = new HTuple();
-                    HTuple secoindEdgeCols = new HTuple();
+                    HTuple secondEdgeRows = new HTuple();
+                    HTuple secondEdgeCols = new HTuple();
                     int i = 0; int j = 0;
                     var pola1 = defect.CircleDisPola1 == EdgePolarity.黑到白 ? "positive" : "negative";
                     var seleType1 = defect.CircleDisSeleType1 == SelectType.第一个 ? "first" : "last";
                     var pola2 = defect.CircleDisPola2 == EdgePolarity.黑到白 ? "positive" : "negative";
                     var seleType2 = defect.CircleDisSeleType2 == SelectType.第一个 ? "first" : "last";
-                    HTuple sampleRows = new HTuple();
-                    HTuple sampleCols = new HTuple();
                     HTuple edgeRows = new HTuple();
                     HTuple edgeCols = new HTuple();
+                    HTuple edgeAmplitudes = new HTuple();
+                    HTuple edgeDistances = new HTuple();
                     HMeasure hv_MeasureHandle_Length = new HMeasure();
                     // Casts rays at every CircleDisRoiWidth degrees from 0 to 360 inclusive, so 0
                     // and 360 point the same way and that direction is sampled twice. For example,
@@ -699,36 +699,36 @@ public class GlobalDefectTool
                         // controls both the angular step and the profile width.
                         hv_MeasureHandle_Length.GenMeasureRectangle2(rowGo, colGo, new HTuple(ang).TupleRad().D, radius / 2, defect.CircleDisRoiWidth, w, h, "nearest_neighbor");
                         // Releases the previous result tuples before MeasurePos reassigns them.
-                        sampleRows.Dispose(); sampleCols.Dispose(); edgeRows.Dispose(); edgeCols.Dispose();
+                        edgeRows.Dispose(); edgeCols.Dispose(); edgeAmplitudes.Dispose(); edgeDistances.Dispose();
                         // The same measure handle is used for two edge searches, each with its own
                         // threshold, polarity and selection. This yields an inner and an outer
                         // point set from a single pass of rays.
-                        hv_MeasureHandle_Length.MeasurePos(image, 1, defect.CircleDisThre1, pola1, seleType1, out sampleRows, out sampleCols, out edgeRows, out edgeCols);
-                        if (sampleRows.TupleLength() > 0)
+                        hv_MeasureHandle_Length.MeasurePos(image, 1, defect.CircleDisThre1, pola1, seleType1, out edgeRows, out edgeCols, out edgeAmplitudes, out edgeDistances);
+                        if (edgeRows.TupleLength() > 0)
                         {
-                            firstEdgeRows[i] = sampleRows[0];
-                            firstEdgeCols[i] = sampleCols[0];
+                            firstEdgeRows[i] = edgeRows[0];
+                            firstEdgeCols[i] = edgeCols[0];
                             i++;
                         }
 
-                        sampleRows.Dispose(); sampleCols.Dispose(); edgeRows.Dispose(); edgeCols.Dispose();
-                        hv_MeasureHandle_Length.MeasurePos(image, 1, defect.CircleDisThre2, pola2, seleType2, out sampleRows, out sampleCols, out edgeRows, out edgeCols);
-                        if (sampleRows.TupleLength() > 0)
+                        edgeRows.Dispose(); edgeCols.Dispose(); edgeAmplitudes.Dispose(); edgeDistances.Dispose();
+                        hv_MeasureHandle_Length.MeasurePos(image, 1, defect.CircleDisThre2, pola2, seleType2, out edgeRows, out edgeCols, out edgeAmplitudes, out edgeDistances);
+                        if (edgeRows.TupleLength() > 0)
                         {
-                            secoindEdgeRows[j] = sampleRows[0];
-                            secoindEdgeCols[j] = sampleCols[0];
+                            secondEdgeRows[j] = edgeRows[0];
+                            secondEdgeCols[j] = edgeCols[0];
                             j++;
                         }
                         hv_MeasureHandle_Length.Dispose();
                     }
-                    sampleRows.Dispose(); sampleCols.Dispose(); edgeRows.Dispose(); edgeCols.Dispose();
+                    edgeRows.Dispose(); edgeCols.Dispose(); edgeAmplitudes.Dispose(); edgeDistances.Dispose();
                     hv_MeasureHandle_Length.Dispose();
                     // Both circles need at least 10 edge points before fitting. With a step of 10
                     // degrees, that means 10 of the 37 rays must hit on each side.
                     if (i >= 10 && j >= 10)
                     {
                         HXLDCont xld1 = new HXLDCont(); HXLDCont xld2 = new HXLDCont();
-                        xld1.GenContourPolygonXld(firstEdgeRows, firstEdgeCols); xld2.GenContourPolygonXld(secoindEdgeRows, secoindEdgeCols);
+                        xld1.GenContourPolygonXld(firstEdgeRows, firstEdgeCols); xld2.GenContourPolygonXld(secondEdgeRows, secondEdgeCols);
                         xld1.FitCircleContourXld("geometric", -1, 0, 0, 3, 2, out double r1, out double c1, out double _, out double _, out double _, out string _);
                         xld2.FitCircleContourXld("geometric", -1, 0, 0, 3, 2, out double r2, out double c2, out double _, out double _, out double _, out string _);
                         double dis = System.Math.Round(HMisc.DistancePp(r1, c1, r2, c2), 2);
