@@ -108,9 +108,9 @@ public class GlobalDefectTool
                         // edge settings apply to the upper edge.
                         regIncline = regIncline.SortRegion((HTuple)"first_point", "true", "row");
                         HXLDCont xld = null;
-                        HTuple value1 = new HTuple(); HTuple value2 = new HTuple();
+                        HTuple firstEdgeRows = new HTuple(); HTuple firstEdgeCols = new HTuple();
                         HXLDCont xld2;
-                        HTuple value12, value22;
+                        HTuple secondEdgeRows, secondEdgeCols;
                         regIncline.SelectObj(1).SmallestRectangle1(out int row1, out int column1, out int row2, out int column2);
                         HRegion line = new HRegion();
                         // The sample line runs horizontally through the vertical middle of the
@@ -155,34 +155,34 @@ public class GlobalDefectTool
                         for (int i = 0; i < sampleRows.TupleLength(); i += 5)
                         {
                             HMeasure hv_MeasureHandle_Length = new HMeasure();
-                            HTuple value3, value4, value5, value6;
+                            HTuple edgeRow, edgeCol, edgeAmplitude, edgeDistance;
                             // When a dark blob was found, the half-length is (regionFirstEdge -
                             // row1)/2.0. Otherwise integer division truncates. For example, rows
                             // 10 to 31 give 21/2 = 10.
                             hv_MeasureHandle_Length.GenMeasureRectangle2(sampleRows[i], sampleCols[i], angle, ((regionFirstEdge > 0 && regionSecondEdge > 0) ? ((regionFirstEdge - row1) / 2.0) : ((row2 - row1) / 2)), defect.RoiWidth, w, h, "nearest_neighbor");
-                            hv_MeasureHandle_Length.MeasurePos(image, 1.5, defect.EdgeThre, transition, select, out value3, out value4, out value5, out value6);
+                            hv_MeasureHandle_Length.MeasurePos(image, 1.5, defect.EdgeThre, transition, select, out edgeRow, out edgeCol, out edgeAmplitude, out edgeDistance);
                             // Only the first edge of each profile is kept, so each profile
                             // contributes at most one point to the contour.
-                            if (value3.TupleLength() > 0)
+                            if (edgeRow.TupleLength() > 0)
                             {
-                                value1[ii] = value3[0];
-                                value2[ii] = value4[0];
+                                firstEdgeRows[ii] = edgeRow[0];
+                                firstEdgeCols[ii] = edgeCol[0];
                                 ii++;
                             }
                             hv_MeasureHandle_Length.Dispose();
-                            value4.Dispose();
-                            value5.Dispose();
-                            value6.Dispose();
+                            edgeCol.Dispose();
+                            edgeAmplitude.Dispose();
+                            edgeDistance.Dispose();
                         }
                         // A contour needs more than two edge points. Otherwise xld stays null and
                         // the distance remains 0.
-                        if (value1.TupleLength() > 2)
+                        if (firstEdgeRows.TupleLength() > 2)
                         {
                             xld = new HXLDCont();
-                            xld.GenContourPolygonXld(value1, value2);
+                            xld.GenContourPolygonXld(firstEdgeRows, firstEdgeCols);
                         }
                         xld2 = null;
-                        value12 = new HTuple(); value22 = new HTuple();
+                        secondEdgeRows = new HTuple(); secondEdgeCols = new HTuple();
                         // SingleRegion measures both edges inside the same region. Otherwise the
                         // second edge comes from the second region in sort order.
                         int index = (defect.SingleRegion ? 1 : 2);
@@ -225,25 +225,25 @@ public class GlobalDefectTool
                         int j = 0;
                         for (int i = 0; i < sampleRows2.TupleLength(); i += 5)
                         {
-                            HTuple value7, value8, value9, value10;
+                            HTuple edgeRow2, edgeCol2, edgeAmplitude2, edgeDistance2;
                             HMeasure hv_MeasureHandle_Length2 = new HMeasure();
                             hv_MeasureHandle_Length2.GenMeasureRectangle2(sampleRows2[i], sampleCols2[i], angle2, measureLength2, defect.RoiWidth, w, h, "nearest_neighbor");
-                            hv_MeasureHandle_Length2.MeasurePos(image, 1.5, defect.EdgeThre, transition2, select2, out value7, out value8, out value9, out value10);
-                            if (value7.TupleLength() > 0)
+                            hv_MeasureHandle_Length2.MeasurePos(image, 1.5, defect.EdgeThre, transition2, select2, out edgeRow2, out edgeCol2, out edgeAmplitude2, out edgeDistance2);
+                            if (edgeRow2.TupleLength() > 0)
                             {
-                                value12[j] = value7[0];
-                                value22[j] = value8[0];
+                                secondEdgeRows[j] = edgeRow2[0];
+                                secondEdgeCols[j] = edgeCol2[0];
                                 j++;
                             }
                             hv_MeasureHandle_Length2.Dispose();
-                            value8.Dispose();
-                            value9.Dispose();
-                            value10.Dispose();
+                            edgeCol2.Dispose();
+                            edgeAmplitude2.Dispose();
+                            edgeDistance2.Dispose();
                         }
-                        if (value12.TupleLength() > 2)
+                        if (secondEdgeRows.TupleLength() > 2)
                         {
                             xld2 = new HXLDCont();
-                            xld2.GenContourPolygonXld(value12, value22);
+                            xld2.GenContourPolygonXld(secondEdgeRows, secondEdgeCols);
                         }
                         double distance = 0;
                         double distance2 = 0;
@@ -269,12 +269,12 @@ public class GlobalDefectTool
                     }
                     else if (defect.EdgeDir == EdgeDir.垂直)
                     {
-                        HXLDCont xld3; HTuple value1 = new HTuple(); HTuple value2 = new HTuple();
+                        HXLDCont xld3; HTuple firstEdgeRows = new HTuple(); HTuple firstEdgeCols = new HTuple();
                         // Sorting by column makes object 1 the leftmost region, so the first and
                         // second edge settings map to left and right.
                         regIncline = regIncline.SortRegion((HTuple)"first_point", "true", "column");
                         HXLDCont xld4;
-                        HTuple value12, value22;
+                        HTuple secondEdgeRows, secondEdgeCols;
                         regIncline.SelectObj(1).SmallestRectangle1(out int row1, out int column1, out int row2, out int column2);
                         HRegion line = new HRegion();
                         // For vertical edges, the sample line runs top to bottom through the
@@ -310,26 +310,26 @@ public class GlobalDefectTool
                         for (int i = 0; i < sampleRows.TupleLength(); i += 5)
                         {
                             HMeasure hv_MeasureHandle_Length = new HMeasure();
-                            HTuple value3, value4, value5, value6;
+                            HTuple edgeRow, edgeCol, edgeAmplitude, edgeDistance;
                             hv_MeasureHandle_Length.GenMeasureRectangle2(sampleRows[i], sampleCols[i], angle, (column2 - column1) / 2, defect.RoiWidth, w, h, "nearest_neighbor");
                             // This branch smooths with sigma 1, while the horizontal branch uses
                             // 1.5.
-                            hv_MeasureHandle_Length.MeasurePos(image, 1, defect.EdgeThre, transition, select, out value3, out value4, out value5, out value6);
-                            if (value3.TupleLength() > 0)
+                            hv_MeasureHandle_Length.MeasurePos(image, 1, defect.EdgeThre, transition, select, out edgeRow, out edgeCol, out edgeAmplitude, out edgeDistance);
+                            if (edgeRow.TupleLength() > 0)
                             {
-                                value1[ii] = value3[0];
-                                value2[ii] = value4[0];
+                                firstEdgeRows[ii] = edgeRow[0];
+                                firstEdgeCols[ii] = edgeCol[0];
                                 ii++;
                             }
                             hv_MeasureHandle_Length.Dispose();
-                            value4.Dispose();
-                            value5.Dispose();
-                            value6.Dispose();
+                            edgeCol.Dispose();
+                            edgeAmplitude.Dispose();
+                            edgeDistance.Dispose();
                         }
-                        if (value1.TupleLength() > 2)
+                        if (firstEdgeRows.TupleLength() > 2)
                         {
                             xld3 = new HXLDCont();
-                            xld3.GenContourPolygonXld(value1, value2);
+                            xld3.GenContourPolygonXld(firstEdgeRows, firstEdgeCols);
                         }
                         else
                         {
@@ -339,7 +339,7 @@ public class GlobalDefectTool
                             return false;
                         }
                         xld4 = null;
-                        value12 = new HTuple(); value22 = new HTuple();
+                        secondEdgeRows = new HTuple(); secondEdgeCols = new HTuple();
                         int index = (defect.SingleRegion ? 1 : 2);
                         regIncline.SelectObj(index).SmallestRectangle1(out int row3, out int column3, out int row4, out int column4);
                         HRegion line2 = new HRegion();
@@ -371,25 +371,25 @@ public class GlobalDefectTool
                         int j = 0;
                         for (int i = 0; i < sampleRows2.TupleLength(); i += 5)
                         {
-                            HTuple value7, value8, value9, value10;
+                            HTuple edgeRow2, edgeCol2, edgeAmplitude2, edgeDistance2;
                             HMeasure hv_MeasureHandle_Length2 = new HMeasure();
                             hv_MeasureHandle_Length2.GenMeasureRectangle2(sampleRows2[i], sampleCols2[i], angle2, (column4 - column3) / 2, defect.RoiWidth, w, h, "nearest_neighbor");
-                            hv_MeasureHandle_Length2.MeasurePos(image, 1, defect.EdgeThre, transition2, select2, out value7, out value8, out value9, out value10);
-                            if (value7.TupleLength() > 0)
+                            hv_MeasureHandle_Length2.MeasurePos(image, 1, defect.EdgeThre, transition2, select2, out edgeRow2, out edgeCol2, out edgeAmplitude2, out edgeDistance2);
+                            if (edgeRow2.TupleLength() > 0)
                             {
-                                value12[j] = value7[0];
-                                value22[j] = value8[0];
+                                secondEdgeRows[j] = edgeRow2[0];
+                                secondEdgeCols[j] = edgeCol2[0];
                                 j++;
                             }
                             hv_MeasureHandle_Length2.Dispose();
-                            value8.Dispose();
-                            value9.Dispose();
-                            value10.Dispose();
+                            edgeCol2.Dispose();
+                            edgeAmplitude2.Dispose();
+                            edgeDistance2.Dispose();
                         }
-                        if (value12.TupleLength() > 2)
+                        if (secondEdgeRows.TupleLength() > 2)
                         {
                             xld4 = new HXLDCont();
-                            xld4.GenContourPolygonXld(value12, value22);
+                            xld4.GenContourPolygonXld(secondEdgeRows, secondEdgeCols);
                         }
                         else
                         {
@@ -479,9 +479,9 @@ public class GlobalDefectTool
                 {
                     HXLDCont xld5 = null;
                     regIncline = regIncline.SortRegion((HTuple)"first_point", "true", "row");
-                    HTuple value1 = new HTuple(); HTuple value2 = new HTuple();
+                    HTuple firstEdgeRows = new HTuple(); HTuple firstEdgeCols = new HTuple();
                     HXLDCont xld6;
-                    HTuple value13, value23;
+                    HTuple secondEdgeRows, secondEdgeCols;
                     regIncline.SelectObj(1).SmallestRectangle2(out double row1, out double column1, out double phi1, out double len11, out double len2);
                     // Builds a line through the rectangle centre along phi with half-length len2,
                     // the smaller half-axis, so the sample points stay inside the region.
@@ -533,27 +533,27 @@ public class GlobalDefectTool
                     int ii = 0;
                     for (int i = 0; i < sampleRows1.TupleLength(); i += 5)
                     {
-                        HTuple value3, value4, value5, value6;
+                        HTuple edgeRow, edgeCol, edgeAmplitude, edgeDistance;
                         HMeasure hv_MeasureHandle_Length = new HMeasure();
                         // Both the profile half-length and the line half-length are len2, and the
                         // profile width is EdgeWidth1.
                         hv_MeasureHandle_Length.GenMeasureRectangle2(sampleRows1[i], sampleCols1[i], measureAngle1, len2, defect.EdgeWidth1, w, h, "nearest_neighbor");
-                        hv_MeasureHandle_Length.MeasurePos(image, 1, defect.EdgeThre, transition, select, out value3, out value4, out value5, out value6);
-                        if (value3.TupleLength() > 0)
+                        hv_MeasureHandle_Length.MeasurePos(image, 1, defect.EdgeThre, transition, select, out edgeRow, out edgeCol, out edgeAmplitude, out edgeDistance);
+                        if (edgeRow.TupleLength() > 0)
                         {
-                            value1[ii] = value3[0];
-                            value2[ii] = value4[0];
+                            firstEdgeRows[ii] = edgeRow[0];
+                            firstEdgeCols[ii] = edgeCol[0];
                             ii++;
                         }
                         hv_MeasureHandle_Length.Dispose();
-                        value4.Dispose();
-                        value5.Dispose();
-                        value6.Dispose();
+                        edgeCol.Dispose();
+                        edgeAmplitude.Dispose();
+                        edgeDistance.Dispose();
                     }
-                    if (value1.TupleLength() > 2)
+                    if (firstEdgeRows.TupleLength() > 2)
                     {
                         xld5 = new HXLDCont();
-                        xld5.GenContourPolygonXld(value1, value2);
+                        xld5.GenContourPolygonXld(firstEdgeRows, firstEdgeCols);
                     }
                     else
                     {
@@ -562,7 +562,7 @@ public class GlobalDefectTool
                         return false;
                     }
                     xld6 = null;
-                    value13 = new HTuple(); value23 = new HTuple();
+                    secondEdgeRows = new HTuple(); secondEdgeCols = new HTuple();
                     regIncline.SelectObj(2).SmallestRectangle2(out double row2, out double column2, out double phi2, out double len3, out double len4);
                     double lineRowBegin2 = (double)((HTuple)row2 - (HTuple)len4 * new HTuple(phi2).TupleSin());
                     double lineColBegin2 = (double)((HTuple)column2 + (HTuple)len4 * new HTuple(phi2).TupleCos());
@@ -610,25 +610,25 @@ public class GlobalDefectTool
                     int j = 0;
                     for (int i = 0; i < sampleRows2.TupleLength(); i += 5)
                     {
-                        HTuple value7, value8, value9, value10;
+                        HTuple edgeRow2, edgeCol2, edgeAmplitude2, edgeDistance2;
                         HMeasure hv_MeasureHandle_Length2 = new HMeasure();
                         hv_MeasureHandle_Length2.GenMeasureRectangle2(sampleRows2[i], sampleCols2[i], measureAngle2, len4, defect.EdgeWidth2, w, h, "nearest_neighbor");
-                        hv_MeasureHandle_Length2.MeasurePos(image, 1, defect.EdgeThre, transition2, select2, out value7, out value8, out value9, out value10);
-                        if (value7.TupleLength() > 0)
+                        hv_MeasureHandle_Length2.MeasurePos(image, 1, defect.EdgeThre, transition2, select2, out edgeRow2, out edgeCol2, out edgeAmplitude2, out edgeDistance2);
+                        if (edgeRow2.TupleLength() > 0)
                         {
-                            value13[j] = value7[0];
-                            value23[j] = value8[0];
+                            secondEdgeRows[j] = edgeRow2[0];
+                            secondEdgeCols[j] = edgeCol2[0];
                             j++;
                         }
                         hv_MeasureHandle_Length2.Dispose();
-                        value8.Dispose();
-                        value9.Dispose();
-                        value10.Dispose();
+                        edgeCol2.Dispose();
+                        edgeAmplitude2.Dispose();
+                        edgeDistance2.Dispose();
                     }
-                    if (value13.TupleLength() > 2)
+                    if (secondEdgeRows.TupleLength() > 2)
                     {
                         xld6 = new HXLDCont();
-                        xld6.GenContourPolygonXld(value13, value23);
+                        xld6.GenContourPolygonXld(secondEdgeRows, secondEdgeCols);
                     }
                     else
                     {
